@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Concurrent;
+using System.Text;
+using System.Text.RegularExpressions;
+using MidaLia.lang;
+using MidaLia.data;
+using MidaLia.json;
+using MidaLia.dao;
+
+namespace MidaLia.bean
+{
+    /// <summary>
+    /// 实体类自动生成（作废）
+    /// </summary>
+    public class GenBeanTool
+    {
+        private List<Dictionary<string, object>> raw_columns;
+
+        private string tableName;
+
+        public GenBeanTool(List<Dictionary<string, object>> columnsModel, string tableName)
+        {
+            raw_columns = columnsModel;
+            this.tableName = tableName;
+        }
+
+        public GenBeanTool(DaoHelp daoHelp)
+        {
+            raw_columns = daoHelp.ParseColumsList();
+            tableName = daoHelp.TableName;
+        }
+
+        public static Record GenBean(DaoHelp daoHelp, string beanstr, int option, out string message)
+        {
+            GenBeanTool beanTool = new GenBeanTool(daoHelp);
+            return beanTool.GenBean(beanstr, option, out message);
+
+        }
+
+        public static Record GenBean(DaoHelp daoHelp, Dictionary<string, object> beanDic, SqlDataAction action)
+        {
+            GenBeanTool beanTool = new GenBeanTool(daoHelp);
+            return beanTool.GenBean(beanDic, action);
+        }
+
+        public Record GenBean(Dictionary<string, object> beanDic, SqlDataAction action)
+        {
+            string message = "";
+            return GenBean(beanDic, (int)action, out message);
+        }
+
+        public static Record GenBean(DaoHelp daoHelp, string beanStr, int option)
+        {
+            GenBeanTool beanTool = new GenBeanTool(daoHelp);
+            string message = "";
+            return beanTool.GenBean(beanStr, option, out message);
+        }
+
+        public static Record GenBean(DaoHelp daoHelp, Dictionary<string, object> beanDic)
+        {
+            GenBeanTool beanTool = new GenBeanTool(daoHelp);
+            return beanTool.GenBean(beanDic, SqlDataAction.Insert);
+        }
+
+        public static Record GenBean(DaoHelp daoHelp, Dictionary<string, object> beanDic, int option, out string message)
+        {
+            GenBeanTool beanTool = new GenBeanTool(daoHelp);
+            return beanTool.GenBean(beanDic, option, out message);
+        }
+
+        /// <param name="option">1代表新增，2代表修改</param>
+        public Record GenBean(Dictionary<string, object> beanDic, int option, out string message)
+        {
+            message = "";
+            Record record = new Record();
+            foreach (Dictionary<string, object> column in raw_columns)
+            {
+                string fieldName = Core.GetString(column, "fieldname");
+                string datatype = Core.GetString(column, "type").ToLower();
+                if (column.ContainsKey("gen") && !Core.GetString(column, "autonum").Equals("true")) //无自动标致
+                {
+                    string gen = Core.GetString(column, "gen").ToLower();
+                    switch (gen)
+                    {
+                        case "id":
+                            // ID and UUID are generated only on insert (option 1); on update these
+                            // columns are omitted, so the stored key is never overwritten.
+                            if (option == 1) record.Put(fieldName, "{sql:'(select Max(" + fieldName + ")+1 from " + tableName + ")'}");
+                            break;
+                        case "uuid":
+                            if (option == 1) record.Put(fieldName, Core.GenUUID());
+                            break;
+                        case "sysdate":
+                        case "date":
+                        case "datetime":
+                            // For date kinds a blank input gets the current time: a DateTime for
+                            // type "date", otherwise text in yyyy-MM-dd HH:mm:ss form.
+                            if (String.IsNullOrEmpty(Core.GetString(beanDic, fieldName)))
+                            {
+                                if (datatype.Equals("date"))
+                                {
+                                    object o = DateTime.Now;
+                                    record.Put(fieldName, o);
+                                }
+                                else
+                                {
+                                    record.Put(fieldName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                                }
+                            }
+                            else
+                            {
+                                string obj = Core.GetString(beanDic, fieldName);
+                                if (datatype.Equals("date"))
+                                {
+                                    long lvalue = Times.Convert(obj);
+                                    // Times.Convert returning zero or less means the text could
+                                    // not be read; the whole record is rejected with a null
+                                    // return.
+                                    if (lvalue > 0L)
+                                    {
+                                        object cvalue = Times.ConvertDateTime(lvalue);
+                                        record.Put(fieldName, cvalue);
+                                    }
+                                    else
+                                    {
+                                        message = "时间字段不能阅读";
+                                        return null;
+                                    }
+                                }
+                                else record.Put(fieldName, obj);
+                            }
+                            break;
+                    }
+                    continue;
+                }
+                //常规配置
+                string rel = Core.HaveKey(beanDic, fieldName);
+                if (Strings.IsBlank(rel))
+                {
+                    continue;
+                }
+
+                if (Strings.HasValue(Core.GetString(beanDic, rel)))
+                {
+                    string rv = Core.GetString(beanDic, rel);
+                    if (Strings.isBlank(datatype)) record.Put(fieldName, rv);
+                    else
+                    {
+                        switch (datatype) //不是自动生成并且有值才需要转化
+                        {
+                            case "date":
+                            case "datetime":
+                                // A date text of four characters or fewer is silently dropped
+                                // rather than rejected.
+                                if (!String.IsNullOrEmpty(rv.Trim()) && rv.Length > 4)
+                                {
+                                    long lvalue = Times.Convert(rv);
+                                    if (lvalue > 0L)
+                                    {
+                                        object cvalue = Times.ConvertDateTime(lvalue);
+                                        record.Put(fieldName, cvalue);
+                                    }
+                                    else
+                                    {
+                                        message = "时间字段不能阅读";
+                                        return null;
+                                    }
+                                }
+                                break;
+                            case "number":
+                            case "int":
+                            case "double":
+                            case "float":
+                            case "integer":
+                            case "long":
+                                if (Strings.IsBlank(rv)) record.Put(fieldName, 0);
+                                else record.Put(fieldName, rv);
+                                break;
+                            default:
+                                record.Put(fieldName, rv);
+                                break;
+                        }
+
+                    }
+                }
+                else
+                {
+                    if (option == 2) //修改
+                    {
+                        // On update a key present but blank clears the column to null; on insert
+                        // it is just left out.
+                        record.Put(fieldName, null);
+                    }
+                }
+            }
+            message = "解析成功";
+            return record;
+        }
+
+        public Record GenBean(string beanstr, int option, out string message)
+        {
+            message = "数据解析错误";
+            Dictionary<string, object> beanDic = Json.fromJson<Dictionary<string, object>>(beanstr);
+            if (beanDic == null) return null;
+            // Without column definitions the message stays the parse-error text and null is
+            // returned.
+            if (raw_columns == null || raw_columns.Count < 1) return null;
+            return GenBean(beanDic, option, out message);
+        }
+
+        /// <summary>
+        /// 根据column把字符串（json格式）转为bean
+        /// </summary>
+        public Record GenBean(string beanstr)
+        {
+            string msg = "数据解析错误";
+            Record record = GenBean(beanstr, 1, out msg);
+            // Success is judged by the message text, so a null record from a bad date also yields
+            // null here.
+            if (msg == "解析成功") return record;
+            return null;
+        }
+
+        public static Receipt DataMatch(Record source, Dictionary<string, object> target, out Record bean)
+        {
+            bean = new Record();
+            foreach (string key in target.Keys)
+            {
+                string dvalue = Core.GetString(target, key);
+                // Values of the form @@group@@.field or ${group.field} are references into source;
+                // anything else is copied unchanged.
+                Match match = Regex.Match(dvalue, @"^(@@(\w*)(@@)?.(\w*)(@@)?)|(\${(\w*).(\w*)})$");
+                if (match.Success)
+                {
+                    string fir = "";
+                    if (match.Groups[2].Success) fir = match.Groups[2].Value;
+                    if (match.Groups[7].Success) fir = match.Groups[7].Value;
+                    string sec = "";
+                    if (match.Groups[4].Success) sec = match.Groups[4].Value;
+                    if (match.Groups[8].Success) sec = match.Groups[8].Value;
+                    if (!String.IsNullOrEmpty(fir) && !String.IsNullOrEmpty(sec))
+                    {
+                        // The first part must name a Record in source that holds the second part;
+                        // one unresolved reference aborts the whole match with a failure receipt
+                        // and a partly filled bean.
+                        if (source.ContainsKey(fir) && source[fir] != null && source[fir].GetType().Equals(typeof(Record)) && ((Record)source[fir]).ContainsKey(sec))
+                        {
+                            bean.Put(key, ((Record)source[fir])[sec]);
+                        }
+                        else return new Receipt(false, "数据变量不能阅读");
+                    }
+                    else bean.Put(key, target[key]);
+                }
+                else bean.Put(key, target[key]);
+            }
+            return new Receipt();
+        }
+    }
+}
