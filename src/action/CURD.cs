@@ -76,10 +76,10 @@ namespace MidaLia.action {
                     return ec;
                 }
                 switch (Option) {
-                    case (int)SqlAction.one: re = dao.Fetch(SqlText); break;
-                    case (int)SqlAction.many: re = dao.Fetch(SqlText); break;
-                    case (int)SqlAction.list: re = dao.Query(SqlText); break;
-                    case (int)SqlAction.value: re = dao.GetValue<string>(SqlText); break;
+                    case (int)SqlDataAction.GetBean: re = dao.Fetch(SqlText); break;
+                    case (int)SqlDataAction.Query: re = dao.Fetch(SqlText); break;
+                    case (int)SqlDataAction.GetData: re = dao.Query(SqlText); break;
+                    case (int)SqlDataAction.GetValue: re = dao.GetValue<string>(SqlText); break;
                 }
                 if (re != null) {
                     dao.Close();
@@ -101,11 +101,11 @@ namespace MidaLia.action {
             daoHelp.SqlText(Condition);
 
             switch(Option) {
-                case (int)SqlAction.one: re=dao.Fetch(daoHelp.SqlText());break;
-                case (int)SqlAction.many: re=dao.Fetch(daoHelp.SqlText());break;
-                case (int)SqlAction.list: re=dao.Query(daoHelp.SqlText());break;
-                case (int)SqlAction.value: re=dao.GetValue<string>(daoHelp.SqlText());break;
-                case (int)SqlAction.count: re=dao.Count(daoHelp.TableName, daoHelp.GetWhere()); break;
+                case (int)SqlDataAction.GetBean: re=dao.Fetch(daoHelp.SqlText());break;
+                case (int)SqlDataAction.Query: re=dao.Fetch(daoHelp.SqlText());break;
+                case (int)SqlDataAction.GetData: re=dao.Query(daoHelp.SqlText());break;
+                case (int)SqlDataAction.GetValue: re=dao.GetValue<string>(daoHelp.SqlText());break;
+                case (int)SqlDataAction.GetCount: re=dao.Count(daoHelp.TableName, daoHelp.GetWhere()); break;
             }
             if(re!=null) return re;
             if(SqlBasicDic.NoQueryActions.Contains(Option)) {

@@ -568,7 +568,7 @@ namespace MidaLia.action
                         //主要监测非存储到实体库中的文件是否已不存在,及更新文件特殊处理问题
                         //2.参数重构
                         //1.2扫描资源对象下是否存在无效文件或网络路径失效
-                        List<Record> reslist = dao.Query("sys_res_files", new Cnd().Put("resid", rd.GetString("id")).Put("version <> '" + rd.GetString("version") + "'").Put("suffix <> 'dir'"));
+                        List<Record> reslist = dao.Select("sys_res_files", new Cnd().Put("resid", rd.GetString("id")).Put("version <> '" + rd.GetString("version") + "'").Put("suffix <> 'dir'"));
                         if (reslist == null) continue;
                         reslist.ForEach(file=> {
                             DBResFile resfile = Core.ToClass<DBResFile>(file);
@@ -581,8 +581,8 @@ namespace MidaLia.action
                                     accessPath = file.GetString("filepath");
                                     break;
                                 case "server":
-                                    if (!Files.IsExist(Configs.GetString("ServerPath") + "/" + file.GetString("filepath"))) resfile.status = "lost";
-                                    accessPath = Configs.GetString("ServerPath") + "/" + file.GetString("filepath");
+                                    if (!Files.IsExist(Configs.GetString("ServicePath") + "/" + file.GetString("filepath"))) resfile.status = "lost";
+                                    accessPath = Configs.GetString("ServicePath") + "/" + file.GetString("filepath");
                                     break;
                                 case "cloud":
                                     StoreQiNiu qn = new StoreQiNiu();
@@ -643,7 +643,7 @@ namespace MidaLia.action
         public static Receipt RepairRes(DBResConfig resConfig)
         {
             YFDao dao= DaoSeesion.GetDao();
-            List<Record> reslist = dao.Query("sys_res_files", new Cnd().Put("resid", resConfig.id).Put("version <> '" + resConfig.version + "'").Put("suffix <> 'dir'"));
+            List<Record> reslist = dao.Select("sys_res_files", new Cnd().Put("resid", resConfig.id).Put("version <> '" + resConfig.version + "'").Put("suffix <> 'dir'"));
             
             if (reslist == null) return new Receipt();
             reslist.ForEach(file => {
@@ -819,7 +819,7 @@ namespace MidaLia.action
             string targetPath = Configs.GetString("tempUpFileDir") + "//deletes_" + Times.TimeCode() + ".gzip";
             var gzipResult = GZip.Compress(path, Files.RepairPath(targetPath), true);
             Files.DeleteDirectory(path);
-            return new Receipt(gzipResult.Errors).setData(gzipResult);
+            return new Receipt(Strings.IsBlank(gzipResult.Errors), gzipResult.Errors).setData(gzipResult);
         }
         /// <summary>
         /// 读取Excel文件中的数据

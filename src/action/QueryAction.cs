@@ -427,6 +427,8 @@ namespace MidaLia.action
         {
             YFDao dao = DaoSeesion.NewDao();
             DaoHelp daoHelper = new DaoHelp(dao, tableName, param);
+            daoHelper.MatchColumns(column);
+            daoHelper.SqlText(cnd);
             string SQL = "select " + daoHelper.GetColumn() + " from " + daoHelper.GetTableName()+ daoHelper.GetWhere() + daoHelper.GetGroup() + daoHelper.GetOrder();
             if (Strings.HasValue(daoHelper.Conn))
             {

@@ -56,7 +56,7 @@ namespace MidaLia.action
                 //返回数据实体
                 AjaxJSON result = new AjaxJSON(200, "新增保存成功").SetRel(rel);
 
-                if (option == (int)SqlDataAction.IncertOrUpdate)
+                if (option == (int)SqlDataAction.Save)
                 {
                     int rst = useDao.Count(daoHelper.GetTableName(), MidaLia.dao.Cnd.Where(condition, daoHelper));
                     option = rst < 1 ? (int)SqlDataAction.Insert : (int)SqlDataAction.Update;
@@ -80,7 +80,7 @@ namespace MidaLia.action
 
                             //必填项重复
                             Cnd exCnd = new Cnd(daoHelper.GetWhere());
-                            exCnd.Put("key", "=", saveEntity.GetString(uniqueField));
+                            exCnd.Put(uniqueField, "=", saveEntity.GetString(uniqueField));
                             int exRst = useDao.Count(daoHelper.GetTableName(), exCnd);
                             if (exRst <= 0) continue;
                             keepDaoPool.AllRollBack();
@@ -394,10 +394,10 @@ namespace MidaLia.action
             DaoHelp daoHelper = new DaoHelp(tableName);
 
             if (daoHelper.IsNull()) return new AjaxJSON(404, "对不起,实体模版键值不存在");
-            if (daoHelper.Type != ChatType.TABLE) return new AjaxJSON(404, "对不起，请求接口没有任何进行操作");
+            if (daoHelper.Type != DaoHelpType.Table) return new AjaxJSON(404, "对不起，请求接口没有任何进行操作");
 
             //批量保存时，需要检查是插入还是修改模式
-            if (option == (int)SqlDataAction.IncertOrUpdate)
+            if (option == (int)SqlDataAction.Save)
             {
 
                 int rst = dao.Count(daoHelper.GetTableName(), MidaLia.dao.Cnd.Where(condition, daoHelper));
@@ -706,7 +706,7 @@ namespace MidaLia.action
                                     }
                                     break;
                                 case (short)SqlDataAction.Update:
-                                case (short)SqlDataAction.IncertOrUpdate:
+                                case (short)SqlDataAction.Save:
                                     if (string.IsNullOrEmpty(condition)) rstAjaxJSON = new AjaxJSON(500, "未有修改条件");
                                     if (rstAjaxJSON == null && Core.Get(useBean, "bean") == null)
                                         rstAjaxJSON = new AjaxJSON(500, "修改数据未组装");

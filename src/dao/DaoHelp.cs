@@ -574,7 +574,7 @@ namespace MidaLia.dao
             {
                 foreach (var o in (ArrayList)obj)
                 {
-                    Record item = Record.Parse(o);
+                    lis.Add(Record.Parse(o));
                 }
             }
             

@@ -456,16 +456,12 @@ namespace MidaLia.dao
             {
                 if (db == null && conn == null) return flag;
                 if (db != null)
-                    if (parameters == null)
-                        flag = db.ExecuteNonQuery(CommandType.Text, sqltext);
-                    else
-                    {
-                        var dbcmd = db.GetSqlStringCommand(sqltext);
+                {
+                    var dbcmd = db.GetSqlStringCommand(sqltext);
+                    if (parameters != null)
                         dbcmd.Parameters.AddRange(parameters);
-                        // The parameterless Database path above ignores any open transaction; only
-                        // this parameterized path joins tran.
-                        flag = isTran ? db.ExecuteNonQuery(dbcmd, tran) : db.ExecuteNonQuery(dbcmd);
-                    }
+                    flag = isTran ? db.ExecuteNonQuery(dbcmd, tran) : db.ExecuteNonQuery(dbcmd);
+                }
                 if (conn != null)
                 {
                     var cmd = this.CreateCommand(sqltext, parameters, tran);

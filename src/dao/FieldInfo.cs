@@ -1,6 +1,5 @@
 using System;
 using MidaLia.lang;
-using MidaLia.log;
 
 namespace MidaLia.dao
 {

@@ -9,7 +9,6 @@ using System.Reflection;
 using MidaLia.bean;
 using MidaLia.json;
 using MidaLia.lang;
-using MidaLia.utils;
 using MidaLia.web;
 using MidaLia.data;
 

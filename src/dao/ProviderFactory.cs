@@ -10,7 +10,6 @@ using MidaLia.lang;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
-using MidaLia.log;
 
 namespace MidaLia.dao
 {

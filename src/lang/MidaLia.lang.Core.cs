@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using MidaLia.data;
 using MidaLia.json;
-using MidaLia.xml;
 
 namespace MidaLia.lang
 {

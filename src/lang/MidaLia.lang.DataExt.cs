@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.Practices.EnterpriseLibrary.Common.Utility;
 using MidaLia.data;
-using MidaLia.xml;
 
 namespace MidaLia.lang
 {

@@ -11,7 +11,6 @@ using MidaLia.data;
 using MidaLia.lang;
 using System.IO.Compression;
 using MidaLia.json;
-using MidaLia.xml;
 
 namespace MidaLia.lang
 {

@@ -78,7 +78,7 @@ namespace MidaLia.lang
 		/// </summary>
 		/// <param name="obj"></param>
 		/// <returns></returns>
-		public static bool isBlank(object obj)
+		public static bool isBlank(this object obj)
 		{
 			if (obj == null) return true;
 			string str = obj.ToString();

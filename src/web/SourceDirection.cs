@@ -5,7 +5,6 @@ using MidaLia.dao;
 using MidaLia.data;
 using MidaLia.json;
 using MidaLia.lang;
-using MidaLia.utils;
 
 namespace MidaLia.web
 {

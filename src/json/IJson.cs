@@ -1,0 +1,6 @@
+namespace MidaLia.json
+{
+    public interface IJson
+    {
+    }
+}
