@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using MidaLia.action;
+using MidaLia.dao;
+using MidaLia.data;
+using Xunit;
+using Record = MidaLia.data.Record;
+
+namespace MidaLia.Tests
+{
+    /// <summary>Template queries and saves, through QueryAction and SaveAction as a front end calls them.</summary>
+    public class TemplateTests
+    {
+        const string UserColumns = "[{fieldname:'id',type:'string',gen:'uuid'},{fieldname:'name',type:'string',unique:'true'},{fieldname:'age',type:'int'},{fieldname:'deptid',type:'string'}]";
+        const string LogColumns = "[{fieldname:'id',type:'string',gen:'uuid'},{fieldname:'name',type:'string'}]";
+
+        static YFDao Users(string relation = null)
+        {
+            TestDb.Table("t_log", "create table t_log (id varchar(64), name varchar(50))");
+            TestDb.Template("log", "t_log", LogColumns);
+            TestDb.Template("users", "t_users", UserColumns, relation);
+            return TestDb.Table("t_users", "create table t_users (id varchar(64) primary key, name varchar(50), age int, deptid varchar(64))");
+        }
+
+        static AjaxJSON Insert(string name, int age = 30) =>
+            SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'" + name + "',age:" + age + "}}]");
+
+        [Fact]
+        public void InsertWithRelationActionsCommitsThemAllTogether()
+        {
+            var dao = Users("{insertafter:[{tableName:'log',option:1,bean:{name:'@@name@@'}},{sql:\"insert into t_log(id,name) values('s','@@name@@')\"}]}");
+            Assert.Equal(200, Insert("tom").statusCode);
+            Assert.Equal(1, dao.Count("t_users", "name='tom'"));
+            Assert.Equal(2, dao.Count("t_log", "name='tom'"));
+        }
+
+        [Fact]
+        public void FailingRelationActionRollsBackTheInsertAndTheNestedSave()
+        {
+            var dao = Users("{insertafter:[{tableName:'log',option:1,bean:{name:'@@name@@'}},{sql:'insert into no_such_table values(1)'}]}");
+            Assert.Equal(500, Insert("tom").statusCode);
+            Assert.Equal(0, dao.Count("t_users", ""));
+            Assert.Equal(0, dao.Count("t_log", ""));
+        }
+
+        [Fact]
+        public void QueryRelationFillsEachRecordFromTheRelatedTemplate()
+        {
+            var dao = Users("{query:[{tableName:'depts',option:10,condition:\"id='@@deptid@@'\",fieldname:'dept'}]}");
+            TestDb.Table("t_depts", "create table t_depts (id varchar(64), title varchar(50))", "insert into t_depts values('d1','sales')");
+            TestDb.Template("depts", "t_depts", "[{fieldname:'id',type:'string'},{fieldname:'title',type:'string'}]");
+            dao.Exec("insert into t_users(id,name,deptid) values('u1','tom','d1')");
+            var list = (List<Record>)QueryAction.GetData("users", null, null, null, null).GetData();
+            Assert.Equal("sales", ((Record)Assert.Single(list).Get("dept")).GetString("title"));
+        }
+
+        [Fact]
+        public void DeleteRunsInTheSaveTransaction()
+        {
+            var dao = Users();
+            dao.Exec("insert into t_users(id,name) values('u1','tom')");
+            var reply = SaveAction.SaveBeans("[{tableName:'users',option:-1,condition:{id:'u1'}}]");
+            Assert.Equal(200, reply.statusCode);
+            Assert.Equal(0, dao.Count("t_users", ""));
+        }
+
+        [Fact]
+        public void GetValueAnswersTheColumnOfTheRowsThatMeetTheCondition()
+        {
+            var dao = Users();
+            dao.Exec("insert into t_users(id,name,age) values('u1','tom',30)");
+            dao.Exec("insert into t_users(id,name,age) values('u2','ann',50)");
+            Assert.Equal("ann", QueryAction.GetValue("users", "name", "age>40", null, null).GetData());
+        }
+
+        [Fact]
+        public void InsertRefusesADuplicateOfAUniqueField()
+        {
+            var dao = Users();
+            Assert.Equal(200, Insert("tom").statusCode);
+            var reply = Insert("tom");
+            Assert.Equal(500, reply.statusCode);
+            Assert.Equal("新增数据出现重复", reply.message);
+            Assert.Equal(1, dao.Count("t_users", ""));
+        }
+    }
+}
