@@ -4,13 +4,14 @@
 // since it reads MidaLia's settings.
 using System;
 using System.IO;
+using MidaLia.lang;
 using MidaLia.web;
 
 namespace MidaLia.store
 {
     public class StoreQiNiu
     {
-        readonly string _folder = Path.GetFullPath(Configs.GetString("QiniuStoreDir") ?? "qiniu");
+        readonly string _folder = Files.RepairPath(Configs.GetString("QiniuStoreDir") ?? "~/qiniu");
 
         public bool Upload(Stream stream, string key)
         {

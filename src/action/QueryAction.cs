@@ -5,6 +5,7 @@ using MidaLia.lang;
 using MidaLia.data;
 using MidaLia.dao;
 using MidaLia.json;
+using MidaLia.web;
 
 namespace MidaLia.action
 {
@@ -26,6 +27,7 @@ namespace MidaLia.action
         // <param name="psize">每页记录数</param>
         // <param name="recordCount">记录总条数</param>
         // <returns></returns>
+        [UrlMapping(Url = "/query/pagedata")]
         public static AjaxJSON GetPageData(string tableName, string condition, string columns, string param, int start, int pageNumber, int psize, int recordCount)
         {
             if (psize == 0) psize = 20;
@@ -120,6 +122,7 @@ namespace MidaLia.action
         /// <param name="columns"></param>
         /// <param name="rel"></param>
         /// <returns></returns>
+        [UrlMapping(Url = "/query/data")]
         public static AjaxJSON GetData(string tableName, string condition, string columns, string param, string rel)
         {
             YFDao dao = DaoSeesion.NewDao();
@@ -324,6 +327,7 @@ namespace MidaLia.action
         *@param param 表名参数
         *</summary>
         */
+        [UrlMapping(Url = "/query/querydata")]
         public static AjaxJSON QueryData(string tableName, string condition, int psize, string param)
         {
             if (psize == 0) psize = 20;
@@ -350,6 +354,7 @@ namespace MidaLia.action
         /// <param name="param"></param>
         /// <param name="rel"></param>
         /// <returns></returns>
+        [UrlMapping(Url = "/query/bean")]
         public static AjaxJSON GetBean(string tableName, string columns, string condition, string param, string rel)
         {
             YFDao dao = DaoSeesion.GetDao();
@@ -408,6 +413,7 @@ namespace MidaLia.action
         /// <param name="param"></param>
         /// <param name="rel"></param>
         /// <returns></returns>
+        [UrlMapping(Url = "/query/value")]
         public static AjaxJSON GetValue(string tableName, string columns, string condition, string param, string rel)
         {
             object obj = GetValue<object>(tableName, columns, new Cnd(condition), param);

@@ -6,6 +6,7 @@ using MidaLia.dao;
 using MidaLia.data;
 using MidaLia.json;
 using MidaLia.lang;
+using MidaLia.web;
 
 namespace MidaLia.action
 {
@@ -613,6 +614,7 @@ namespace MidaLia.action
         /// <summary>
         /// 保存批量操作
         /// </summary>
+        [UrlMapping(Url = "/save/beans")]
         public static AjaxJSON SaveBeans(String beans)
         {
             if (string.IsNullOrEmpty(beans)) return new AjaxJSON(404, "参数数据不符合逻辑");

@@ -21,7 +21,7 @@ namespace MidaLia.ioc
         {
             Start();
             var callback = context.Request.QueryString["callback"];
-            var path = context.Request.AppRelativeCurrentExecutionFilePath.TrimStart('~');
+            var path = VirtualPathUtility.ToAppRelative(context.Request.Path).TrimStart('~');
             if (!YFGlobal.UrlMappings.TryGetValue(path, out var mapping))
             {
                 Reply.replyJsonp(callback, 404, "接口不存在");

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using MidaLia.action;
+using MidaLia.dao;
+using MidaLia.entity;
+using MidaLia.lang;
+using MidaLia.web;
+using Xunit;
+using Record = MidaLia.data.Record;
+
+namespace MidaLia.Tests
+{
+    /// <summary>File resources of FilesAction, on the sys_res_* tables and folders under a temporary one.</summary>
+    public class FilesTests
+    {
+        readonly string Temp = Path.Combine(TestDb.Folder, "temp");
+        readonly string Service = Path.Combine(TestDb.Folder, "service");
+        readonly string Cloud = Path.Combine(TestDb.Folder, "qiniu");
+        readonly YFDao dao = TestDb.Dao();
+
+        public FilesTests()
+        {
+            Configs.Put("tempUpFileDir", Temp);
+            Configs.Put("ServicePath", Service);
+            Configs.Put("QiniuStoreDir", Cloud);
+            foreach (var table in new[] { "sys_res_config", "sys_res_files", "sys_res_tempfiles" }) dao.Exec("delete from " + table);
+        }
+
+        void Config(string id, string storemedia, string dirpath, int autoscan = 0)
+        {
+            dao.Insert("sys_res_config", new Record { { "id", id }, { "storemedia", storemedia }, { "dirpath", dirpath }, { "version", "1" }, { "isshare", 1 }, { "isautoscan", autoscan } });
+        }
+
+        DBResFile Resource(string resid) => dao.Fetch<DBResFile>(resid, "resid");
+
+        [Fact]
+        public void TempFileBecomesALocalResourceThenIsDeletedWithABackup()
+        {
+            var local = Path.Combine(TestDb.Folder, "local");
+            Config("c1", "local", local);
+            Assert.True(FilesAction.ToTempFile(Encoding.UTF8.GetBytes("hello"), new { savename = "a.txt", oldname = "a.txt", md5 = "m1" }).Result);
+            Assert.True(File.Exists(Path.Combine(Temp, "a.txt")));
+            Assert.True(FilesAction.TempToRes("md5='m1'", "id='c1'", null, null).Result);
+            var res = Resource("c1");
+            Assert.Equal("hello", File.ReadAllText(res.filepath));
+            Assert.Equal(Temp + "/a.txt", FilesAction.GetResUrl(res));
+
+            var receipt = FilesAction.DeleteRes(new List<DBResFile> { res });
+            Assert.True(receipt.Result, receipt.Message);
+            Assert.False(File.Exists(res.filepath));
+            Assert.Null(Resource("c1"));
+            Assert.Equal(0, dao.Count("sys_res_tempfiles", ""));
+            Assert.Single(Directory.GetFiles(Temp, "deletes_*.gzip"));
+        }
+
+        [Fact]
+        public void CloudResourceGoesUpAnswersAnAddressAndIsDeleted()
+        {
+            Site.Host.Run(CloudResourceInTheSite);
+        }
+
+        /// <summary>In the site's domain: GetResUrl reads the address of the request under way.</summary>
+        static void CloudResourceInTheSite()
+        {
+            Assert.True(Configs.LoadSettingsFromWebConfig(null));
+            var dao = new YFDao();
+            dao.Insert("sys_res_config", new Record { { "id", "c2" }, { "storemedia", "cloud" }, { "version", "1" } });
+            var conf = dao.Fetch<DBResConfig>("c2");
+            var file = new DBResFile { id = "r2", IsNew = true, filename = "c.txt", oldname = "c.txt", md5 = "m2" };
+            Assert.True(FilesAction.ToResFile(Encoding.UTF8.GetBytes("cloudy"), conf, file).Result.Result);
+            var url = FilesAction.GetResUrl(dao.Fetch<DBResFile>("c2", "resid"));
+            Assert.Equal(Files.RepairPath("~/upload/qiniu/c.txt"), url);
+            Assert.Equal("cloudy", File.ReadAllText(url));
+            Assert.True(FilesAction.DeleteRes(new List<DBResFile> { dao.Fetch<DBResFile>("c2", "resid") }).Result);
+            Assert.False(File.Exists(url));
+            Assert.Equal(0, dao.Count("sys_res_files", ""));
+        }
+
+        [Fact]
+        public void ScanFindsNewFilesInAServerFolderAndKeepsTheOnesThere()
+        {
+            Directory.CreateDirectory(Path.Combine(Service, "scan"));
+            File.WriteAllText(Path.Combine(Service, "scan", "new.txt"), "new");
+            File.WriteAllText(Path.Combine(Service, "old.txt"), "old");
+            Config("c3", "server", "scan", 1);
+            dao.Insert("sys_res_files", new Record { { "id", "old" }, { "resid", "c3" }, { "filename", "old.txt" }, { "filepath", "old.txt" }, { "storemedia", "server" }, { "version", "0" }, { "suffix", ".txt" } });
+
+            var scan = FilesAction.ScanLoadFiles("c3");
+            scan.Start();
+            scan.Wait();
+            Assert.Equal("new", Encoding.UTF8.GetString(dao.Fetch<DBResFile>("new.txt", "filename").filedata));
+            Assert.NotEqual("lost", dao.Fetch("sys_res_files", "old").GetString("status"));
+        }
+    }
+}
