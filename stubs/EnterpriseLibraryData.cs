@@ -58,11 +58,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             }
         }
 
-        public int ExecuteNonQuery(CommandType commandType, string commandText)
-        {
-            return ExecuteNonQuery(CreateCommand(commandType, commandText));
-        }
-
         public int ExecuteNonQuery(DbCommand command)
         {
             using var connection = CreateConnection();

@@ -1,20 +1,12 @@
 using System;
-using MidaLia.bean;
 using MidaLia.dao;
 using MidaLia.data;
+using MidaLia.entity;
 using Xunit;
 using Record = MidaLia.data.Record;
 
 namespace MidaLia.Tests
 {
-    [Table(TableName = "t_book", Pk = "id", GenType = GenType.UUID)]
-    public class Book : BaseEntity
-    {
-        public string id { get; set; }
-        public string title { get; set; }
-        public int pages { get; set; }
-    }
-
     public class DaoTests
     {
         static YFDao People() => TestDb.Table("t_people", "create table t_people (id varchar(64) primary key, name varchar(50), age int)");
@@ -52,16 +44,16 @@ namespace MidaLia.Tests
         [Fact]
         public void EntityTableIsCreatedFromItsTypeAndKeepsItsRows()
         {
-            var dao = TestDb.Table("t_book");
-            Assert.True(dao.Create(typeof(Book)), dao.ErrorString);
-            var book = new Book { id = "b1", title = "Dao", pages = 10 };
-            Assert.Equal(1, dao.Insert(book));
-            Assert.Equal("Dao", dao.Fetch<Book>("b1").title);
-            book.pages = 12;
-            Assert.Equal(1, dao.Update(book));
-            Assert.Equal(12, dao.Fetch<Book>("b1").pages);
-            Assert.Equal(1, dao.Delete(book));
-            Assert.Null(dao.Fetch<Book>("b1"));
+            var dao = TestDb.Table("sys_magic");
+            Assert.True(dao.Create(typeof(DBMagic)), dao.ErrorString);
+            var magic = new DBMagic { id = "m1", title = "Dao", isbindtable = 1 };
+            Assert.Equal(1, dao.Insert(magic));
+            Assert.Equal("Dao", dao.Fetch<DBMagic>("m1").title);
+            magic.isbindtable = 2;
+            Assert.Equal(1, dao.Update(magic));
+            Assert.Equal(2, dao.Fetch<DBMagic>("m1").isbindtable);
+            Assert.Equal(1, dao.Delete(magic));
+            Assert.Null(dao.Fetch<DBMagic>("m1"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using MidaLia.action;
 using MidaLia.dao;
 using MidaLia.entity;
@@ -78,7 +79,7 @@ namespace MidaLia.Tests
         }
 
         [Fact]
-        public void ScanFindsNewFilesInAServerFolderAndKeepsTheOnesThere()
+        public async Task ScanFindsNewFilesInAServerFolderAndKeepsTheOnesThere()
         {
             Directory.CreateDirectory(Path.Combine(Service, "scan"));
             File.WriteAllText(Path.Combine(Service, "scan", "new.txt"), "new");
@@ -88,7 +89,7 @@ namespace MidaLia.Tests
 
             var scan = FilesAction.ScanLoadFiles("c3");
             scan.Start();
-            scan.Wait();
+            await scan;
             Assert.Equal("new", Encoding.UTF8.GetString(dao.Fetch<DBResFile>("new.txt", "filename").filedata));
             Assert.NotEqual("lost", dao.Fetch("sys_res_files", "old").GetString("status"));
         }
