@@ -82,5 +82,26 @@ namespace MidaLia.Tests
             Assert.Equal("新增数据出现重复", reply.message);
             Assert.Equal(1, dao.Count("t_users", ""));
         }
+
+        [Fact]
+        public void SaveOnTheCallersDaoLeavesItsTransactionToTheCaller()
+        {
+            Users();
+            var dao = new YFDao();
+            dao.BeginTran();
+            Assert.Equal(200, SaveAction.SaveBean(dao, "users", "{name:'tom'}", 1, null, null).statusCode);
+            Assert.True(dao.HasTran());
+            dao.Rollback();
+            Assert.Equal(0, dao.Count("t_users", ""));
+        }
+
+        [Fact]
+        public void SaveRefusesWhatItCannotDo()
+        {
+            Users();
+            Assert.Equal(404, SaveAction.SaveBeans("[{tableName:'nosuch',option:1,bean:{name:'x'}}]").statusCode);
+            Assert.Equal("没有更新修改条件", SaveAction.SaveBeans("[{tableName:'users',option:2,bean:{name:'x'}}]").message);
+            Assert.Equal("新增数据不存在必填项", SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{age:3}}]").message);
+        }
     }
 }
