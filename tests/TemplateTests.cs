@@ -21,8 +21,8 @@ namespace MidaLia.Tests
             return TestDb.Table("t_users", "create table t_users (id varchar(64) primary key, name varchar(50), age int, deptid varchar(64))");
         }
 
-        static AjaxJSON Insert(string name, int age = 30) =>
-            SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'" + name + "',age:" + age + "}}]");
+        static AjaxJSON Insert(string name) =>
+            SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'" + name + "',age:30}}]");
 
         [Fact]
         public void InsertWithRelationActionsCommitsThemAllTogether()

@@ -46,14 +46,14 @@ namespace MidaLia.Tests
         }
 
         /// <summary>Stores a data template in sys_data.</summary>
-        public static void Template(string name, string tableName, string columns, string relation = null, string type = "table")
+        public static void Template(string name, string tableName, string columns, string relation = null)
         {
             var dao = Dao();
             dao.Delete("sys_data", "name='" + name + "'");
             dao.Insert("sys_data", new data.Record
             {
                 { "id", Guid.NewGuid().ToString("N") }, { "name", name }, { "tableName", tableName }, { "columns", columns },
-                { "type", type }, { "enable", 1 }, { "relation", relation },
+                { "type", "table" }, { "enable", 1 }, { "relation", relation },
             });
         }
     }

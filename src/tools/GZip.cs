@@ -11,14 +11,6 @@ namespace MidaLia.tools
     public class GZipResult
     {
         /// <summary>
-        /// 压缩后的文件
-        /// </summary>
-        public string TargetFile { get; set; }
-        /// <summary>
-        /// 压缩的文件数
-        /// </summary>
-        public int FileCount { get; set; }
-        /// <summary>
         /// 压缩中出现的错误,没有错误时为空
         /// </summary>
         public string Errors { get; set; } = "";
@@ -31,7 +23,7 @@ namespace MidaLia.tools
     {
         public static GZipResult Compress(string folder, string targetFile, bool recursive)
         {
-            var result = new GZipResult { TargetFile = targetFile };
+            var result = new GZipResult();
             try
             {
                 folder = Path.GetFullPath(folder);
@@ -45,7 +37,6 @@ namespace MidaLia.tools
                         writer.Write(file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar));
                         writer.Write(data.Length);
                         writer.Write(data);
-                        result.FileCount++;
                     }
                     catch (Exception e)
                     {
