@@ -96,6 +96,20 @@ namespace MidaLia.Tests
         }
 
         [Fact]
+        public void BatchSaveKeepsAllItsRowsOrNone()
+        {
+            var dao = Users();
+            Assert.Equal(200, Insert("tom").statusCode);
+            Assert.Equal(500, SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'zed'}},{tableName:'users',option:1,bean:{name:'tom'}}]").statusCode);
+            Assert.Equal(500, SaveAction.SaveBeans("{a:{tableName:'users',option:1,bean:{name:'xia'}},b:{tableName:'users',option:1,bean:{name:'tom'}}}").statusCode);
+            Assert.False(SaveAction.SaveBeans(new List<CURD> { new CURD("users", "{name:'amy'}", 1, null, null), new CURD("users", "{name:'tom'}", 1, null, null) }).Result);
+            Assert.Equal(1, dao.Count("t_users", ""));
+            Assert.Equal(200, SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'zed'}},{tableName:'users',option:1,bean:{name:'xia'}}]").statusCode);
+            Assert.Equal(200, SaveAction.SaveBeans("{a:{tableName:'users',option:1,bean:{name:'amy'}},b:{tableName:'users',option:1,bean:{name:'ann'}}}").statusCode);
+            Assert.Equal(5, dao.Count("t_users", ""));
+        }
+
+        [Fact]
         public void SaveRefusesWhatItCannotDo()
         {
             Users();

@@ -638,6 +638,7 @@ namespace MidaLia.action
 
                     Record rstHash = new Record();
                     Dictionary<string, DaoHelp> daoHelperMap = new Dictionary<string, DaoHelp>();
+                    keepDaoPool.Take();
                     try
                     {
                         foreach (string key in beansRecord.Keys)
@@ -790,6 +791,7 @@ namespace MidaLia.action
                         keepDaoPool.AllRollBack();
                         return new AjaxJSON(500, "执行过程发生异常").SetData(rstHash);
                     }
+                    keepDaoPool.Finish();
                     keepDaoPool.TryAllCommit();
                     keepDaoPool.AllClose();
                     return new AjaxJSON(200, "访问成功").SetData(rstHash);
@@ -817,6 +819,7 @@ namespace MidaLia.action
                 else
                 {
                     AjaxJSON resJSON = new AjaxJSON();
+                    keepDaoPool.Take();
                     try
                     {
 
@@ -858,6 +861,7 @@ namespace MidaLia.action
                         keepDaoPool.AllRollBack();
                         return resJSON.SetStatusCode(500).SetMessage("执行过程出现异常");
                     }
+                    keepDaoPool.Finish();
                     keepDaoPool.TryAllCommit();
                     keepDaoPool.AllClose();
                     return resJSON;
@@ -874,6 +878,7 @@ namespace MidaLia.action
         {
 
             KeepDaoPool keepDaoPool = new KeepDaoPool();
+            keepDaoPool.Take();
             foreach (CURD v in curds)
             {
                 AjaxJSON rst = SaveBean(keepDaoPool, v.TableName, v.Bean, (int)v.Option, v.Condition, v.Rel);

@@ -17,6 +17,11 @@ namespace MidaLia.dao
         /// </summary>
         public int Sequence { get; set; }
 
+        /// <summary>
+        /// 正在进行的批量操作数,其间不提交事务
+        /// </summary>
+        public int Taken { get; private set; }
+
         public KeepDaoPool()
         {
         }
@@ -56,6 +61,22 @@ namespace MidaLia.dao
             keepDao.Sequence = Sequence;
             _keeps.Add(keepDao);
             return this;
+        }
+
+        /// <summary>
+        /// 开始一个批量操作
+        /// </summary>
+        public void Take()
+        {
+            Taken++;
+        }
+
+        /// <summary>
+        /// 结束一个批量操作
+        /// </summary>
+        public void Finish()
+        {
+            if (Taken > 0) Taken--;
         }
 
         public void SetActive(KeepDao keepDao)
@@ -103,12 +124,12 @@ namespace MidaLia.dao
         }
 
         /// <summary>
-        /// 没有正在进行的操作时提交所有管理的事务
+        /// 没有正在进行的操作或批量操作时提交所有管理的事务
         /// </summary>
         /// <returns></returns>
         public bool TryAllCommit()
         {
-            if (_keeps.Any(x => x.Taken > 0)) return false;
+            if (Taken > 0 || _keeps.Any(x => x.Taken > 0)) return false;
             AllCommit();
             return true;
         }
