@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using MidaLia.dao;
 using MidaLia.data;
 using MidaLia.json;
 using MidaLia.lang;
+using MidaLia.web;
 using Xunit;
 using Record = MidaLia.data.Record;
 
@@ -38,6 +41,30 @@ namespace MidaLia.Tests
             Assert.Equal("tom", back.GetString("name"));
             Assert.Equal(3, back.GetInt("age"));
             Assert.Equal(new[] { "a", "b" }, Json.toJson(new List<string> { "a", "b" }).fromJson<string[]>());
+        }
+
+        [Fact]
+        public void StringArrayGivesPairsAndSettingsKeepAnAddress()
+        {
+            Assert.Equal("{\"a\":\"1\",\"b\":\"2\"}", Record.Parse(new[] { "a", "1", "b", "2" }).toJson());
+            var file = Path.Combine(TestDb.Folder, "settings.json");
+            File.WriteAllText(file, "{\n// the site\n\"siteUrl\": \"http://h.org/a\",\n\"siteName\": \"h\" // its name\n}");
+            Assert.True(Configs.LoadSettingsFromFile(file));
+            Assert.Equal("http://h.org/a", Configs.GetValue<string>("siteUrl"));
+            Assert.Equal("h", Configs.GetValue<string>("siteName"));
+        }
+
+        [Fact]
+        public void LangHelpersGiveZeroAndWriteJustTheStream()
+        {
+            Assert.Equal(0, "abc".ToInt());
+            Assert.Equal(12, "12px".ToInt());
+            Assert.Equal(0L, Core.Get<long>(new Dictionary<string, object>(), ""));
+            Assert.Equal(0d, Core.Get<double>(null, "x"));
+            var file = Path.Combine(TestDb.Folder, "stream.txt");
+            File.WriteAllText(file, "0123456789");
+            StreamBytes.StreamToFile(new MemoryStream(Encoding.UTF8.GetBytes("abc")), file);
+            Assert.Equal("abc", File.ReadAllText(file));
         }
 
         [Fact]

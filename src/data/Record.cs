@@ -354,9 +354,9 @@ namespace MidaLia.data
                 return retRecord;
             }
 
-            // Non-generic classes and anonymous types are read through their public getters. A
-            // duplicate key makes Add throw.
-            if ((typee.IsClass && !typee.IsGenericType) || Regex.IsMatch(typee.FullName, "AnonymousType", RegexOptions.IgnoreCase))
+            // Non-generic classes other than arrays and anonymous types are read through their
+            // public getters. A duplicate key makes Add throw.
+            if ((typee.IsClass && !typee.IsGenericType && !typee.IsArray) || Regex.IsMatch(typee.FullName, "AnonymousType", RegexOptions.IgnoreCase))
             {
                 System.Reflection.PropertyInfo[] pis = typee.GetProperties();
                 foreach (System.Reflection.PropertyInfo pi in pis)

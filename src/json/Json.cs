@@ -89,8 +89,8 @@ namespace MidaLia.json
 			if (Regex.IsMatch(txt, pt))
 				txt = Regex.Replace(txt, @"^\s*(var)\s*\w*\s*=", "");
 			txt = txt.Trim();
-			//去除注释
-			txt = Regex.Replace(txt, @"//.+\n", "");
+			//去除注释,引号中的//保留
+			txt = Regex.Replace(txt, @"(""(?:[^""\\]|\\.)*""|'(?:[^'\\]|\\.)*')|//.+\n", m => m.Groups[1].Success ? m.Value : "");
 			txt = txt.Replace("\n", "");
 			txt = Regex.Replace(txt, @"/\*[\s\S]*?\*/", "", RegexOptions.Multiline);
 			return txt.Trim();

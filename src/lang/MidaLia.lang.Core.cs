@@ -143,7 +143,7 @@ namespace MidaLia.lang
             {
                 if (typeof(T).IsValueType) obj = 0;
                 if (typeof(T) == typeof(string)) obj = "";
-                return (T)obj;
+                return (T)Convert.ChangeType(obj, typeof(T));
             }
             else if (!dic.ContainsKey(key))
             {

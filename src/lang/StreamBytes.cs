@@ -114,7 +114,7 @@ namespace MidaLia.lang
 		/// <param name="fileName"></param>
 		public static void StreamToFile(Stream stream, string fileName)
 		{
-			FileStream fstream = new FileStream(fileName, FileMode.OpenOrCreate);
+			FileStream fstream = new FileStream(fileName, FileMode.Create);
 			BinaryWriter binWriter = new BinaryWriter(fstream);
 			byte[] byteBuffer = new byte[4096];//4k
 

@@ -54,7 +54,7 @@ namespace MidaLia.lang
 		public static int ToInt(this string str)
 		{
 			if (str.IsBlank()) return 0;
-			var r = System.Text.RegularExpressions.Regex.Match(str, @"^(\d*)[\s\S]*$");
+			var r = System.Text.RegularExpressions.Regex.Match(str, @"^(\d+)[\s\S]*$");
 			if (r.Success)
 			{
 				return int.Parse(r.Groups[1].Value);
