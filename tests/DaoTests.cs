@@ -1,4 +1,8 @@
 using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using MidaLia.bean;
 using MidaLia.dao;
 using MidaLia.data;
 using MidaLia.entity;
@@ -9,6 +13,14 @@ namespace MidaLia.Tests
 {
     public class DaoTests
     {
+        [Table(TableName = "t_people")]
+        public class Person : BaseEntity
+        {
+            [Column(Pk = true, Gen = GenType.ID)]
+            public string id { get; set; }
+            public string name { get; set; }
+        }
+
         static YFDao People() => TestDb.Table("t_people", "create table t_people (id varchar(64) primary key, name varchar(50), age int)");
 
         [Fact]
@@ -81,6 +93,57 @@ namespace MidaLia.Tests
             Assert.Equal("dan", dao.Fetch("t_people", "9").GetString("name"));
             Assert.Equal(1, dao.Count("t_people", new Cnd("age", ">", "39")));
             dao.Close();
+        }
+
+        [Fact]
+        public void ConnectionsStayOpenAndNamedEntriesConnectWithTheirDialect()
+        {
+            People().Exec("insert into t_people (id, name) values ('1','a'),('2','b'),('3','c')");
+            var dao = new YFDao("Data Source=" + TestDb.File, SQLiteFactory.Instance, DbDialectType.SQLITE);
+            Assert.Equal(3, dao.Count("t_people", ""));
+            Assert.Equal(3, dao.Query("t_people").Count);
+            Assert.Equal(3, dao.Count("t_people", ""));
+            Assert.True(dao.BeginTran());
+            dao.Close();
+
+            var config = Path.Combine(TestDb.Folder, "people.config");
+            File.WriteAllText(config, "<configuration><connectionStrings><add name='people' connectionString='Data Source=" + TestDb.File + "' providerName='System.Data.SQLite' /></connectionStrings>"
+                + "<system.data><DbProviderFactories><add name='SQLite' invariant='System.Data.SQLite' description='SQLite' type='System.Data.SQLite.SQLiteFactory, System.Data.SQLite' /></DbProviderFactories></system.data></configuration>");
+            var domain = AppDomain.CreateDomain("people", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(NamedEntriesConnect);
+                Assert.Equal("c", domain.GetData("page"));
+                Assert.Equal(3, domain.GetData("count"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>In a domain whose configuration has the connectionStrings entry "people".</summary>
+        static void NamedEntriesConnect()
+        {
+            var page = new YFDao("people").QueryByPage("select * from t_people order by id", new Pager(2, 2));
+            AppDomain.CurrentDomain.SetData("page", string.Join(",", page.Select(r => r.GetString("name"))));
+            AppDomain.CurrentDomain.SetData("count", new Dao("people").Count("t_people", ""));
+        }
+
+        [Fact]
+        public void FieldInfoIsTheTablesAndKeysAreGenerated()
+        {
+            var dao = People();
+            var plain = new Dao(TestDb.Info());
+            Assert.Equal(new[] { "id", "name", "age" }, plain.GetFieldInfo("t_people").Select(f => f.Name));
+            // SQLite cannot read the Max+1 form of GenType.ID (the key stays NULL), but the form is never written as the key
+            plain.Save("t_people", new Record { { "name", "a" } }, "id", GenType.ID);
+            dao.Insert(new Person { name = "b" });
+            plain.Save("t_people", new Person { name = "c" }, "id", "id");
+            Assert.Equal(3, dao.Count("t_people", "id is null"));
+            dao.Exec("delete from sys_res_files");
+            dao.Insert(new DBResFile { filename = "keyed.txt" });
+            Assert.False(string.IsNullOrEmpty(dao.Fetch<DBResFile>("keyed.txt", "filename").id));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using MidaLia.dao;
 using MidaLia.data;
@@ -31,6 +32,16 @@ namespace MidaLia.Tests
             Assert.Equal(" group by name", sqls.GetGroup());
             Assert.Equal(" order by id desc", sqls.GetOrder());
             Assert.Equal("age>3", sqls.GetWhere().Trim());
+        }
+
+        [Fact]
+        public void OrderByAndSqlsReadTheWholeText()
+        {
+            Assert.Equal(" order by name asc", new OrderBy("ORDER BY name").ToString());
+            Assert.Equal("select * from users where age>3", Sqls.Decoder("select * from users where age>3").SqlText());
+            var sqls = Sqls.Decoder("select id,name:nm from users");
+            Assert.Equal(new[] { "id", "name" }, sqls.Columns.Select(c => c.OldName));
+            Assert.Equal("select id,name as nm from users", sqls.SqlText());
         }
 
         [Fact]

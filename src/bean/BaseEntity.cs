@@ -370,7 +370,7 @@ namespace MidaLia.bean
                             case GenType.ID:
                                 // For ID the value is an embedded SQL expression taking Max+1 of
                                 // the column at write time, not a number computed here.
-                                value = value ?? ("{ sql: '(select Max(" + fieldName + ")+1 from " + GetTableName() + ")'}");
+                                value = value ?? ("{sql: '(select Max(" + fieldName + ")+1 from " + GetTableName() + ")'}");
                                 break;
                             case GenType.UUID: value = value ?? Core.UUID();
                                 break;

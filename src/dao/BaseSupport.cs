@@ -813,19 +813,17 @@ namespace MidaLia.dao
 
             List<FieldInfo> lst = new List<FieldInfo>();
 
-            // This iterates over the columns of the schema table, which describe schema
-            // attributes, not the columns of the queried table.
-            foreach (DataColumn dc in dt.Columns)
+            // Each row of the schema table describes one column of the queried table.
+            foreach (DataRow dr in dt.Rows)
             {
                 lst.Add(new FieldInfo
                 {
-                    OldName = dc.ColumnName,
-                    Name = dc.Caption,
-                    Length = dc.MaxLength,
-                    Dvalue = dc.DefaultValue.ToString(),
-                    IsNull = dc.AllowDBNull,
-                    Unique = dc.Unique,
-                    Type = dc.DataType.ToString().ToLower().Replace("system.", "").Replace("datetime", "date").Replace("int32", "int")
+                    OldName = dr["ColumnName"].ToString(),
+                    Name = dr["ColumnName"].ToString(),
+                    Length = dr["ColumnSize"] as int? ?? -1,
+                    IsNull = Equals(dr["AllowDBNull"], true),
+                    Unique = Equals(dr["IsUnique"], true),
+                    Type = dr["DataType"].ToString().ToLower().Replace("system.", "").Replace("datetime", "date").Replace("int32", "int")
                 });
             }
 

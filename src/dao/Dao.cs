@@ -91,6 +91,8 @@ namespace MidaLia.dao
                     ConnectionStringSettings setting = section?.ConnectionStrings[name];
                     if (setting != null)
                     {
+                        SetBaseSupport(setting.ConnectionString, DbProviderFactories.GetFactory(setting.ProviderName));
+                        Dialect = ProviderFactory.Assert(setting.ProviderName);
                         return;
                     }
                 }
@@ -572,7 +574,7 @@ namespace MidaLia.dao
                         code = Core.UUID();
                         break;
                     case GenType.ID:
-                        code = "{ sql: '(select Max(" + keyName + ")+1 from " + tableName + ")'}";
+                        code = "{sql: '(select Max(" + keyName + ")+1 from " + tableName + ")'}";
                         break;
                     case GenType.TimeCode:
                         code = Times.TimeCode();
@@ -606,7 +608,7 @@ namespace MidaLia.dao
 
             Record record = Record.ParseBean(bean);
             
-            return Save(tableName, record, keyName, bean.GetGenType());
+            return Save(tableName, record, keyName, (GenType)Enum.Parse(typeof(GenType), genid, true));
         }
         public bool Create(Type type)
         {

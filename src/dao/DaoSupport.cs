@@ -280,9 +280,6 @@ namespace MidaLia.dao
                         list.Add(record);
                 }
                 reader.Close();
-                // The shared connection is closed after every query, so the next command on conn
-                // needs it reopened.
-                if (conn != null) conn.Close();
             }
             catch (Exception e)
             {
@@ -296,7 +293,6 @@ namespace MidaLia.dao
             {
 
                 if (reader != null) reader.Close();
-                if (conn != null) conn.Close();
             }
             // An empty result is returned as null, never as an empty list, so callers must test
             // for null.

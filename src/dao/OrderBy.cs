@@ -131,7 +131,7 @@ namespace MidaLia.dao
 
         public OrderBy Push(string orderText)
         {
-            orderText = Regex.Replace(orderText, @"^\s*order\s*by\s*", "");
+            orderText = Regex.Replace(orderText, @"^\s*order\s*by\s*", "", RegexOptions.IgnoreCase);
             if (Strings.IsBlank(orderText)) return this;
 
             // 统计分割的逗号

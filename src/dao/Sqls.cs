@@ -54,7 +54,7 @@ namespace MidaLia.dao
         }
 
         // 解析 json 或 sql 
-        public Sqls(string sqltext)
+        public Sqls(string sqltext) : this()
         {
             sqltext = sqltext.Trim();
             sqltext = Regex.Replace(sqltext, @"\s*\n\s*", " ");
@@ -76,7 +76,7 @@ namespace MidaLia.dao
             else
             {
                 var len = sqltext.Length;
-                var reg_select = Regex.Match(sqltext, @"\^s*select\s+", RegexOptions.IgnoreCase);
+                var reg_select = Regex.Match(sqltext, @"^\s*select\s+", RegexOptions.IgnoreCase);
                 var reg_from = Regex.Match(sqltext, @"\s*from\s*", RegexOptions.IgnoreCase);
                 var reg_where = Regex.Match(sqltext, @"\s*where\s*", RegexOptions.IgnoreCase);
                 var reg_order = Regex.Match(sqltext, @"\s*order\sby\s*([\s\S]*)$", RegexOptions.IgnoreCase); //不能使用非贪婪模式
@@ -164,7 +164,7 @@ namespace MidaLia.dao
                 if (Columns.All(x => x.Name.ToLower() != col.ToLower()))
                 {
                     var ds = col.Split(':');
-                    Columns.Add(new FieldInfo { OldName=col , Name= ds.Length>1?ds[1]:col });
+                    Columns.Add(new FieldInfo { OldName=ds[0] , Name= ds.Length>1?ds[1]:col });
                 }
             }
             return this;

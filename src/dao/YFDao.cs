@@ -129,6 +129,7 @@ namespace MidaLia.dao
                     if (cs != null)
                     {
                         DB = DatabaseFactory.CreateDatabase(name);
+                        Dialect = ProviderFactory.Assert(cs.ProviderName);
                         return;
                     }
                 }
@@ -575,7 +576,7 @@ namespace MidaLia.dao
         {
             var attr = (Table)Attribute.GetCustomAttribute(bean.GetType(), typeof(Table));
             if (attr == null || string.IsNullOrEmpty(attr.TableName)) return 0;
-            return Insert(attr.TableName, Record.ParseBean(bean));
+            return Insert(attr.TableName, bean.GenBean(SqlDataAction.Insert));
         }
 
         public int Save<T>(T bean) where T : BaseEntity, new()
