@@ -6,6 +6,7 @@ using MidaLia.action;
 using MidaLia.dao;
 using MidaLia.entity;
 using MidaLia.lang;
+using MidaLia.net;
 using MidaLia.web;
 using Xunit;
 using Record = MidaLia.data.Record;
@@ -28,9 +29,10 @@ namespace MidaLia.Tests
             foreach (var table in new[] { "sys_res_config", "sys_res_files", "sys_res_tempfiles" }) dao.Exec("delete from " + table);
         }
 
-        void Config(string id, string storemedia, string dirpath, int autoscan = 0)
+        DBResConfig Config(string id, string storemedia, string dirpath, int autoscan = 0, int base64 = 0)
         {
-            dao.Insert("sys_res_config", new Record { { "id", id }, { "storemedia", storemedia }, { "dirpath", dirpath }, { "version", "1" }, { "isshare", 1 }, { "isautoscan", autoscan } });
+            dao.Insert("sys_res_config", new Record { { "id", id }, { "storemedia", storemedia }, { "dirpath", dirpath }, { "version", "1" }, { "isshare", 1 }, { "isautoscan", autoscan }, { "isbase64", base64 } });
+            return dao.Fetch<DBResConfig>(id);
         }
 
         DBResFile Resource(string resid) => dao.Fetch<DBResFile>(resid, "resid");
@@ -92,6 +94,57 @@ namespace MidaLia.Tests
             await scan;
             Assert.Equal("new", Encoding.UTF8.GetString(dao.Fetch<DBResFile>("new.txt", "filename").filedata));
             Assert.NotEqual("lost", dao.Fetch("sys_res_files", "old").GetString("status"));
+        }
+
+        [Fact]
+        public async Task ResourcesGoToTheStoreOfTheirConfigAndTempFilesAnswerTheirRow()
+        {
+            Configs.Put("ServicePath", "~/upload/res-tests");
+            var server = Files.RepairPath("~/upload/res-tests/s4");
+            try
+            {
+                var one = new byte[] { 7 };
+                Assert.True((await FilesAction.ToResFile(one, Config("c4", "server", "s4", 1), new DBResFile { id = "r4", IsNew = true, filename = "one.bin" })).Result);
+                Assert.Equal("server", Resource("c4").storemedia);
+                Assert.Equal(one, File.ReadAllBytes(Path.Combine(server, "one.bin")));
+                File.WriteAllText(Path.Combine(server, "two.txt"), "two");
+                var scan = FilesAction.ScanLoadFiles("c4");
+                scan.Start();
+                await scan;
+                Assert.NotNull(dao.Fetch<DBResFile>("two.txt", "filename"));
+
+                var local = Config("c5", "local", Path.Combine(TestDb.Folder, "local5"));
+                Assert.True((await FilesAction.ToResFile(one, local, new DBResFile { id = "r5", IsNew = true, storemedia = "db", filename = "five.bin" })).Result);
+                Assert.Equal("local", Resource("c5").storemedia);
+
+                Config("c6", "db", null, 1, 1);
+                dao.Insert("sys_res_files", new Record { { "id", "r6" }, { "resid", "c6" }, { "storemedia", "db" }, { "version", "0" }, { "suffix", ".bin" }, { "filedata", one } });
+                scan = FilesAction.ScanLoadFiles("c6");
+                scan.Start();
+                await scan;
+                Assert.Equal("Bw==", Resource("c6").base64);
+                dao.Exec("update sys_res_files set base64=null, version='0' where id='r6'");
+                FilesAction.RepairRes(dao.Fetch<DBResConfig>("c6"));
+                Assert.Equal("Bw==", Resource("c6").base64);
+
+                var info = new { savename = "t.txt", oldname = "t.txt", md5 = "m7" };
+                FilesAction.ToTempFile(one, info);
+                Assert.Equal("t.txt", ((DBTempFiles)FilesAction.ToTempFile(one, info).Data).savename);
+                Assert.Equal("t.txt", ((DBTempFiles)FilesAction.ToTempFile(Path.Combine(server, "one.bin"), info).Data).savename);
+            }
+            finally
+            {
+                Directory.Delete(Files.RepairPath("~/upload"), true);
+            }
+        }
+
+        [Fact]
+        public void FtpGoesIntoSubFoldersOfTheCurrentOne()
+        {
+            var ftp = new WebFtp("localhost", "base", "user", "secret");
+            ftp.GotoDirectory("sub", false);
+            ftp.GotoDirectory("deep", false);
+            Assert.Equal("ftp://localhost/base/sub/deep/", ftp.BasicURI);
         }
     }
 }

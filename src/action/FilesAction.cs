@@ -166,7 +166,7 @@ namespace MidaLia.action
                     {
                         tempInfo = dbTempFile;
                         dao.Close();
-                        result.Ok();
+                        result.Ok(tempInfo);
                     }
                 }
                 if (!result.Result)
@@ -210,7 +210,7 @@ namespace MidaLia.action
                     {
                         obj = dbTempFile;
                         dao.Close();
-                        result.Ok();
+                        result.Ok(obj);
                     }
                 }
                 //2.如果最终还未存在.则进行创建处理
@@ -254,7 +254,7 @@ namespace MidaLia.action
             if (resfile == null) resfile = new DBResFile();
             //存放的目标位置
             string targetPath = "";
-            if (source.fileData != null && source.fileData.Length > 1)
+            if (source.fileData != null && source.fileData.Length > 0)
             {
                 tempFileData = source.fileData;
             }
@@ -267,7 +267,7 @@ namespace MidaLia.action
                 YFDao dao = DaoSeesion.NewDao();
                 resfile.filelevel = resfile.filelevel <= 0 ? 1 : resfile.filelevel;
                 resfile.suffix = resfile.suffix ?? Path.GetExtension(source.filepath);
-                resfile.storemedia = resfile.storemedia ?? resConfig.storemedia;
+                resfile.storemedia = resConfig.storemedia;
                 resfile.resid = resfile.resid ?? resConfig.id;
                 resfile.version = resfile.version ?? resConfig.version;
                 resfile.filename = resfile.filename ?? source.savename;
@@ -282,7 +282,7 @@ namespace MidaLia.action
                 switch (resConfig.storemedia)
                 {
                     case "server":
-                        targetPath = Configs.GetString("ServicePath") + "\\" + resConfig.dirpath + "\\" + resfile.filename;
+                        targetPath = Files.RepairPath(Configs.GetString("ServicePath")) + "\\" + resConfig.dirpath + "\\" + resfile.filename;
                         if (!Files.CreateDirectory(Path.GetDirectoryName(targetPath)))
                         {
                             saveDB();
@@ -510,7 +510,7 @@ namespace MidaLia.action
                             //1.开始同步目录下的结构,避免有些文件和文件夹时通过FTP上传方式导致
                             //文件数据库中无文件数据的情况
                             if (rd.GetString("storemedia").Equals("server"))
-                                filepath = Configs.GetString("ServicePath") + "\\" + filepath;
+                                filepath = Files.RepairPath(Configs.GetString("ServicePath")) + "\\" + filepath;
                             //非法路径则不扫描
                             if (IO.Directory.Exists(filepath))
                             {
@@ -622,7 +622,7 @@ namespace MidaLia.action
                             if (rd.GetInt("isbase64") == 1)
                             {
                                 if (resfile.filedata != null && resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
-                                if (resfile.filedata != null && resfile.filedata.Length > 1)
+                                if (resfile.filedata != null && resfile.filedata.Length > 0)
                                 {
                                     resfile.base64 = Convert.ToBase64String(resfile.filedata);
                                 }
@@ -699,7 +699,7 @@ namespace MidaLia.action
                 if (resConfig.isbase64 == 1)
                 {
                     if (resfile.filedata != null && resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
-                    if (resfile.filedata != null && resfile.filedata.Length > 1)
+                    if (resfile.filedata != null && resfile.filedata.Length > 0)
                     {
                         resfile.base64 = Convert.ToBase64String(resfile.filedata);
                     }

@@ -578,13 +578,13 @@ namespace MidaLia.net
         {
             if (IsRoot)
             {
-                // With IsRoot the name replaces the path entirely. Otherwise it is appended with a
-                // trailing "/", which the rebuilt URI below then follows with another "/".
+                // With IsRoot the name replaces the path entirely. Otherwise it is appended after a
+                // "/".
                 RemotePath = DirectoryName;
             }
             else
             {
-                RemotePath = RemotePath + DirectoryName + "/";
+                RemotePath = RemotePath + "/" + DirectoryName;
             }
             BasicURI = "ftp://" + Server + "/" + RemotePath + "/";
         }
