@@ -68,9 +68,25 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
 
         public int ExecuteNonQuery(DbCommand command, DbTransaction transaction)
         {
+            return Enlist(command, transaction).ExecuteNonQuery();
+        }
+
+        public IDataReader ExecuteReader(DbTransaction transaction, CommandType commandType, string commandText)
+        {
+            return Enlist(CreateCommand(commandType, commandText), transaction).ExecuteReader();
+        }
+
+        public object ExecuteScalar(DbTransaction transaction, CommandType commandType, string commandText)
+        {
+            return Enlist(CreateCommand(commandType, commandText), transaction).ExecuteScalar();
+        }
+
+        /// <summary>The command runs on the transaction's connection, inside it.</summary>
+        static DbCommand Enlist(DbCommand command, DbTransaction transaction)
+        {
             command.Connection = transaction.Connection;
             command.Transaction = transaction;
-            return command.ExecuteNonQuery();
+            return command;
         }
 
         public object ExecuteScalar(CommandType commandType, string commandText)

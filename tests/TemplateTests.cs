@@ -100,13 +100,14 @@ namespace MidaLia.Tests
         {
             var dao = Users();
             Assert.Equal(200, Insert("tom").statusCode);
-            Assert.Equal(500, SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'zed'}},{tableName:'users',option:1,bean:{name:'tom'}}]").statusCode);
+            Assert.Equal(500, SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'zed'}},{tableName:'users',option:1,bean:{name:'zed'}}]").statusCode);
             Assert.Equal(500, SaveAction.SaveBeans("{a:{tableName:'users',option:1,bean:{name:'xia'}},b:{tableName:'users',option:1,bean:{name:'tom'}}}").statusCode);
             Assert.False(SaveAction.SaveBeans(new List<CURD> { new CURD("users", "{name:'amy'}", 1, null, null), new CURD("users", "{name:'tom'}", 1, null, null) }).Result);
             Assert.Equal(1, dao.Count("t_users", ""));
             Assert.Equal(200, SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{name:'zed'}},{tableName:'users',option:1,bean:{name:'xia'}}]").statusCode);
-            Assert.Equal(200, SaveAction.SaveBeans("{a:{tableName:'users',option:1,bean:{name:'amy'}},b:{tableName:'users',option:1,bean:{name:'ann'}}}").statusCode);
+            Assert.Equal(200, SaveAction.SaveBeans("{a:{tableName:'users',option:1,bean:{name:'amy'}},b:{tableName:'users',option:1,bean:{name:'ann',deptid:'@@a@@.id'}}}").statusCode);
             Assert.Equal(5, dao.Count("t_users", ""));
+            Assert.Equal(dao.Fetch("t_users", "name", "amy").GetString("id"), dao.Fetch("t_users", "name", "ann").GetString("deptid"));
         }
 
         [Fact]

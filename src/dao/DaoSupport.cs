@@ -216,7 +216,7 @@ namespace MidaLia.dao
                 // first reader is never closed.
                 if (db != null)
                 {
-                    reader = db.ExecuteReader(CommandType.Text, sqltext);
+                    reader = isTran ? db.ExecuteReader(tran, CommandType.Text, sqltext) : db.ExecuteReader(CommandType.Text, sqltext);
                 }
                 if (conn != null)
                 {
@@ -607,7 +607,7 @@ namespace MidaLia.dao
             var type = typeof(T);
             try
             {
-                if (db != null) value = db.ExecuteScalar(CommandType.Text, sqltext);
+                if (db != null) value = isTran ? db.ExecuteScalar(tran, CommandType.Text, sqltext) : db.ExecuteScalar(CommandType.Text, sqltext);
                 if (conn != null)
                 {
                     var cmd = this.CreateCommand(sqltext);
