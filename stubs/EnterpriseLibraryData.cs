@@ -10,7 +10,7 @@ using System.Data.SqlClient;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Data
 {
-    /// <summary>A database reached through a provider factory; every call opens its own connection.</summary>
+    /// <summary>A database reached through a provider factory; every call outside a transaction opens its own connection.</summary>
     public abstract class Database
     {
         protected Database(string connectionString, DbProviderFactory dbProviderFactory)

@@ -35,6 +35,14 @@ namespace MidaLia.Tests
             return dao.Fetch<DBResConfig>(id);
         }
 
+        /// <summary>ScanLoadFiles answers an unstarted task.</summary>
+        static Task Scan(string resid)
+        {
+            var scan = FilesAction.ScanLoadFiles(resid);
+            scan.Start();
+            return scan;
+        }
+
         DBResFile Resource(string resid) => dao.Fetch<DBResFile>(resid, "resid");
 
         [Fact]
@@ -89,9 +97,7 @@ namespace MidaLia.Tests
             Config("c3", "server", "scan", 1);
             dao.Insert("sys_res_files", new Record { { "id", "old" }, { "resid", "c3" }, { "filename", "old.txt" }, { "filepath", "old.txt" }, { "storemedia", "server" }, { "version", "0" }, { "suffix", ".txt" } });
 
-            var scan = FilesAction.ScanLoadFiles("c3");
-            scan.Start();
-            await scan;
+            await Scan("c3");
             Assert.Equal("new", Encoding.UTF8.GetString(dao.Fetch<DBResFile>("new.txt", "filename").filedata));
             Assert.NotEqual("lost", dao.Fetch("sys_res_files", "old").GetString("status"));
         }
@@ -108,9 +114,7 @@ namespace MidaLia.Tests
                 Assert.Equal("server", Resource("c4").storemedia);
                 Assert.Equal(one, File.ReadAllBytes(Path.Combine(server, "one.bin")));
                 File.WriteAllText(Path.Combine(server, "two.txt"), "two");
-                var scan = FilesAction.ScanLoadFiles("c4");
-                scan.Start();
-                await scan;
+                await Scan("c4");
                 Assert.NotNull(dao.Fetch<DBResFile>("two.txt", "filename"));
 
                 var local = Config("c5", "local", Path.Combine(TestDb.Folder, "local5"));
@@ -119,9 +123,7 @@ namespace MidaLia.Tests
 
                 Config("c6", "db", null, 1, 1);
                 dao.Insert("sys_res_files", new Record { { "id", "r6" }, { "resid", "c6" }, { "storemedia", "db" }, { "version", "0" }, { "suffix", ".bin" }, { "filedata", one } });
-                scan = FilesAction.ScanLoadFiles("c6");
-                scan.Start();
-                await scan;
+                await Scan("c6");
                 Assert.Equal("Bw==", Resource("c6").base64);
                 dao.Exec("update sys_res_files set base64=null, version='0' where id='r6'");
                 FilesAction.RepairRes(dao.Fetch<DBResConfig>("c6"));
