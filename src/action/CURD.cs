@@ -80,13 +80,11 @@ namespace MidaLia.action {
                     case (int)SqlDataAction.Query: re = dao.Fetch(SqlText); break;
                     case (int)SqlDataAction.GetData: re = dao.Query(SqlText); break;
                     case (int)SqlDataAction.GetValue: re = dao.GetValue<string>(SqlText); break;
+                    // Other options read the rows; a read that finds nothing answers null.
+                    default: re = dao.Query(SqlText); break;
                 }
-                if (re != null) {
-                    dao.Close();
-                    return re;
-                }
-                else
-                    return dao.Query(SqlText);
+                dao.Close();
+                return re;
             }
             if(Strings.IsBlank(TableName)) return null;
             if (daoHelp == null)

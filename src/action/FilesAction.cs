@@ -384,7 +384,6 @@ namespace MidaLia.action
                     {
                         tmp_file.isexist = 0;
                         dao.Save(tmp_file);
-                        dao.Close();
                         return new Receipt(false, "缓存文件不存在");
                     }
                     DBResFile res_file = null;
@@ -398,6 +397,10 @@ namespace MidaLia.action
                 catch
                 {
                     return new Receipt(false, "发生异常");
+                }
+                finally
+                {
+                    dao.Close();
                 }
             };
             Task<Receipt> resultTask = Task.Factory.StartNew(func);
@@ -612,7 +615,8 @@ namespace MidaLia.action
                                 {
                                     info.Put("fileData", resfile.filedata);
                                 }
-                                action.FilesAction.ToResFile(info, resConfig, resfile);
+                                // The swap finishes before this loop changes and saves the same record.
+                                Task.WaitAny(action.FilesAction.ToResFile(info, resConfig, resfile));
                             }
                             //如果是二进制数据需保存或转换为base64,如果物理地址未存在文件数据,则强制更新一次文件
                             if (rd.GetInt("isbtye") == 1)
@@ -621,7 +625,7 @@ namespace MidaLia.action
                             }
                             if (rd.GetInt("isbase64") == 1)
                             {
-                                if (resfile.filedata != null && resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
+                                if (resfile.filedata == null || resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
                                 if (resfile.filedata != null && resfile.filedata.Length > 0)
                                 {
                                     resfile.base64 = Convert.ToBase64String(resfile.filedata);
@@ -689,7 +693,8 @@ namespace MidaLia.action
                     {
                         info.Put("fileData", resfile.filedata);
                     }
-                    action.FilesAction.ToResFile(info, resConfig, resfile);
+                    // The swap finishes before this loop changes and saves the same record.
+                    Task.WaitAny(action.FilesAction.ToResFile(info, resConfig, resfile));
                 }
                 //如果是二进制数据需保存或转换为base64,如果物理地址未存在文件数据,则强制更新一次文件
                 if (resConfig.isbtye == 1)
@@ -698,7 +703,7 @@ namespace MidaLia.action
                 }
                 if (resConfig.isbase64 == 1)
                 {
-                    if (resfile.filedata != null && resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
+                    if (resfile.filedata == null || resfile.filedata.Length < 1) resfile.filedata = Files.GetFileBytes(accessPath);
                     if (resfile.filedata != null && resfile.filedata.Length > 0)
                     {
                         resfile.base64 = Convert.ToBase64String(resfile.filedata);
@@ -750,6 +755,7 @@ namespace MidaLia.action
                 state.Ok();
             }
             catch (Exception) { state.Error(); }
+            dao.Close();
             return state;
         }
         /// <summary>
@@ -816,6 +822,7 @@ namespace MidaLia.action
                 }
                 dao.Delete(file);
             }
+            dao.Close();
             string targetPath = Configs.GetString("tempUpFileDir") + "//deletes_" + Times.TimeCode() + ".gzip";
             var gzipResult = GZip.Compress(path, Files.RepairPath(targetPath), true);
             Files.DeleteDirectory(path);

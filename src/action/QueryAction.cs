@@ -57,7 +57,7 @@ namespace MidaLia.action
             //统计总条数
             if (recordCount == 0)
             {
-                string totalSql = "select count(0) from (select 1 from "+daoHelper.TableName+daoHelper.GetWhere()+daoHelper.GetGroup()+")";
+                string totalSql = "select count(0) from (select 1 from "+daoHelper.TableName+daoHelper.GetWhere()+daoHelper.GetGroup()+") bm";
                 int total = contextDao.GetValue<int>(totalSql);
                 pager.SetRecordCount(total);
             } else if (recordCount > 0)
@@ -186,7 +186,8 @@ namespace MidaLia.action
             if (sublist == null)
             {
                 List<Record> d = dao.Query(sqlText);
-                keepDaoPool.AllClose();
+                // Only the daos of this call close; the parent's stay open for its rows.
+                keepDaoPool.AllCloseBySequence(sequence);
                 return d;
             }
             Record daoHelps = new Record();
@@ -264,7 +265,7 @@ namespace MidaLia.action
                     if (pager.GetPageSize() != psize)
                     {
                         pager.pageSize = psize;
-                        string totalSql = "select count(0) from (select 1 from "+daoHelper.TableName+daoHelper.GetWhere()+daoHelper.GetGroup()+")";
+                        string totalSql = "select count(0) from (select 1 from "+daoHelper.TableName+daoHelper.GetWhere()+daoHelper.GetGroup()+") bm";
                         int total = dao.GetValue<int>(totalSql);
                         pager.SetRecordCount(total);
                         cnd.Put("pager", pager);
@@ -281,7 +282,8 @@ namespace MidaLia.action
             else
             {
                 cnd = new Record();
-                string totalSql = "select count(*) from " + daoHelper.TableName + daoHelper.GetWhere() + daoHelper.GetGroup();
+                // Counted over a sub-query, so a GROUP BY counts its groups.
+                string totalSql = "select count(*) from (select * from " + daoHelper.TableName + daoHelper.GetWhere() + daoHelper.GetGroup() + ") bm";
                 int total = dao.GetValue<int>(totalSql);
                 pager.SetRecordCount(total);
                 cnd.Put("pager", pager);
@@ -387,7 +389,11 @@ namespace MidaLia.action
             string SQL = "select " + daoHelper.GetColumn() + " from " + daoHelper.GetTableName() + daoHelper.GetWhere() + daoHelper.GetGroup() + daoHelper.GetOrder();
             dao = new YFDao(daoHelper.Conn);
             Record one = dao.Fetch(SQL);
-            if (one == null) return new AjaxJSON().SetStatusCode(404).SetMessage("数据记录不存在");
+            if (one == null)
+            {
+                dao.Close();
+                return new AjaxJSON().SetStatusCode(404).SetMessage("数据记录不存在");
+            }
             string column = daoHelper.GetColumn();
             if (!String.IsNullOrEmpty(column) && !column.Contains(","))
             {
@@ -438,9 +444,11 @@ namespace MidaLia.action
             string SQL = "select " + daoHelper.GetColumn() + " from " + daoHelper.GetTableName()+ daoHelper.GetWhere() + daoHelper.GetGroup() + daoHelper.GetOrder();
             if (Strings.HasValue(daoHelper.Conn))
             {
+                dao.Close();
                 dao = new YFDao(daoHelper.Conn);
             }
             T value = dao.GetValue<T>(SQL);
+            dao.Close();
             return value;
         }
 

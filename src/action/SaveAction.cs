@@ -782,6 +782,7 @@ namespace MidaLia.action
                             if (rstAjaxJSON == null || rstAjaxJSON.statusCode != 200)
                             {
                                 keepDaoPool.AllRollBack();
+                                keepDaoPool.AllClose();
                                 return rstAjaxJSON.SetData(rstHash);
                             }
                         }
@@ -789,6 +790,7 @@ namespace MidaLia.action
                     catch (Exception)
                     {
                         keepDaoPool.AllRollBack();
+                        keepDaoPool.AllClose();
                         return new AjaxJSON(500, "执行过程发生异常").SetData(rstHash);
                     }
                     keepDaoPool.Finish();
@@ -832,6 +834,7 @@ namespace MidaLia.action
                             {
                                 resJSON.PushData(new AjaxJSON(404, "模版名值不存在"));
                                 keepDaoPool.AllRollBack();
+                                keepDaoPool.AllClose();
                                 return resJSON.SetStatusCode(500).SetMessage("执行过程出现错误");
                             }
                             AjaxJSON rstJSON;
@@ -852,6 +855,7 @@ namespace MidaLia.action
                             if (rstJSON.statusCode != 200)
                             {
                                 keepDaoPool.AllRollBack();
+                                keepDaoPool.AllClose();
                                 return resJSON.SetStatusCode(500).SetMessage("过程中出现错误");
                             }
                         }
@@ -859,6 +863,7 @@ namespace MidaLia.action
                     catch (Exception)
                     {
                         keepDaoPool.AllRollBack();
+                        keepDaoPool.AllClose();
                         return resJSON.SetStatusCode(500).SetMessage("执行过程出现异常");
                     }
                     keepDaoPool.Finish();
@@ -889,6 +894,7 @@ namespace MidaLia.action
                 }
             }
             keepDaoPool.AllCommit();
+            keepDaoPool.AllClose();
             return new Receipt();
         }
 

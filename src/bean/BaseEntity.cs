@@ -46,9 +46,9 @@ namespace MidaLia.bean
             FieldInfo pk = GetPk();
             if (pk == null) return -1;
             Record record = GenBean(SqlDataAction.Update);
-            // The key must be present in the generated record and non-null, since it becomes the
-            // WHERE value; an entity whose key property is null is never updated.
-            if (Strings.IsBlank(Core.HaveKey(record, pk.OldName)) || record.Get(pk.OldName, true) == null) return -1;
+            // The key value is read from its property (pk.Value), since the record may name it by
+            // its column or, for AutoNum, leave it out; an entity whose key is null is never updated.
+            if (pk.Value == null) return -1;
             bool isLocalDao = false;
             // An explicit dao wins, then the one bound to this entity; only a dao created here is
             // closed here, so a caller's dao and its connection stay open.
@@ -69,9 +69,8 @@ namespace MidaLia.bean
             // The update runs in its own transaction: a negative count rolls back, zero or more
             // commits, so zero matched rows still counts as success.
             dao.BeginTran();
-            // The SQL column comes from pk.Name while the value is read by property name
-            // (OldName), because a Column attribute may rename the key column.
-            int rechange = dao.Update(tablename, record, new Cnd(pk.Name, record.GetString(pk.OldName)));
+            // The SQL column comes from pk.Name, because a Column attribute may rename the key column.
+            int rechange = dao.Update(tablename, record, new Cnd(pk.Name, pk.Value.ToString()));
             if (rechange > -1) dao.CommitTran();
             else dao.Rollback();
             if (isLocalDao) dao.Close();
@@ -184,8 +183,8 @@ namespace MidaLia.bean
                             return field;
                         }
                     }
-                    // A property named "id" is taken as key only when no Column-marked key came
-                    // earlier in reflection order.
+                    // A property named "id" is the key only when no property is marked as key by
+                    // Column; a marked key later in reflection order still wins.
                     if (Strings.IsBlank(field.Name) && fieldinfoName.ToLower() == "id")
                     {
                         field.OldName = fieldinfoName;
@@ -193,7 +192,6 @@ namespace MidaLia.bean
                         field.Gen = (int)table.GenType;
                         MethodInfo getMethod = item.GetGetMethod();
                         if (getMethod != null && getMethod.IsPublic) field.Value = getMethod.Invoke(this, null);
-                        return field;
                     }
                 }
                 if (Strings.IsBlank(field.Name)) return null;
@@ -370,7 +368,7 @@ namespace MidaLia.bean
                             case GenType.ID:
                                 // For ID the value is an embedded SQL expression taking Max+1 of
                                 // the column at write time, not a number computed here.
-                                value = value ?? ("{sql: '(select Max(" + fieldName + ")+1 from " + GetTableName() + ")'}");
+                                value = value ?? ("{sql: '(select coalesce(Max(" + fieldName + "),0)+1 from " + GetTableName() + ")'}");
                                 break;
                             case GenType.UUID: value = value ?? Core.UUID();
                                 break;

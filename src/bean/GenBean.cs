@@ -87,7 +87,7 @@ namespace MidaLia.bean
                         case "id":
                             // ID and UUID are generated only on insert (option 1); on update these
                             // columns are omitted, so the stored key is never overwritten.
-                            if (option == 1) record.Put(fieldName, "{sql:'(select Max(" + fieldName + ")+1 from " + tableName + ")'}");
+                            if (option == 1) record.Put(fieldName, "{sql:'(select coalesce(Max(" + fieldName + "),0)+1 from " + tableName + ")'}");
                             break;
                         case "uuid":
                             if (option == 1) record.Put(fieldName, Core.GenUUID());

@@ -253,9 +253,11 @@ namespace MidaLia.dao
                             object val = reader[i];
                             try
                             {
-                                // Values that cannot be converted to the property type are
-                                // skipped, and the property keeps its default value.
-                                p.SetValue(obj, Convert.ChangeType(val, p.PropertyType), null);
+                                // Nullable and enum properties take their underlying type; values that
+                                // still cannot be converted are skipped, and the property keeps its
+                                // default value.
+                                Type pt = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+                                p.SetValue(obj, pt.IsEnum ? Enum.ToObject(pt, val) : Convert.ChangeType(val, pt), null);
                             }
                             catch (Exception) { }
                         }
@@ -323,9 +325,10 @@ namespace MidaLia.dao
                     // On the long-lived connection, CreateCommand attaches the current transaction
                     // if one is open.
                     DbCommand command = CreateCommand(sqltext);
-                    DbDataReader reader = command.ExecuteReader();
-                    handleReader(reader);
-                    reader.Close();
+                    // The reader is closed even when handleReader throws, so the connection can
+                    // run the next command.
+                    using (DbDataReader reader = command.ExecuteReader())
+                        handleReader(reader);
                     success = true;
                 }
                 else
@@ -344,9 +347,9 @@ namespace MidaLia.dao
 
                             using (DbCommand command = CreateCommand(sqltext))
                             {
-                                // The temporary connection replaces conn. Because tran is bound to
-                                // tranconn, its Transaction may not match this connection.
-                                command.Connection = connection;
+                                // During a transaction the command runs on the transaction's
+                                // connection, as in Exec; otherwise on the temporary one.
+                                command.Connection = tran != null ? tran.Connection : connection;
                                 DbDataReader reader = command.ExecuteReader();
                                 handleReader(reader);
                                 reader.Close();
@@ -415,10 +418,10 @@ namespace MidaLia.dao
                     DbCommand command = CreateCommand(proName, parameters);
                     command.CommandType = CommandType.StoredProcedure;
                     num = command.ExecuteNonQuery();
-                    // The result is false on failure, true when there are no output parameters,
-                    // and otherwise the list of output parameters whose values have been filled
-                    // in.
-                    if (num < 0) return false;
+                    // The result is false on failure (an exception), true when there are no output
+                    // parameters, and otherwise the list of output parameters whose values have
+                    // been filled in. A count of -1 is what providers report for procedures that
+                    // suppress row counts, so it is no failure.
                     if (outParam.Count == 0) return true;
                     return outParam;
                 }
@@ -548,10 +551,10 @@ namespace MidaLia.dao
                         throw new Exception(e.Message);
                     }
                 }
-                // A scalar NULL becomes 0 for int. For other types, null goes to
-                // Convert.ChangeType.
-                if (res == null) {
+                // A scalar NULL (null or DBNull) becomes 0 for int and the default of other types.
+                if (res == null || res is DBNull) {
                     if (t == typeof(int)) { res = 0; }
+                    else return default(T);
                 }
                 return (T)Convert.ChangeType(res, typeof(T));
                 
@@ -559,9 +562,9 @@ namespace MidaLia.dao
             catch (Exception e)
             {
                 this.ErrorString = e.Message;
-                // On failure, an int result is -1. Other value types would throw here because
-                // (T)null is not valid for them.
+                // On failure, an int result is -1 and other types give their default.
                 if (t == typeof(int)) { res = -1; }
+                else return default(T);
                 return (T)res;
             }
         }
@@ -576,9 +579,8 @@ namespace MidaLia.dao
         /// <returns></returns>
         public int GetMaxId(string tableName, string columnName)
         {
-            // An empty table makes Max(...) NULL. Whether that yields 0 or -1 depends on the
-            // provider's conversion.
-            string sqltext = "select Max("+columnName+")+1 from "+tableName;
+            // An empty table gives 1.
+            string sqltext = "select coalesce(Max("+columnName+"),0)+1 from "+tableName;
             return GetValue<int>(sqltext);
         }
         #endregion
@@ -608,12 +610,12 @@ namespace MidaLia.dao
                 if(!isAppend)return "select * from (" + sqltext + ") where rownum=1";
                 else return sqltext + " and rownum=1";
             }
-            else if (type == DbDialectType.SQLITE)
+            else if (type == DbDialectType.SQLITE || type == DbDialectType.MYSQL)
             {
                 return sqltext + " limit 0,1";
             }
-            // Dialects other than ORACLE and SQLITE get an empty string, not the original SQL.
-            return "";
+            // Other dialects get the original SQL, whose first row the caller reads.
+            return sqltext;
         }
 
         /// <summary>
@@ -661,8 +663,10 @@ namespace MidaLia.dao
                             //针对字段只取最后的字段名 
                             string[] myField = fieldName.Split(',');
                             fieldName = "";
-                            foreach (string tfield in myField)
+                            foreach (string field in myField)
                             {
+                                // An alias ("T.NAME AS NM" or "T.NAME NM") names the sub-query's column.
+                                string tfield = Regex.Split(field.Trim(), @"\s+").Last();
                                 int dotPos = tfield.LastIndexOf(".");
                                 if (dotPos > -1)
                                     fieldName += tfield.Substring(dotPos + 1) + ",";
@@ -797,9 +801,9 @@ namespace MidaLia.dao
         public List<FieldInfo> GetFieldInfo(string tableName)
         {
             DataTable dt = null;
-            // A string containing "select" is run as a query, and any other string is treated as a
-            // table name. The match is case-sensitive.
-            if (Regex.IsMatch(tableName, @"select\b"))
+            // A string containing "select", in any case, is run as a query, and any other string is
+            // treated as a table name.
+            if (Regex.IsMatch(tableName, @"select\b", RegexOptions.IgnoreCase))
                 CreateReader(tableName, reader => // 读取表信息
                  {
                      dt = reader.GetSchemaTable();

@@ -138,7 +138,7 @@ namespace MidaLia.dao
             string where = "";
             for (var i = 0; i < ss.Length; i++)
             {
-                var name = ss[i];
+                var name = ss[i].Trim();
                 string leftqm = "'";
                 string rightqm = "'";
                 if (FieldMapping != null && FieldMapping.Count > 0)
@@ -160,28 +160,32 @@ namespace MidaLia.dao
                     }
                     else
                     {
-                        if (FieldMapping.ContainsKey(name))
+                        // Mapping keys are lower-case.
+                        if (FieldMapping.ContainsKey(name.ToLower()))
                         {
-                            var type = FieldMapping[name].Get<string>(TypeKey);
-                            name = FieldMapping[name].Get<string>(this.FieldNameKey);
+                            var type = FieldMapping[name.ToLower()].Get<string>(TypeKey);
+                            name = FieldMapping[name.ToLower()].Get<string>(this.FieldNameKey);
+                            // A value that is no date (such as null for "is") is compared as it is.
                             if (Regex.IsMatch(type, @"date\s*"))
                             {
                                 long num = Times.Convert(val.ToString());
-                                if (num == 0)
-                                    return this;
-                                name = "to_char(" + name + ",'yyyy-mm-dd')";
-                                val = "'" + Times.ConvertDateTime(num).ToString("yyyy-MM-dd") + "'";
-                                leftqm = "";
-                                rightqm = "";
+                                if (num != 0)
+                                {
+                                    name = "to_char(" + name + ",'yyyy-mm-dd')";
+                                    val = "'" + Times.ConvertDateTime(num).ToString("yyyy-MM-dd") + "'";
+                                    leftqm = "";
+                                    rightqm = "";
+                                }
                             }
                             else if (Regex.IsMatch(type, @"time"))
                             {
                                 long num = Times.Convert(val.ToString());
-                                if (num == 0)
-                                    return this;
-                                val = "to_date('" + Times.ConvertString(num) + "','yyyy-mm-dd hh24:mi:ss')";
-                                leftqm = "";
-                                rightqm = "";
+                                if (num != 0)
+                                {
+                                    val = "to_date('" + Times.ConvertString(num) + "','yyyy-mm-dd hh24:mi:ss')";
+                                    leftqm = "";
+                                    rightqm = "";
+                                }
                             }
                         }
                     }
@@ -195,6 +199,8 @@ namespace MidaLia.dao
                         rightqm = "%'";
                         break;
                     case "in":
+                        // Each item of the list is quoted as a text value.
+                        val = string.Join(",", val.ToString().Trim().Trim('(', ')').Split(',').Select(x => "'" + x.Trim().Trim('\'').Replace("'", "''") + "'"));
                         leftqm = "";
                         rightqm = "";
                         if (!val.ToString().StartsWith("("))
@@ -203,10 +209,11 @@ namespace MidaLia.dao
                             rightqm = ")";
                         break;
                     case "not":
-                        if (!val.Equals("null"))
+                        if (val != null && !val.Equals("null"))
                             op = "<>";
                         else
                         {
+                            val = "null";
                             leftqm = "";
                             rightqm = "";
                             op = "is not";
@@ -313,11 +320,12 @@ namespace MidaLia.dao
         {
             if (cnd == null || cnd.Length < 1)
                 return this;
-            var where = "(" + this.ToString() + ")";
+            // An empty condition adds no "()" of its own.
+            var where = string.IsNullOrEmpty(whereText) ? "" : "(" + this.ToString() + ")";
             foreach (var item in cnd)
             {
                 if (item != null && !string.IsNullOrEmpty(item.whereText))
-                    where += " and (" + item.ToString() + ")";
+                    where += (where.Length > 0 ? " and (" : "(") + item.ToString() + ")";
             }
             this.whereText = where;
             return this;
@@ -326,11 +334,11 @@ namespace MidaLia.dao
         {
             if (cnd == null || cnd.Length < 1)
                 return this;
-            var where = "(" + this.ToString() + ")";
+            var where = string.IsNullOrEmpty(whereText) ? "" : "(" + this.ToString() + ")";
             foreach (var item in cnd)
             {
                 if (item != null && !string.IsNullOrEmpty(item.whereText))
-                    where += " or (" + item.ToString() + ")";
+                    where += (where.Length > 0 ? " or (" : "(") + item.ToString() + ")";
             }
             this.whereText = where;
             return this;

@@ -280,6 +280,8 @@ namespace MidaLia.dao
         /// <returns></returns>
         public List<T> Query<T>(string sqltext, Cnd cnd) where T : BaseEntity, new()
         {
+            // A whole statement is queried as a sub-query, so the condition applies to its rows.
+            if (sqltext != null && System.Text.RegularExpressions.Regex.IsMatch(sqltext, @"^\s*select\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) sqltext = "(" + sqltext + ") t";
             return Query<T>(sqltext, cnd, null);
         }
         public List<Record> Select(string tableName, Cnd cnd)
@@ -469,7 +471,8 @@ namespace MidaLia.dao
                     value = DBNull.Value;
                 else
                 {
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql:[\w\W]*}$").Success)
+                    // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
+                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql: ?'\(select coalesce\(Max\(\w+\),0\)\+1 from [\w.]+\)'}$").Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);
@@ -516,7 +519,8 @@ namespace MidaLia.dao
                     value = DBNull.Value;
                 else
                 {
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql:[\w\W]*}$").Success)
+                    // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
+                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql: ?'\(select coalesce\(Max\(\w+\),0\)\+1 from [\w.]+\)'}$").Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);
@@ -557,7 +561,7 @@ namespace MidaLia.dao
                     typeof(MidaLia.bean.Table));
             if (table == null || string.IsNullOrEmpty(table.TableName))
                 return 0;
-            return Save(table.TableName, Record.ParseBean(bean), table.Pk, table.GenType);
+            return Save(table.TableName, Record.ParseBean(bean), Strings.IsBlank(table.Pk) ? "id" : table.Pk, table.GenType);
         }
         public int Save<T>(string tableName, T bean) where T : BaseEntity, new()
         {
@@ -574,7 +578,7 @@ namespace MidaLia.dao
                         code = Core.UUID();
                         break;
                     case GenType.ID:
-                        code = "{sql: '(select Max(" + keyName + ")+1 from " + tableName + ")'}";
+                        code = "{sql: '(select coalesce(Max(" + keyName + "),0)+1 from " + tableName + ")'}";
                         break;
                     case GenType.TimeCode:
                         code = Times.TimeCode();

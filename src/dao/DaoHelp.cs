@@ -563,7 +563,7 @@ namespace MidaLia.dao
         {
             if (Strings.IsBlank(key)) return null;
             if (Relation == null) return null;
-            if (key != "query" && !Raw["type"].Equals("table")) return null;
+            if (key != "query" && Strings.HasValue(Core.GetString<object>(Raw, "type")) && !Raw["type"].Equals("table")) return null;
             key = Core.HaveKey(Relation, key);
             if (Strings.IsBlank(key)) return null;
             var obj = Relation[key];
@@ -797,7 +797,7 @@ namespace MidaLia.dao
                 if (Strings.HasValue(defaultvalue_key))
                 {
                     num--;
-                    end = Strings.Mapping(end, fieldname, pDataDic[defaultvalue_key].ToString());
+                    end = Strings.Mapping(end, fieldname, EscapeSqlValue(pDataDic[defaultvalue_key].ToString()));
                 }
                 else
                 {

@@ -32,16 +32,18 @@ namespace MidaLia.dao
         public static YFDao GetDao(string name)
         {
             // Sessions are cached per connection name, so repeated calls with one name share one
-            // YFDao and any transaction state it holds.
-            if (daos.ContainsKey(name))
+            // YFDao and any transaction state it holds. The lock gives concurrent first calls one
+            // YFDao.
+            lock (daos)
             {
-                return daos[name];
+                if (daos.ContainsKey(name))
+                {
+                    return daos[name];
+                }
+                YFDao dao = new YFDao(name);
+                daos[name] = dao;
+                return dao;
             }
-            // The dictionary is not locked, so concurrent first calls for the same name can each
-            // build a YFDao.
-            YFDao dao = new YFDao(name);
-            daos[name] = dao;
-            return dao;
         }
         /// <summary>
         /// 获取默认连接数据库对话

@@ -356,11 +356,12 @@ namespace MidaLia.dao
                         var value = reader[i];
                         if (!pmaps.ContainsKey(key)) continue;
                         var pi = pmaps[key];
-                        // A value that cannot be converted to the property type is silently
-                        // dropped, and that property keeps its default.
+                        // Nullable and enum properties take their underlying type; a value that
+                        // still cannot be converted is dropped, and that property keeps its default.
                         try
                         {
-                            pi.SetValue(obj, Convert.ChangeType(value, pi.PropertyType), null);
+                            var pt = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
+                            pi.SetValue(obj, pt.IsEnum ? Enum.ToObject(pt, value) : Convert.ChangeType(value, pt), null);
                         }
                         catch (Exception)
                         {
@@ -500,10 +501,9 @@ namespace MidaLia.dao
                     {
                         cmd.Parameters.AddRange(parameters);
                     }
-                    result = db.ExecuteNonQuery(cmd);
-                    // Providers commonly report -1 for procedures that affect no rows, so this
-                    // check can report failure even when the call succeeded.
-                    if (result < 0) return false;
+                    // Inside an open transaction the procedure runs in it. Providers report -1 for
+                    // procedures that suppress row counts, so only an exception means failure.
+                    result = isTran ? db.ExecuteNonQuery(cmd, tran) : db.ExecuteNonQuery(cmd);
                     if (listout.Count == 0)
                         return true;
                     if (listout.Count == 1)
@@ -515,7 +515,6 @@ namespace MidaLia.dao
                     var cmd = this.CreateCommand(proName, parameters);
                     cmd.CommandType = CommandType.StoredProcedure;
                     result = cmd.ExecuteNonQuery();
-                    if (result < 0) return false;
                     if (listout.Count == 0) return true;
                     // Unlike the Database path, a single output parameter is returned here inside
                     // the list, not as its bare value.
@@ -613,30 +612,30 @@ namespace MidaLia.dao
                     var cmd = this.CreateCommand(sqltext);
                     value = cmd.ExecuteScalar();
                 }
-                if (value == null)
+                if (value == null || value is DBNull)
                 {
-                    // A missing scalar becomes 0 for int targets; for other types, null goes on to
-                    // the conversion.
+                    // A missing scalar or a database NULL becomes 0 for int targets and the
+                    // default of other types.
                     if (type.Equals(typeof(int)))
                     {
                         value = 0;
                     }
+                    else return default(T);
                 }
 
-                // A database NULL arrives as DBNull, which this conversion rejects, and that leads
-                // to the catch.
                 return (T)Convert.ChangeType(value, typeof(T));
             }
             catch (Exception e)
             {
                 ErrorString = e.Message;
-                // For int targets, -1 marks an error; Exists relies on this value.
+                // For int targets, -1 marks an error; Exists relies on this value. Other types
+                // give their default.
                 if (type == typeof(int))
                 {
                     value = -1;
                 }
+                else return default(T);
             }
-            // For non-int targets value is still null here, which throws for value types.
             return (T)value;
         }
         /// <summary>
@@ -647,9 +646,8 @@ namespace MidaLia.dao
         /// <returns></returns>
         public int GetMaxId(string tableName, string columnName)
         {
-            // Returns the next id, for example 42 when the maximum is 41. An empty table gives
-            // NULL and then the int error path.
-            var sqltext = "select Max(" + columnName + ")+1 from " + tableName;
+            // Returns the next id, for example 42 when the maximum is 41, and 1 for an empty table.
+            var sqltext = "select coalesce(Max(" + columnName + "),0)+1 from " + tableName;
             return this.GetValue<int>(sqltext);
         }
         /// <summary>
@@ -689,12 +687,13 @@ namespace MidaLia.dao
                     // rownum=1" is added.
                     return sqltext + " and rownum=1";
                 case DbDialectType.SQLITE:
+                case DbDialectType.MYSQL:
                     return sqltext + " limit 0,1";
                 default:
                     break;
             }
-            // Dialects other than Oracle and SQLite get an empty string, not the original SQL.
-            return "";
+            // Other dialects get the original SQL, whose first row the caller reads.
+            return sqltext;
 
         }
         /// <summary>
@@ -803,9 +802,8 @@ namespace MidaLia.dao
         {
             if (Strings.IsBlank(tableName)) return null;
             DataTable dt = null;
-            // This match is case-sensitive, unlike the query methods, so "SELECT" text is wrapped
-            // again.
-            if (!Regex.IsMatch(tableName, @"select\b"))
+            // A query in any case is run as it is; a table name is wrapped.
+            if (!Regex.IsMatch(tableName, @"select\b", RegexOptions.IgnoreCase))
                 tableName = "select * from " + tableName + " where 1<>1";
             if (this.db == null && this.conn == null) return null;
             IDataReader reader = null;

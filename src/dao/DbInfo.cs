@@ -95,6 +95,7 @@ namespace MidaLia.dao
             var server = Server;
             var database = Database;
             var port = Port;
+            var source = Source;
             var connectionstring = "";
             if (this.DbDialectType == DbDialectType.ORACLE)
             {
@@ -102,13 +103,11 @@ namespace MidaLia.dao
                 // those three are then left out of the string.
                 if (Strings.IsBlank(Source))
                 {
-                    // Assigning Source changes the object, so later calls see it set and skip
-                    // building it again.
-                    Source = "(DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST ={host})(PORT ={port})))(CONNECT_DATA = (SERVER = DEDICATED)(SERVICE_NAME ={database})))";
+                    source = "(DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST ={host})(PORT ={port})))(CONNECT_DATA = (SERVER = DEDICATED)(SERVICE_NAME ={database})))";
                     // A port of zero or less defaults to 1521.
-                    Source = Source.Replace("{port}", Port <= 0 ? "1521" : Port.ToString());
-                    Source = Source.Replace("{host}", Server);
-                    Source = Source.Replace("{database}", Database);
+                    source = source.Replace("{port}", Port <= 0 ? "1521" : Port.ToString());
+                    source = source.Replace("{host}", Server);
+                    source = source.Replace("{database}", Database);
                     server = "";
                     database = "";
                     port = -1;
@@ -120,12 +119,12 @@ namespace MidaLia.dao
             if (Strings.HasValue(connectionstring) && !connectionstring.EndsWith(";"))
                 connectionstring += ";";
 
-            if (Strings.HasValue(Source))
+            if (Strings.HasValue(source))
             {
                 // Each explicit field replaces any matching key already in Connection and is then
                 // appended at the end.
                 connectionstring = Regex.Replace(connectionstring, "data\\s*source\\s*=\\s*[\\s\\S]*?;", "", RegexOptions.IgnoreCase);
-                connectionstring = connectionstring + "Data Source=" + Source + ";";
+                connectionstring = connectionstring + "Data Source=" + source + ";";
             }
             if (Strings.HasValue(Username))
             {
@@ -172,13 +171,14 @@ namespace MidaLia.dao
             }
             if (Strings.HasValue(server))
             {
-                connectionstring = Regex.Replace(connectionstring, "server\\s*=\\s*[\\s\\S]*?;", "", RegexOptions.IgnoreCase);
+                // Anchored at a key's start, so "(SERVER = DEDICATED)" inside an Oracle Data Source stays.
+                connectionstring = Regex.Replace(connectionstring, "(?<=^|;)\\s*server\\s*=\\s*[\\s\\S]*?;", "", RegexOptions.IgnoreCase);
                 connectionstring = connectionstring + "Server=" + server + ";";
             }
             // The Oracle branch sets port to -1, so no Port key is written there.
             if (port > 0)
             {
-                connectionstring = Regex.Replace(connectionstring, "port\\s*=\\s*[\\s\\S]*?;", "", RegexOptions.IgnoreCase);
+                connectionstring = Regex.Replace(connectionstring, "(?<=^|;)\\s*port\\s*=\\s*[\\s\\S]*?;", "", RegexOptions.IgnoreCase);
                 connectionstring = connectionstring + "Port=" + port.ToString() + ";";
             }
             return connectionstring;

@@ -190,9 +190,11 @@ namespace MidaLia.dao
 
         public void UpdateAlias(string key, string alias)
         {
-            if (_orders.ContainsKey(key.ToLower()))
+            // Keys keep the case they were pushed with.
+            var raw_key = _orders.Keys.FirstOrDefault(x => x.ToLower() == key.ToLower());
+            if (Strings.HasValue(raw_key))
             {
-                var d = _orders[key.ToLower()];
+                var d = _orders[raw_key];
                 if (d != null) d.Alias = alias;
             }
         }

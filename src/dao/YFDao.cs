@@ -345,6 +345,8 @@ namespace MidaLia.dao
 
         public List<T> Query<T>(string sqltext, Cnd cnd) where T : BaseEntity, new()
         {
+            // A whole statement is queried as a sub-query, so the condition applies to its rows.
+            if (sqltext != null && Regex.IsMatch(sqltext, @"^\s*select\b", RegexOptions.IgnoreCase)) sqltext = "(" + sqltext + ") t";
             return Query<T>(sqltext, cnd, null);
         }
 
@@ -501,7 +503,7 @@ namespace MidaLia.dao
             foreach (string key in record.Keys)
             {
                 object value = record[key];
-                if (value is string && Regex.IsMatch((string)value, "^\\{upcol:[\\w\\W]*}$"))
+                if (value is string && Regex.IsMatch((string)value, "^\\{upcol:\\s*[\\w.]+(\\s*[-+*/]\\s*[\\w.]+)*\\s*}$"))
                 {
                     len--;
                 }
@@ -513,7 +515,9 @@ namespace MidaLia.dao
             foreach (string key in record.Keys)
             {
                 object obj = record[key];
-                if (obj is string && Regex.IsMatch((string)obj, "^\\{upcol:[\\w\\W]*}$"))
+                // Only a column expression such as {upcol:hits+1} is written into the statement;
+                // any other value is bound as a parameter.
+                if (obj is string && Regex.IsMatch((string)obj, "^\\{upcol:\\s*[\\w.]+(\\s*[-+*/]\\s*[\\w.]+)*\\s*}$"))
                 {
                     string val = (string)obj;
                     val = val.Substring(7, val.Length - 8);
@@ -522,7 +526,8 @@ namespace MidaLia.dao
                 }
                 sql += key + " = :" + key + ",";
                 if (obj == null) obj = DBNull.Value;
-                else if (obj is string && Regex.IsMatch((string)obj, "^\\{sql:[\\w\\W]*}$"))
+                // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
+                else if (obj is string && Regex.IsMatch((string)obj, "^\\{sql: ?'\\(select coalesce\\(Max\\(\\w+\\),0\\)\\+1 from [\\w.]+\\)'}$"))
                 {
                     var solare = Json.fromJson<Record>((string)obj);
                     if (solare != null && solare.Count == 1)
@@ -553,7 +558,8 @@ namespace MidaLia.dao
                 vars += ":" + key + ",";
                 var value = record[key];
                 if (value == null) value = DBNull.Value;
-                else if (value is string && Regex.IsMatch((string)value, "^\\{sql:[\\w\\W]*}$"))
+                // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
+                else if (value is string && Regex.IsMatch((string)value, "^\\{sql: ?'\\(select coalesce\\(Max\\(\\w+\\),0\\)\\+1 from [\\w.]+\\)'}$"))
                 {
                     var sr = Json.fromJson<Record>((string)value);
                     if (sr != null && sr.Count == 1)
@@ -583,7 +589,7 @@ namespace MidaLia.dao
         {
             var attr = (Table)Attribute.GetCustomAttribute(bean.GetType(), typeof(Table));
             if (attr == null || string.IsNullOrEmpty(attr.TableName)) return 0;
-            return Save(attr.TableName, Record.ParseBean(bean), attr.Pk, attr.GenType);
+            return Save(attr.TableName, Record.ParseBean(bean), Strings.IsBlank(attr.Pk) ? "id" : attr.Pk, attr.GenType);
         }
 
         public int Save<T>(string tableName, T bean) where T : BaseEntity, new()
@@ -602,7 +608,7 @@ namespace MidaLia.dao
                         obj = Core.UUID();
                         break;
                     case GenType.ID:
-                        obj = "{sql: '(select Max(" + keyName + ")+1 from " + tableName + ")'}";
+                        obj = "{sql: '(select coalesce(Max(" + keyName + "),0)+1 from " + tableName + ")'}";
                         break;
                     case GenType.TimeCode:
                         obj = Times.TimeCode();

@@ -51,8 +51,7 @@ namespace MidaLia.data
 					return true;
 				return false;
 			}
-			// Setting false always forces 500, which overwrites whatever failure code was set
-			// before.
+			// Setting false forces 500; the constructors and setters then store their own code.
 			set
 			{
 				if (value)
@@ -92,11 +91,8 @@ namespace MidaLia.data
 		/// stays null.
 		/// </summary>
 		public AjaxJSON(int statusCode) {
-			this.statusCode = statusCode;
-            // Success = false sets statusCode to 500, so after this line every code other than 200
-            // is stored as 500. For example, new AjaxJSON(404) ends with statusCode 500 and the
-            // 500 message.
             if (statusCode != 200) Success = false;
+			this.statusCode = statusCode;
 			if (CodeConfig.ContainsKey(statusCode))
 			{
 				message = CodeConfig[statusCode];
@@ -112,10 +108,8 @@ namespace MidaLia.data
 		 */
 		public AjaxJSON Set(int code,string msg)
 		{
-			this.statusCode = code;
-			// Success = false rewrites any code other than 200 to 500, so Set(404, msg) stores 500
-			// together with the given message.
 			if (code != 200) Success = false;
+			this.statusCode = code;
 			this.message = msg;
 			return this;
 		}
@@ -127,10 +121,8 @@ namespace MidaLia.data
 
 		public AjaxJSON SetStatusCode(int statusCode)
 		{
-			this.statusCode = statusCode;
-			// Success = false turns any code other than 200 into 500 before the lookup, so only
-			// the 200 or 500 message from CodeConfig can ever be applied here.
 			if (statusCode != 200) Success = false;
+			this.statusCode = statusCode;
 			if (CodeConfig.ContainsKey(statusCode))
 			{
 				message = CodeConfig[statusCode];
@@ -268,8 +260,6 @@ namespace MidaLia.data
 		 */
 		public static AjaxJSON CreateAjaxJson(Int32 t_statusCode, String t_message)
 		{
-			// SetStatusCode turns any code other than 200 into 500, and SetMessage then replaces
-			// the default message with t_message.
 			return new AjaxJSON().SetStatusCode(t_statusCode).SetMessage(t_message);
 		}
 
@@ -361,7 +351,6 @@ namespace MidaLia.data
 		/// <returns></returns>
 		public static object ToJsonpError(string callback)
 		{
-			// SetStatusCode(404) is stored as 500, because every code other than 200 becomes 500.
 			return ToJsonpText(callback, new AjaxJSON().SetStatusCode(404).SetMessage("数据参数不符规则"));
 		}
 
@@ -373,8 +362,6 @@ namespace MidaLia.data
 		/// <returns></returns>
 		public static object ToJsonpError(string callback, int statuscode)
 		{
-			// Whichever branch runs, SetStatusCode stores 500. Only the message differs between
-			// 404, 400 and 500.
 			if (statuscode == 404)
 			{
 				return ToJsonpText(callback, new AjaxJSON().SetStatusCode(404).SetMessage("数据记录不存在"));
@@ -393,7 +380,6 @@ namespace MidaLia.data
 
 		public static object ToJsonpError(string callback, int statuscode, string message)
 		{
-			// statuscode is stored as 500 unless it is 200.
 			return ToJsonpText(callback, new AjaxJSON().SetStatusCode(statuscode).SetMessage(message));
 		}
 	}

@@ -16,13 +16,12 @@ namespace MidaLia.data
         public V Value;
 
         /// <summary>
-        /// Returns true when Value is not null and false when it is null, so the result is the
-        /// opposite of the method name.
+        /// Value 为 null 时返回 true
         /// </summary>
         public bool IsNull()
         {
-            if (Value == null) return false;
-            return true;
+            if (Value == null) return true;
+            return false;
         }
     }
 }

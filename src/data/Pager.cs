@@ -42,8 +42,7 @@ namespace MidaLia.data
 
         /// <summary>
         /// For example, pageNumber 3 and pageSize 20 give offset 40. Once computed, the offset
-        /// stays cached even if the page number or size changes later, unless SetPageNumber or
-        /// Reset is called.
+        /// stays cached until SetPageNumber, SetPageSize or Reset is called.
         /// </summary>
         public int GetOffset()
         {
@@ -101,9 +100,9 @@ namespace MidaLia.data
 
         public Pager SetPageSize(int pageSize)
         {
-            // The cached offset is not recomputed here, so an offset that was already computed
-            // keeps using the old page size.
+            // The cached offset is dropped, so GetOffset derives it again with the new page size.
             this.pageSize = pageSize > 0 ? pageSize : 20;
+            this.pageoffset = -1;
             return ResetPageCount();
         }
 

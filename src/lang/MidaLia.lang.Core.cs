@@ -324,7 +324,8 @@ namespace MidaLia.lang
                     var key = lkeys[p.Name.ToLower()];
                     var val = map[key];
                     // A null or empty-text value leaves the property at its initial value.
-                    if (val != null && val.ToString().HasValue())
+                    // A property without a setter is left as it is.
+                    if (p.CanWrite && val != null && val.ToString().HasValue())
                         p.SetValue(v, ChangeType(val, p.PropertyType), null);
                 }
             }
@@ -349,7 +350,8 @@ namespace MidaLia.lang
                 // The first key in enumeration order that matches the property name without regard
                 // to case is used.
                 var key = dic.Keys.FirstOrDefault(x => string.Equals(x, pro.Name, StringComparison.CurrentCultureIgnoreCase));
-                if (!string.IsNullOrEmpty(key))//存在
+                // A null value or a property without a setter leaves the property as it is.
+                if (!string.IsNullOrEmpty(key) && dic[key] != null && pro.CanWrite)//存在
                 {
                     // This overload uses Convert.ChangeType directly, not the ChangeType helper
                     // below, so blank strings and bool text are not given special treatment.
@@ -466,6 +468,8 @@ namespace MidaLia.lang
                 {
                     MethodInfo pG = prty.GetGetMethod();
                     MethodInfo pS = prty.GetSetMethod();
+                    // Get-only or set-only properties are skipped.
+                    if (pG == null || pS == null) continue;
                     object val = pG.Invoke(source, new Object[] { });
                     pS.Invoke(target, new object[] { val });
                 }
@@ -508,7 +512,8 @@ namespace MidaLia.lang
                             if (s.Length > 0 && !s.Equals("0")) return true;
                             return false;
                         }
-                        if (obj.GetType().IsValueType) return !obj.Equals(0);
+                        // Numbers of any type are compared with zero as numbers, so 0L and 0.0 are false.
+                        if (obj.GetType().IsValueType) return !(obj.GetType().IsPrimitive || obj is decimal ? Convert.ToDouble(obj) == 0 : obj.Equals(0));
                         return obj;
                     }
                 default:

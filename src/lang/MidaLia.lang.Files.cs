@@ -179,7 +179,7 @@ namespace MidaLia.lang
                 return null;
             }
             // 得到当前目录下的所有文件
-            return Directory.GetFiles(directoryPath);
+            return Directory.GetFiles(RepairPath(directoryPath));
         }
         /// <summary>
         /// 当前目录下是否含有指定的文件
@@ -314,7 +314,7 @@ namespace MidaLia.lang
             if (IsExistDirectory(RepairPath(directoryPath)))
             {
                 // The delete is recursive, removing all files and subfolders.
-                Directory.Delete(directoryPath, true);
+                Directory.Delete(RepairPath(directoryPath), true);
             }
         }
         #endregion
@@ -328,7 +328,7 @@ namespace MidaLia.lang
             // Lists files at the top level only. Returns null when the folder is missing or holds
             // no files.
             if (!Directory.Exists(RepairPath(dirName))) return null;
-            DirectoryInfo dir = new DirectoryInfo(dirName);
+            DirectoryInfo dir = new DirectoryInfo(RepairPath(dirName));
             var files = dir.GetFiles("*.*", SearchOption.TopDirectoryOnly);//列出文件夹下所有文件
             var vs = files.Select(file => file.FullName).ToList();//把文件名加处理加入集合
             if (vs.Count < 1) return null;
@@ -362,7 +362,8 @@ namespace MidaLia.lang
             try
             {
                 // Any error, including a missing file, gives "".
-                FileStream file = new FileStream(fileName, FileMode.Open);
+                // Opened for reading only, so read-only files and files open elsewhere are hashed.
+                FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 MD5 md5 = new MD5CryptoServiceProvider();
                 byte[] retVal = md5.ComputeHash(file);
                 file.Close();
@@ -391,8 +392,8 @@ namespace MidaLia.lang
                 fileName = Regex.Replace(fileName, @"^[\.~]", AppDomain.CurrentDomain.BaseDirectory);
             }
             fileName = Path.GetFullPath(fileName);
-            // Returns null when the path does not exist.
-            if (!IsExist(fileName)) return null;
+            // Returns null when the file does not exist.
+            if (!IsExistFile(fileName)) return null;
             return File.ReadAllBytes(fileName);
         }
         /// <summary>
@@ -407,13 +408,14 @@ namespace MidaLia.lang
             if (Regex.IsMatch(path, @"(http(s?)://)|(ftp://)"))
             {
                 WebRequest wrq = WebRequest.Create(path);
-                WebResponse wrp = wrq.GetResponse();
-                Stream s = wrp.GetResponseStream();
-                // The buffer is sized from the response Content-Length. The bytes are returned
-                // only when the single Read yields at least one byte.
-                byte[] barr = new byte[wrp.ContentLength];//长度
-                int v = s.Read(barr, 0, (int)wrp.ContentLength);
-                if (v > 0) return barr;
+                // The whole body is read, chunked or not, and the response is closed. The bytes are
+                // returned only when there is at least one.
+                using (WebResponse wrp = wrq.GetResponse())
+                using (Stream s = wrp.GetResponseStream())
+                {
+                    byte[] barr = s.ToBytes();
+                    if (barr.Length > 0) return barr;
+                }
             }
             else//文件
             {
@@ -475,9 +477,8 @@ namespace MidaLia.lang
 
             bool flag = false;
             FileStream fos = File.OpenRead(zipPath);
-            // The folder is what remains after removing the file name text. For example,
-            // "C:\out\a.txt" gives "C:\out\".
-            string path = filePath.Replace(Path.GetFileName(filePath), "");
+            // The folder of the file, for example "C:\out" for "C:\out\a.txt", or the current one.
+            string path = Path.GetDirectoryName(Path.GetFullPath(filePath));
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
             FileStream fis = File.Create(filePath);
             GZipStream zos = null;

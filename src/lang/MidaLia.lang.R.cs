@@ -25,9 +25,8 @@ namespace MidaLia.lang
         /// <returns></returns>
         public static string Random(int length)
         {
-            // Seeded from the current millisecond (0–999). Calls within the same millisecond
-            // return the same digits.
-            Random ro = new Random(DateTime.Now.Millisecond);
+            // Each call takes a seed of its own, so calls in the same millisecond differ.
+            Random ro = new Random(Guid.NewGuid().GetHashCode());
             StringBuilder s = new StringBuilder();
             for (int i = 0; i < length; i++)
             {
@@ -45,7 +44,7 @@ namespace MidaLia.lang
         /// <returns></returns>
         public static int Random(int start, int end)
         {
-            Random ro = new Random(DateTime.Now.Millisecond);
+            Random ro = new Random(Guid.NewGuid().GetHashCode());
             // end is exclusive. start greater than end throws ArgumentOutOfRangeException.
             return ro.Next(start,end);
             
@@ -56,7 +55,7 @@ namespace MidaLia.lang
         /// <returns></returns>
         public static bool Maybe()
         {
-            Random ro = new Random(DateTime.Now.Millisecond);
+            Random ro = new Random(Guid.NewGuid().GetHashCode());
             // Next(2) yields 0 or 1, and 0 maps to true.
             int abl = ro.Next(2);
             Debug.Write(abl);
@@ -70,7 +69,7 @@ namespace MidaLia.lang
         /// <returns></returns>
         public static bool Maybe(int possible)
         {
-            Random ro = new Random(DateTime.Now.Millisecond);
+            Random ro = new Random(Guid.NewGuid().GetHashCode());
             // Returns true with probability 1/possible, for example 25% for 4. Random.Next gives 0
             // for both 0 and 1, so those values always return true.
             int abl = ro.Next(possible);

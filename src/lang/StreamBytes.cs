@@ -65,8 +65,10 @@ namespace MidaLia.lang
 			StreamReader reader = new StreamReader(stream, Encoding.Default);
 			if (length < 1) return "";
 			Byte[] dbut = new Byte[length];
-			stream.Read(dbut, 0, dbut.Length);  //得到流数据
-			return Encoding.Default.GetString(dbut); //编码转换
+			// Reads until length bytes or the end of the stream, and decodes what was read.
+			int read = 0, n;
+			while (read < dbut.Length && (n = stream.Read(dbut, read, dbut.Length - read)) > 0) read += n;  //得到流数据
+			return Encoding.Default.GetString(dbut, 0, read); //编码转换
 		}
 		/// <summary>
 		/// 将current当前流转换为字节数组
@@ -78,7 +80,10 @@ namespace MidaLia.lang
 			if (stream.CanSeek)
 			{
 				byte[] data = new byte[stream.Length];
-				stream.Read(data, 0, data.Length);
+				// The whole stream is read from its start, however many reads that takes.
+				stream.Seek(0, SeekOrigin.Begin);
+				int read = 0, n;
+				while (read < data.Length && (n = stream.Read(data, read, data.Length - read)) > 0) read += n;
 				stream.Seek(0, SeekOrigin.Begin);
 				return data;
 			}

@@ -100,7 +100,7 @@ namespace MidaLia.lang
 			int year1 = year / 100;
 			int year2 = year % 100;
 			sb.Append(code.Substring(year1, 1));
-			sb.Append(code.Substring(year2, 1));
+			sb.Append(code.Substring(year2 % code.Length, 1));
 			sb.Append(code.Substring(dt.Month, 1));
 			sb.Append(code.Substring(dt.Day, 1));
 			sb.Append(code.Substring(dt.Hour, 1));

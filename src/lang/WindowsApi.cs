@@ -63,8 +63,8 @@ namespace MidaLia.lang
 
 		[DllImport("user32.dll", EntryPoint = "SendMessageTimeoutA", CharSet = CharSet.Auto, SetLastError = true)]
 		public static extern int SendMessageTimeoutA(
-		int MSG, //消息
 		int hwnd,
+		int MSG, //消息
 		int wParam, //附加信息1
 		int lParam, //附加信息2
 		int fuFlags, //执行方式
@@ -124,7 +124,8 @@ namespace MidaLia.lang
 			// 获取系统最后输入时间
 			if (!GetLastInputInfo(ref vLastInputInfo))
 				return 0;
-			return Environment.TickCount - vLastInputInfo.dwTime;
+			// Both tick counts wrap after 49.7 days, so they are subtracted as unsigned values.
+			return unchecked((uint)Environment.TickCount - vLastInputInfo.dwTime);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using MidaLia.lang;
 
 namespace MidaLia.net
@@ -127,7 +128,7 @@ namespace MidaLia.net
             int buffLength = 2048;
             byte[] buff = new byte[buffLength];
             int contentLen;
-            // The file is opened outside the try; on the failure path nothing closes it.
+            // The file is opened outside the try and closed in finally, on every path.
             FileStream fs = fileInf.OpenRead();
             try
             {
@@ -147,6 +148,10 @@ namespace MidaLia.net
             catch (Exception)
             {
                 result = false;
+            }
+            finally
+            {
+                fs.Close();
             }
             return result;
         }
@@ -195,10 +200,9 @@ namespace MidaLia.net
 		public bool Download(String filePath, String fileName)
         {
             bool result = false;
+            FileStream outPutStream = null;
             try
             {
-                //1 创建流
-                FileStream outPutStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
                 //2　创建下载请求
                 FtpWebRequest ftp = (FtpWebRequest)WebRequest.Create(new Uri(BasicURI + fileName));
                 ftp.Method = WebRequestMethods.Ftp.DownloadFile;
@@ -207,6 +211,8 @@ namespace MidaLia.net
                 //3 响应流
                 FtpWebResponse ftpResponse = (FtpWebResponse)ftp.GetResponse();
                 Stream ftpStream = ftpResponse.GetResponseStream();
+                //1 创建流: only once the remote file answers, so a failed request leaves no empty file
+                outPutStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
                 long cl = ftpResponse.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
@@ -226,6 +232,10 @@ namespace MidaLia.net
             catch (Exception)
             {
                 result = false;
+            }
+            finally
+            {
+                if (outPutStream != null) outPutStream.Close();
             }
             return result;
         }
@@ -331,12 +341,11 @@ namespace MidaLia.net
                     line = reader.ReadLine();
                 }
                 // This drops the trailing newline so Split does not produce an empty last entry.
-                // If the directory is empty, LastIndexOf returns -1, Remove throws, and the method
-                // returns null.
-                result.Remove(result.ToString().LastIndexOf("\n"), 1);
+                // An empty directory gives an empty array.
+                if (result.Length > 0) result.Remove(result.ToString().LastIndexOf("\n"), 1);
                 reader.Close();
                 response.Close();
-                return result.ToString().Split('\n');
+                return result.Length > 0 ? result.ToString().Split('\n') : new string[0];
             }
             catch (Exception)
             {
@@ -373,9 +382,8 @@ namespace MidaLia.net
                         // A mask with no "*" makes IndexOf return -1 and Substring throw, so the
                         // whole call returns null.
                         string mask_ = mask.Substring(0, mask.IndexOf("*"));
-                        // A name shorter than the prefix also throws here, which aborts the entire
-                        // listing instead of just skipping that name.
-                        if (line.Substring(0, mask_.Length) == mask_)
+                        // A name shorter than the prefix is skipped.
+                        if (line.StartsWith(mask_))
                         {
                             result.Append(line);
                             result.Append("\n");
@@ -388,10 +396,10 @@ namespace MidaLia.net
                     }
                     line = reader.ReadLine();
                 }
-                result.Remove(result.ToString().LastIndexOf('\n'), 1);
+                if (result.Length > 0) result.Remove(result.ToString().LastIndexOf('\n'), 1);
                 reader.Close();
                 response.Close();
-                return result.ToString().Split('\n');
+                return result.Length > 0 ? result.ToString().Split('\n') : new string[0];
             }
             catch (Exception)
             {
@@ -422,8 +430,9 @@ namespace MidaLia.net
                 else if (str.Trim().Substring(0, 1).ToUpper() == "D")
                 {
                     // Handles the Unix "ls -l" style, where lines start with "d" and the name is
-                    // assumed to begin at column 54. Lines shorter than that throw.
-                    string dir = str.Substring(54).Trim();
+                    // the ninth field, whatever the widths of the columns before it.
+                    string[] fields = new Regex(@"\s+").Split(str.Trim(), 9);
+                    string dir = fields[fields.Length - 1].Trim();
                     if (dir != "." && dir != "..")
                     {
                         m += dir + "\n";
@@ -536,7 +545,8 @@ namespace MidaLia.net
         /// </summary>
         /// <param name="currentFilename">原文件名</param>
         /// <param name="newFilename">新文件名</param>
-        public void ReName(String currentFilename, String newFilename)
+        /// <returns>成功返回true,否则返回false</returns>
+        public bool ReName(String currentFilename, String newFilename)
         {
             try
             {
@@ -551,9 +561,11 @@ namespace MidaLia.net
                 Stream stream = response.GetResponseStream();
                 stream.Close();
                 response.Close();
+                return true;
             }
             catch (Exception)
             {
+                return false;
             }
         }
         #endregion
@@ -563,9 +575,10 @@ namespace MidaLia.net
         /// </summary>
         /// <param name="currentFilename">文件的当前路径及文件名称</param>
         /// <param name="newDirectory">文件移动目的的路径及文件名</param>
-        public void MovieFile(String currentFilename, String newDirectory)
+        /// <returns>成功返回true,否则返回false</returns>
+        public bool MovieFile(String currentFilename, String newDirectory)
         {
-            ReName(currentFilename, newDirectory);
+            return ReName(currentFilename, newDirectory);
         }
         #endregion
         #region 切换当前目录

@@ -72,7 +72,7 @@ namespace MidaLia.web
                 ParameterInfo pinfo = funParams[i];
                 Type type = funParams[i].ParameterType;
                 if (type.IsValueType)
-                    paramValArray[i] = default(int);
+                    paramValArray[i] = Activator.CreateInstance(type);
                 string paraName = pinfo.Name;
                
                 bool isComplete =false;
@@ -101,9 +101,11 @@ namespace MidaLia.web
                 }
                 if (!isComplete && (!type.IsInterface && !type.IsClass))
                 {
-                    // Other value types such as bool, long or enums are converted from the raw
-                    // value. This runs even when record is null.
-                    paramValArray[i] = Convert.ChangeType(record.Get(paraName, true), type);
+                    // Other value types such as bool, long, enums or nullables are converted from the
+                    // raw value; an absent value keeps the type's default.
+                    object value = record == null ? null : record.Get(paraName, true);
+                    Type target = Nullable.GetUnderlyingType(type) ?? type;
+                    if (value != null) paramValArray[i] = target.IsEnum ? Enum.Parse(target, value.ToString(), true) : Convert.ChangeType(value, target);
                     isComplete = true;
                 }
                 if (!isComplete && typeof(Dictionary<string,object>).IsAssignableFrom(type))

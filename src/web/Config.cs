@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -29,10 +30,10 @@ namespace MidaLia.web
         /// </summary>
         public static readonly Configs Instance;
         /// <summary>
-        /// A single static map is shared by all threads, with no locking. Keys keep the casing they
-        /// were first added with, but lookups through Put and GetValue ignore case.
+        /// A single static map is shared by all threads; Put writes under a lock. Keys keep the casing
+        /// they were first added with, but lookups through Put and GetValue ignore case.
         /// </summary>
-        static Dictionary<string, ConfigItem> _configs = new Dictionary<string, ConfigItem>();
+        static ConcurrentDictionary<string, ConfigItem> _configs = new ConcurrentDictionary<string, ConfigItem>();
 
         public bool NoCache { get; set; } = false;
 
@@ -185,11 +186,14 @@ namespace MidaLia.web
                 Value = value,
                 SourceDirection = sd
             };
-            string isKey = _configs.Keys.FirstOrDefault(x => x.ToLower() == prop.ToLower());
-            if (string.IsNullOrWhiteSpace(isKey))
-                _configs.Add(prop, item);
-            else
-                _configs[isKey] = item;
+            lock (_configs)
+            {
+                string isKey = _configs.Keys.FirstOrDefault(x => x.ToLower() == prop.ToLower());
+                if (string.IsNullOrWhiteSpace(isKey))
+                    _configs.TryAdd(prop, item);
+                else
+                    _configs[isKey] = item;
+            }
             return Instance;
         }
         public static bool Exist(string key)
