@@ -145,5 +145,92 @@ namespace MidaLia.Tests
             dao.Insert(new DBResFile { filename = "keyed.txt" });
             Assert.False(string.IsNullOrEmpty(dao.Fetch<DBResFile>("keyed.txt", "filename").id));
         }
+        [Table(TableName = "t_people")]
+        public class Aged : BaseEntity
+        {
+            public string id { get; set; }
+            public int? age { get; set; }
+        }
+
+        [Fact]
+        public void ScalarsAndEntitiesReadNullsNullablesAndWholeStatements()
+        {
+            var dao = People();
+            var plain = new Dao(TestDb.Info());
+            Assert.Equal(1, dao.GetMaxId("t_people", "age"));
+            Assert.Equal(1, plain.GetMaxId("t_people", "age"));
+            Assert.Equal(0, dao.GetValue<int>("select max(age) from t_people"));
+            Assert.Equal(0, plain.GetValue<int>("select max(age) from t_people"));
+            Assert.Equal(0L, dao.GetValue<long>("select nothing from nowhere"));
+            Assert.Equal(0L, plain.GetValue<long>("select nothing from nowhere"));
+            dao.Exec("insert into t_people (id, name, age) values ('1','tom',30),('2','ann',50)");
+            foreach (var each in new IDao[] { dao, plain })
+            {
+                Assert.Equal(30, each.Query<Aged>("select * from t_people where id='1'")[0].age);
+                Assert.Equal("2", Assert.Single(each.Query<Aged>("select * from t_people where age > 10", new Cnd("name", "ann"))).id);
+                Assert.Equal(3, each.GetFieldInfo("SELECT * FROM t_people").Count);
+            }
+        }
+
+        [Fact]
+        public void MarkedTextIsStoredAsDataAndColumnExpressionsStillUpdate()
+        {
+            var dao = People();
+            var plain = new Dao(TestDb.Info());
+            dao.Insert("t_people", new Record { { "id", "1" }, { "name", "{sql:'hello'}" }, { "age", 1 } });
+            plain.Insert("t_people", new Record { { "id", "2" }, { "name", "{sql:'hello'}" } });
+            Assert.Equal("{sql:'hello'}", dao.Fetch("t_people", "2").GetString("name"));
+            Assert.Equal("{sql:'hello'}", dao.Fetch("t_people", "1").GetString("name"));
+            Assert.Equal(1, dao.Update("t_people", new Record { { "name", "{upcol: see notes}" }, { "age", "{upcol:age+1}" } }, new Cnd("id", "1")));
+            dao.Update("t_people", new Record { { "name", "{sql:'hi'}" } }, new Cnd("id", "2"));
+            Assert.Equal("{sql:'hi'}", dao.Fetch("t_people", "2").GetString("name"));
+            plain.Update("t_people", new Record { { "name", "{sql:'bye'}" } }, "id='2'");
+            Assert.Equal("{upcol: see notes}", dao.Fetch("t_people", "1").GetString("name"));
+            Assert.Equal(2, dao.Fetch("t_people", "1").GetInt("age"));
+            Assert.Equal("{sql:'bye'}", dao.Fetch("t_people", "2").GetString("name"));
+        }
+
+        [Table(TableName = "t_keyed", Pk = "")]
+        public class Keyed : BaseEntity
+        {
+            public string id { get; set; }
+            [Column(Pk = true, Name = "code")]
+            public string Key { get; set; }
+            public string name { get; set; }
+        }
+
+        [Table(TableName = "t_counter")]
+        public class Counter : BaseEntity
+        {
+            [Column(Pk = true, Gen = GenType.AutoNum)]
+            public long id { get; set; }
+            public string name { get; set; }
+        }
+
+        [Fact]
+        public void EntitiesUpdateByTheirKeyColumn()
+        {
+            var dao = TestDb.Table("t_keyed", "create table t_keyed (id varchar(64), code varchar(64), name varchar(50))", "insert into t_keyed values ('i1','c1','old')");
+            Assert.Equal(1, new Keyed { id = "other", Key = "c1", name = "new" }.Update(dao));
+            Assert.Equal("new", dao.Fetch("select name from t_keyed where code='c1'").GetString("name"));
+            Assert.Equal(1, new Dao(TestDb.Info()).Save(new Keyed { name = "saved" }));
+            Assert.Equal(1, dao.Count("t_keyed", "name='saved' and id is not null"));
+            TestDb.Table("t_counter", "create table t_counter (id integer primary key autoincrement, name varchar(50))");
+            Assert.Equal(1, new Counter { name = "a" }.Insert(dao));
+            Assert.Equal(1, new Counter { id = 1, name = "b" }.Update(dao));
+            Assert.Equal("b", dao.Fetch("select name from t_counter where id=1").GetString("name"));
+        }
+
+        [Fact]
+        public void DaoReadsInsideItsTransaction()
+        {
+            People();
+            var plain = new Dao(TestDb.Info());
+            Assert.True(plain.BeginTran());
+            plain.Insert("t_people", new Record { { "id", "1" }, { "name", "tom" } });
+            Assert.Single(plain.Query("select * from t_people"));
+            plain.Rollback();
+            Assert.Null(plain.Query("select * from t_people"));
+        }
     }
 }

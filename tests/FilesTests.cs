@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using MidaLia.action;
@@ -147,6 +149,66 @@ namespace MidaLia.Tests
             ftp.GotoDirectory("sub", false);
             ftp.GotoDirectory("deep", false);
             Assert.Equal("ftp://localhost/base/sub/deep/", ftp.BasicURI);
+        }
+        [Fact]
+        public async Task Base64IsMadeFromTheFileOfARowWithoutData()
+        {
+            var file = Path.Combine(TestDb.Folder, "eight.txt");
+            File.WriteAllText(file, "eight");
+            var conf = Config("c8", "local", null, 1, 1);
+            dao.Insert("sys_res_files", new Record { { "id", "r8" }, { "resid", "c8" }, { "storemedia", "local" }, { "filepath", file }, { "version", "0" }, { "suffix", ".txt" } });
+            await Scan("c8");
+            Assert.Equal("ZWlnaHQ=", Resource("c8").base64);
+            dao.Exec("update sys_res_files set base64=null, filedata=null, version='0' where id='r8'");
+            FilesAction.RepairRes(conf);
+            Assert.Equal("ZWlnaHQ=", Resource("c8").base64);
+        }
+
+        [Fact]
+        public void FilesAreFoundReadAndUnpackedWherever()
+        {
+            var folder = Files.RepairPath("~/files-tests");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "noext"), "plain");
+            Assert.Single(Files.GetFileNames("~/files-tests"));
+            Assert.Single(Files.ScanDir("~/files-tests"));
+            Assert.Equal("plain", Encoding.UTF8.GetString(Files.FileToBtyes(Path.Combine(folder, "noext"))));
+            var zip = Path.Combine(folder, "a.gz");
+            Assert.True(Files.Compress(Path.Combine(folder, "noext"), zip));
+            var target = Path.Combine(folder, "a.txt", "a.txt");
+            Assert.True(Files.Decompress(zip, target));
+            Assert.Equal("plain", File.ReadAllText(target));
+            Files.DeleteDirectory("~/files-tests");
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void RemoteFilesAreReadWholeWhenSentInChunks()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var prefix = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var body = new byte[70000];
+            new System.Random(1).NextBytes(body);
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            var serve = listener.GetContextAsync().ContinueWith(t =>
+            {
+                t.Result.Response.SendChunked = true;
+                for (var i = 0; i < body.Length; i += 7000) t.Result.Response.OutputStream.Write(body, i, 7000);
+                t.Result.Response.Close();
+            });
+            try
+            {
+                Assert.Equal(body, Files.GetFileBytes(prefix + "file.bin"));
+            }
+            finally
+            {
+                serve.Wait(5000);
+                listener.Stop();
+            }
         }
     }
 }

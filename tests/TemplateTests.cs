@@ -118,5 +118,34 @@ namespace MidaLia.Tests
             Assert.Equal("没有更新修改条件", SaveAction.SaveBeans("[{tableName:'users',option:2,bean:{name:'x'}}]").message);
             Assert.Equal("新增数据不存在必填项", SaveAction.SaveBeans("[{tableName:'users',option:1,bean:{age:3}}]").message);
         }
+        [Fact]
+        public void ParamsRelationsAndGroupedPagesReadTheirRows()
+        {
+            var dao = Users();
+            dao.Exec("insert into t_users(id,name,age,deptid) values('u1','o''neil',30,'d1'),('u2','ann',40,'d1'),('u3','bo',50,'d1'),('u4','cy',60,'d2')");
+            dao.Delete("sys_data", "name in ('byname','bydept')");
+            dao.Insert("sys_data", new Record { { "id", "p1" }, { "name", "byname" }, { "type", "sql" }, { "enable", 1 }, { "param", "[{fieldname:'who'}]" },
+                { "data", "select * from t_users where name='@@who@@'" }, { "columns", UserColumns } });
+            var found = (List<Record>)QueryAction.GetData("byname", null, null, "{who:\"o'neil\"}", null).GetData();
+            Assert.Equal("u1", Assert.Single(found).GetString("id"));
+
+            dao.Insert("sys_data", new Record { { "id", "p2" }, { "name", "bydept" }, { "type", "sql" }, { "enable", 1 },
+                { "data", "select deptid from t_users group by deptid" }, { "columns", "[{fieldname:'deptid',type:'string'}]" } });
+            Assert.Equal(2, ((Pager)((PageResult)QueryAction.QueryData("bydept", null, 10, null).GetData()).condition["pager"]).recordCount);
+
+            TestDb.Table("t_depts", "create table t_depts (id varchar(64), title varchar(50))", "insert into t_depts values('d1',null)");
+            TestDb.Template("users", "t_users", UserColumns, "{query:[{sqlText:\"select title from t_depts where id='@@deptid@@'\",option:111,fieldname:'dept'}]}");
+            var users = (List<Record>)QueryAction.GetData("users", "id='u2'", null, null, null).GetData();
+            Assert.Null(Assert.Single(users).Get("dept"));
+        }
+
+        [Fact]
+        public void TemplateWithoutATypeRunsItsRelationsAsATable()
+        {
+            var dao = Users();
+            dao.Exec("update sys_data set type=null, relation=\"{insertafter:[{tableName:'log',option:1,bean:{name:'@@name@@'}}]}\" where name='users'");
+            Assert.Equal(200, Insert("tom").statusCode);
+            Assert.Equal(1, dao.Count("t_log", "name='tom'"));
+        }
     }
 }

@@ -1,4 +1,7 @@
+using System;
+using MidaLia.web;
 using Xunit;
+using Record = MidaLia.data.Record;
 
 namespace MidaLia.Tests
 {
@@ -74,6 +77,15 @@ namespace MidaLia.Tests
         public void UnknownPathGetsTheNotFoundAnswer()
         {
             Assert.StartsWith("{\"statusCode\":404", Site.Request("no/such", ""));
+        }
+        public static string Flags(bool on, long count, DayOfWeek day, int? limit) => "";
+
+        [Fact]
+        public void AbsentValueArgumentsTakeTheirDefaults()
+        {
+            var mapping = new UrlMapping { Funinfo = typeof(WebTests).GetMethod(nameof(Flags)) };
+            Assert.Equal(new object[] { false, 5L, DayOfWeek.Monday, 7 }, ArgumentMaps.MappingRequestParam(mapping, new Record { { "count", "5" }, { "day", "monday" }, { "limit", "7" } }));
+            Assert.Equal(new object[] { false, 0L, DayOfWeek.Sunday, null }, ArgumentMaps.MappingRequestParam(mapping, null));
         }
     }
 }

@@ -742,8 +742,10 @@ namespace MidaLia.dao
                         {
                             var asp = beforesign.Split(',');
                             beforesign = "";
-                            foreach (var s in asp)
+                            foreach (var field in asp)
                             {
+                                // An alias ("T.NAME AS NM" or "T.NAME NM") names the sub-query's column.
+                                var s = Regex.Split(field.Trim(), @"\s+").Last();
                                 var index = s.LastIndexOf(".");
                                 if (index > -1)
                                     beforesign = beforesign + s.Substring(index + 1) + ",";
