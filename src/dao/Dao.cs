@@ -472,7 +472,7 @@ namespace MidaLia.dao
                 else
                 {
                     // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql: ?'\(select coalesce\(Max\(\w+\),0\)\+1 from [\w.]+\)'}$").Success)
+                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);
@@ -520,7 +520,7 @@ namespace MidaLia.dao
                 else
                 {
                     // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, @"^\{sql: ?'\(select coalesce\(Max\(\w+\),0\)\+1 from [\w.]+\)'}$").Success)
+                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);

@@ -9,5 +9,15 @@ namespace MidaLia.dao
         /// overcount.
         /// </summary>
         public static readonly List<int> NoQueryActions = new List<int>() { 101, -1, 1, 2, -1, -111 };
+
+        /// <summary>
+        /// The generated key value (GenType.ID), the one {sql:} form that Insert and Update run as SQL.
+        /// </summary>
+        public const string GenKeySql = @"^\{sql: ?'\(select coalesce\(Max\(\w+\),0\)\+1 from [\w.]+\)'}$";
+
+        /// <summary>
+        /// A column expression such as {upcol:hits+1}, which Update writes into the statement.
+        /// </summary>
+        public const string UpColumn = @"^\{upcol:\s*[\w.]+(\s*[-+*/]\s*[\w.]+)*\s*}$";
     }
 }

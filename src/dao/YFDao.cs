@@ -503,7 +503,7 @@ namespace MidaLia.dao
             foreach (string key in record.Keys)
             {
                 object value = record[key];
-                if (value is string && Regex.IsMatch((string)value, "^\\{upcol:\\s*[\\w.]+(\\s*[-+*/]\\s*[\\w.]+)*\\s*}$"))
+                if (value is string && Regex.IsMatch((string)value, SqlBasicDic.UpColumn))
                 {
                     len--;
                 }
@@ -517,7 +517,7 @@ namespace MidaLia.dao
                 object obj = record[key];
                 // Only a column expression such as {upcol:hits+1} is written into the statement;
                 // any other value is bound as a parameter.
-                if (obj is string && Regex.IsMatch((string)obj, "^\\{upcol:\\s*[\\w.]+(\\s*[-+*/]\\s*[\\w.]+)*\\s*}$"))
+                if (obj is string && Regex.IsMatch((string)obj, SqlBasicDic.UpColumn))
                 {
                     string val = (string)obj;
                     val = val.Substring(7, val.Length - 8);
@@ -527,7 +527,7 @@ namespace MidaLia.dao
                 sql += key + " = :" + key + ",";
                 if (obj == null) obj = DBNull.Value;
                 // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                else if (obj is string && Regex.IsMatch((string)obj, "^\\{sql: ?'\\(select coalesce\\(Max\\(\\w+\\),0\\)\\+1 from [\\w.]+\\)'}$"))
+                else if (obj is string && Regex.IsMatch((string)obj, SqlBasicDic.GenKeySql))
                 {
                     var solare = Json.fromJson<Record>((string)obj);
                     if (solare != null && solare.Count == 1)
@@ -559,7 +559,7 @@ namespace MidaLia.dao
                 var value = record[key];
                 if (value == null) value = DBNull.Value;
                 // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                else if (value is string && Regex.IsMatch((string)value, "^\\{sql: ?'\\(select coalesce\\(Max\\(\\w+\\),0\\)\\+1 from [\\w.]+\\)'}$"))
+                else if (value is string && Regex.IsMatch((string)value, SqlBasicDic.GenKeySql))
                 {
                     var sr = Json.fromJson<Record>((string)value);
                     if (sr != null && sr.Count == 1)
