@@ -38,19 +38,17 @@ namespace MidaLia.json
 		{
 			try
 			{
-				T out_T = default(T);
-				if (string.IsNullOrEmpty(source)) return out_T;
+				if (string.IsNullOrEmpty(source)) return default;
 				if ((source.StartsWith("{") && source.EndsWith("}"))
 					|| (source.StartsWith("[") && source.EndsWith("]")))
 				{
 					return new JavaScriptSerializer().Deserialize<T>(source);
 				}
-				return out_T;
+				return default;
 			}
 			catch (Exception)
 			{
-				T out_T = default;
-				return out_T;
+				return default;
 			}
 		}
 
@@ -60,9 +58,8 @@ namespace MidaLia.json
 		/// <typeparam name="T"></typeparam>
 		/// <param name="szJson"></param>
 		/// <returns></returns>
-		public static T ParseFormJson<T>(string szJson)
+		public static T ParseFromJson<T>(string szJson)
 		{
-			T t = Activator.CreateInstance<T>();
 			using MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(szJson));
 			DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
 			return (T)serializer.ReadObject(ms);
@@ -127,7 +124,7 @@ namespace MidaLia.json
             Record rec = fromJson<Record>(jsonText);
             if (rec == null) return "";
             //处理xpath语法
-            xpath = System.Text.RegularExpressions.Regex.Replace(xpath.Trim(), @"(^(/|\.)|((/|\.)$))", "");
+            xpath = Regex.Replace(xpath.Trim(), @"(^(/|\.)|((/|\.)$))", "");
             string[] words = Regex.Split(xpath, @"\.|/");
             if (words.Length == 1)
             {
