@@ -175,7 +175,6 @@ namespace MidaLia.net
                 //2.获取响应流
                 FtpWebResponse response = (FtpWebResponse)ftp.GetResponse();
                 Stream stream = response.GetResponseStream();
-                long length = response.ContentLength;
                 // The whole remote file is read into memory, so this overload is suited only to
                 // files that fit comfortably in RAM.
                 byte[] bytes = stream == null ? null:StreamBytes.ToBytes(stream);
@@ -213,7 +212,6 @@ namespace MidaLia.net
                 Stream ftpStream = ftpResponse.GetResponseStream();
                 //1 创建流: only once the remote file answers, so a failed request leaves no empty file
                 outPutStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
-                long cl = ftpResponse.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -258,13 +256,10 @@ namespace MidaLia.net
                 ftp.KeepAlive = false;
                 ftp.Method = WebRequestMethods.Ftp.DeleteFile;
                 //2 响应请求
-                string result = String.Empty;
-
                 FtpWebResponse response = (FtpWebResponse)ftp.GetResponse();
-                long size = response.ContentLength;
                 Stream datastream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(datastream);
-                result = sr.ReadToEnd();
+                sr.ReadToEnd();
                 sr.Close();
                 datastream.Close();
                 response.Close();
@@ -299,7 +294,6 @@ namespace MidaLia.net
                 LogInfo = string.Empty;
 
                 FtpWebResponse response = (FtpWebResponse)ftp.GetResponse();
-                long size = response.ContentLength;
                 Stream datastream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(datastream);
                 LogInfo = sr.ReadToEnd();
@@ -403,10 +397,7 @@ namespace MidaLia.net
             }
             catch (Exception)
             {
-                string[] downloadFiles;
-                downloadFiles = null;
-                return downloadFiles;
-
+                return null;
             }
         }
         /// <summary>
@@ -415,10 +406,10 @@ namespace MidaLia.net
         /// <returns>所有子目录</returns>
         public string[] GetDirectoryList()
         {
-            String[] drectory = GetFilesDetailList();
-            if (drectory == null) return new string[0];
+            String[] details = GetFilesDetailList();
+            if (details == null) return new string[0];
             string m = string.Empty;
-            foreach (string str in drectory)
+            foreach (string str in details)
             {
                 // Handles the Windows/IIS listing style, where directory lines carry "<DIR>"
                 // followed by the name; the 5 skips the length of "<DIR>".
@@ -440,10 +431,9 @@ namespace MidaLia.net
                 }
             }
 
-            char[] n = new char[1] { '\n' };
             // The trailing "\n" leaves one empty last element in the result, so the array is never
             // empty.
-            return m.Split(n);
+            return m.Split('\n');
         }
         /// <summary>
         /// 判断当前目录下指定的子目录是否存在
@@ -553,7 +543,7 @@ namespace MidaLia.net
                 FtpWebRequest ftp = (FtpWebRequest)WebRequest.Create(new Uri(BasicURI + currentFilename));
                 ftp.Method = WebRequestMethods.Ftp.Rename;
                 // RenameTo is sent to the server as given; a path in it is resolved by the server,
-                // which is how MovieFile moves a file.
+                // which is how MoveFile moves a file.
                 ftp.RenameTo = newFilename;
                 ftp.UseBinary = true;
                 ftp.Credentials = new NetworkCredential(UserName, Password);
@@ -576,7 +566,7 @@ namespace MidaLia.net
         /// <param name="currentFilename">文件的当前路径及文件名称</param>
         /// <param name="newDirectory">文件移动目的的路径及文件名</param>
         /// <returns>成功返回true,否则返回false</returns>
-        public bool MovieFile(String currentFilename, String newDirectory)
+        public bool MoveFile(String currentFilename, String newDirectory)
         {
             return ReName(currentFilename, newDirectory);
         }
