@@ -26,11 +26,7 @@ namespace MidaLia.data
         //使用匿名对象构造Record 如 new Record(new {age = 20, name = "tom"})
         public Record(dynamic anonymous)
         {
-            PropertyInfo[] ps;
-            dynamic d;
-
-            d = anonymous.GetType();
-            ps = d.GetProperties();
+            PropertyInfo[] ps = anonymous.GetType().GetProperties();
 
             foreach (PropertyInfo p in ps)
             {
@@ -55,14 +51,13 @@ namespace MidaLia.data
 
         public String GetString(String key)
         {
-            Dictionary<string, object> dic = this;
             // The key may list alternatives split by '|' or ',', for example "name|title". The
             // first one with a value wins, and "" is returned if none of them has a value.
             string[] keys = Regex.Split(key, "\\||,");
-            if (keys.Length == 1) return Core.GetString(dic, key);
+            if (keys.Length == 1) return Core.GetString(this, key);
             foreach (string k in keys)
             {
-                string v = Core.GetString(dic, k);
+                string v = Core.GetString(this, k);
                 if (Strings.HasValue(v)) return v;
             }
             return "";
@@ -70,12 +65,11 @@ namespace MidaLia.data
 
         public String GetString(String key, bool ignoreCase)
         {
-            Dictionary<string, object> dic = this;
             string[] keys = Regex.Split(key, "\\||,");
-            if (keys.Length == 1) return Core.GetString(dic, key, ignoreCase);
+            if (keys.Length == 1) return Core.GetString(this, key, ignoreCase);
             foreach (string k in keys)
             {
-                string v = Core.GetString(dic, k, ignoreCase);
+                string v = Core.GetString(this, k, ignoreCase);
                 if (Strings.HasValue(v)) return v;
             }
             return "";
@@ -321,17 +315,17 @@ namespace MidaLia.data
         {
             if (obj == null) return null;
             Record retRecord = new Record();
-            Type typee = obj.GetType();
+            Type type = obj.GetType();
             // Value types are wrapped under "value". Strings are parsed as JSON. A Record is
             // returned as the same instance, not copied.
-            if (typee.IsValueType)
+            if (type.IsValueType)
                 return retRecord.Put("value", obj);
             else if (obj is string)
                 return Json.fromJson<Record>((string)obj);
-            else if (typee == typeof(Record))
+            else if (type == typeof(Record))
                 return (Record)obj;
 
-            if (typee == typeof(Dictionary<string, object>))
+            if (type == typeof(Dictionary<string, object>))
             {
                 foreach (var k in ((Dictionary<string, object>)obj).Keys)
                 {
@@ -356,12 +350,12 @@ namespace MidaLia.data
 
             // Non-generic classes other than arrays and anonymous types are read through their
             // public getters. A duplicate key makes Add throw.
-            if ((typee.IsClass && !typee.IsGenericType && !typee.IsArray) || Regex.IsMatch(typee.FullName, "AnonymousType", RegexOptions.IgnoreCase))
+            if ((type.IsClass && !type.IsGenericType && !type.IsArray) || Regex.IsMatch(type.FullName, "AnonymousType", RegexOptions.IgnoreCase))
             {
-                System.Reflection.PropertyInfo[] pis = typee.GetProperties();
-                foreach (System.Reflection.PropertyInfo pi in pis)
+                PropertyInfo[] pis = type.GetProperties();
+                foreach (PropertyInfo pi in pis)
                 {
-                    System.Reflection.MethodInfo mi = pi.GetGetMethod();
+                    MethodInfo mi = pi.GetGetMethod();
                     if (mi != null && mi.IsPublic)
                     {
                         KeyValue<string, object> e = new KeyValue<string, object>()
@@ -380,7 +374,7 @@ namespace MidaLia.data
                     }
                 }
             }
-            else if (typee.IsGenericType && typee == typeof(List<string>))
+            else if (type.IsGenericType && type == typeof(List<string>))
             {
                 int i = 0;
                 var li = (List<string>)obj;
@@ -405,7 +399,7 @@ namespace MidaLia.data
                 }
             }
 
-            if (typee.IsArray && typee == typeof(string[]))
+            if (type.IsArray && type == typeof(string[]))
             {
                 int i = 0;
                 string[] li = (string[])obj;
@@ -499,7 +493,7 @@ namespace MidaLia.data
             if (this.Keys.Count < 1) return this;
             // Renames every key to lower case. If the lowercase key already exists, the mixed-case
             // key is left in place. Keys that are already lowercase are left unchanged.
-            e<string, string>[] _keys = this.Keys.Select(x => new e<string, string>(x, x.ToLower())).ToArray();
+            KeyRename<string, string>[] _keys = this.Keys.Select(x => new KeyRename<string, string>(x, x.ToLower())).ToArray();
             _keys.ForEach(x => { this.ReName(x.old, x.key); });
             return this;
         }

@@ -3,12 +3,12 @@ namespace MidaLia.data
     /// <summary>
     /// 键的新旧名称
     /// </summary>
-    public class e<TOld, TKey>
+    public class KeyRename<TOld, TKey>
     {
         public TOld old;
         public TKey key;
 
-        public e(TOld old, TKey key)
+        public KeyRename(TOld old, TKey key)
         {
             this.old = old;
             this.key = key;
