@@ -149,9 +149,9 @@ namespace MidaLia.data
 		}
 
 
-		public AjaxJSON SetData(object dreobj)
+		public AjaxJSON SetData(object data)
 		{
-			this.data = dreobj;
+			this.data = data;
 			return this;
 		}
 
@@ -174,9 +174,9 @@ namespace MidaLia.data
 		/// Unlike the int-only constructor, this one sets the code directly without going through
 		/// Success, so the given status is kept as is.
 		/// </summary>
-		public AjaxJSON(int status, String meString)
+		public AjaxJSON(int status, String message)
 		{
-			this.message = meString;
+			this.message = message;
 			this.statusCode = status;
 		}
 
@@ -193,11 +193,9 @@ namespace MidaLia.data
 				this.data = new List<object>();
 			}
 
-			Type datatype = this.data.GetType();
 			// The type must be exactly List<object>. Any other collection, including a
 			// List<string>, counts as a single value and is wrapped rather than appended to.
-			bool f = datatype.Equals(typeof(List<object>));
-			if (f)
+			if (this.data.GetType().Equals(typeof(List<object>)))
 			{
 				((List<object>)this.data).Add(obj);
 				return this;

@@ -32,12 +32,11 @@ namespace MidaLia.data
         /// </summary>
         public T Get(string key)
         {
-            T ret = default(T);
-            if (string.IsNullOrEmpty(key)) return ret;           
+            if (string.IsNullOrEmpty(key)) return default;
             // Unlike GetString, a missing key gives default(T), which is the same result as a
             // stored default value.
             if (this.ContainsKey(key)) return this[key];
-            return ret;
+            return default;
         }
         public void Put(String key, T value)
         {

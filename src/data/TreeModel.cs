@@ -39,7 +39,7 @@ namespace MidaLia.data
 
         public List<string> GetIds() { return ids; }
         
-        public List<string> GetDeletess() {return deletes; }
+        public List<string> GetDeletes() {return deletes; }
 
         public Record GetNode(string id) { if (idmap.ContainsKey(id)) return (Record)idmap[id]; else return null; }
 
@@ -85,9 +85,8 @@ namespace MidaLia.data
                     else
                     {
                         Record node = (Record)idmap.Get(pid);
-                        Record record = r;
                         List<Record> child = (List<Record>)node.Get("children");
-                        child.Add(record);
+                        child.Add(r);
                         node.Put("children", child);
 
                         //缓存到idmap
@@ -173,8 +172,7 @@ namespace MidaLia.data
         /// <returns></returns>
         public List<Record> ConvertToRs()
         {
-            var idshape = idmap.Keys;
-            return idshape.Select(key => (Record)idmap[key]).ToList();
+            return idmap.Keys.Select(key => (Record)idmap[key]).ToList();
         }
         
         /// <summary>
@@ -206,11 +204,11 @@ namespace MidaLia.data
         /// <summary>
         /// 根据pid进行重整
         /// </summary>
-        /// <param name="childes"></param>
-        public void PushBatch(List<Record> childes)
+        /// <param name="children"></param>
+        public void PushBatch(List<Record> children)
         {
-            if (childes == null || childes.Count < 1) return;
-            foreach (Record r in childes)
+            if (children == null || children.Count < 1) return;
+            foreach (Record r in children)
             {
                 PushChildren((string)r.Get(Pid), r);
             }
@@ -323,15 +321,14 @@ namespace MidaLia.data
             }
         }
 
-        public static List<string> RecurFromTable(YFDao dao,string tableName, string pidval,string cFieldName, string pFiledName)
+        public static List<string> RecurFromTable(YFDao dao,string tableName, string pidval,string cFieldName, string pFieldName)
         {
             if (Strings.IsBlank(cFieldName)) cFieldName = "id";
-            if (Strings.IsBlank(pFiledName)) pFiledName = "pid";
+            if (Strings.IsBlank(pFieldName)) pFieldName = "pid";
             // A fresh TreeModel is used so that ids from earlier calls are not mixed in.
             TreeModel tm = new TreeModel();
-            tm.RecurFromTable(pidval, tableName, cFieldName, pFiledName, dao);
-            List<string> rs = tm.GetIds();
-            return rs;
+            tm.RecurFromTable(pidval, tableName, cFieldName, pFieldName, dao);
+            return tm.GetIds();
         }
     }
 
