@@ -172,7 +172,7 @@ namespace MidaLia.Tests
             File.WriteAllText(Path.Combine(folder, "noext"), "plain");
             Assert.Single(Files.GetFileNames("~/files-tests"));
             Assert.Single(Files.ScanDir("~/files-tests"));
-            Assert.Equal("plain", Encoding.UTF8.GetString(Files.FileToBtyes(Path.Combine(folder, "noext"))));
+            Assert.Equal("plain", Encoding.UTF8.GetString(Files.FileToBytes(Path.Combine(folder, "noext"))));
             var zip = Path.Combine(folder, "a.gz");
             Assert.True(Files.Compress(Path.Combine(folder, "noext"), zip));
             var target = Path.Combine(folder, "a.txt", "a.txt");

@@ -191,7 +191,7 @@ namespace MidaLia.dao
                         dbInfo.Driver = System.Text.RegularExpressions.Regex.Replace(dbInfo.Driver, @"^[\.~]", AppDomain.CurrentDomain.BaseDirectory);
                     }
                     dbInfo.Driver = Path.GetFullPath(dbInfo.Driver);
-                    byte[] bts = Files.FileToBtyes(dbInfo.Driver);
+                    byte[] bts = Files.FileToBytes(dbInfo.Driver);
                     if (bts == null)
                         return;
                     Assembly ass = Assembly.Load(bts);

@@ -267,7 +267,7 @@ namespace MidaLia.dao
                         dbInfo.Driver = Regex.Replace(dbInfo.Driver, "^[\\.~]", AppDomain.CurrentDomain.BaseDirectory);
                     }
                     dbInfo.Driver = Path.GetFullPath(dbInfo.Driver);
-                    var dt = Files.FileToBtyes(dbInfo.Driver);
+                    var dt = Files.FileToBytes(dbInfo.Driver);
                     if (dt == null) return;
                     var dll = Assembly.Load(dt);
                     type = dll.GetType(dbInfo.Type);

@@ -79,7 +79,6 @@ namespace MidaLia.lang
                 if (type == typeof(string)) v = "";
                 return v;
             };
-            Object obj = null;
             if (dic == null) return NullValue.Invoke();
 
             if (ignoreCase) key = dic.HaveKey(key);
@@ -315,9 +314,9 @@ namespace MidaLia.lang
             Object v = Activator.CreateInstance(type); //构建对象
             foreach (string key in map.Keys)
                 lkeys.Put(key.ToLower(), key);
-            PropertyInfo[] vvPs = type.GetProperties(); //获取现有属性
+            PropertyInfo[] props = type.GetProperties(); //获取现有属性
 
-            foreach (PropertyInfo p in vvPs)
+            foreach (PropertyInfo p in props)
             {
                 if (lkeys.ContainsKey(p.Name.ToLower()))
                 {
@@ -344,8 +343,8 @@ namespace MidaLia.lang
             if (!type.IsClass) return null;
             //实例化对象
             Object v = Activator.CreateInstance(type); //构建对象
-            PropertyInfo[] vvPs = type.GetProperties(); //获取现有属性
-            foreach (PropertyInfo pro in vvPs)
+            PropertyInfo[] props = type.GetProperties(); //获取现有属性
+            foreach (PropertyInfo pro in props)
             {
                 // The first key in enumeration order that matches the property name without regard
                 // to case is used.
@@ -463,15 +462,15 @@ namespace MidaLia.lang
             // property is read through its getter and written through its setter.
             if (source.GetType().IsClass && source.GetType() == target.GetType())
             {
-                var proers = source.GetType().GetProperties();
-                foreach (PropertyInfo prty in proers)
+                var props = source.GetType().GetProperties();
+                foreach (PropertyInfo prop in props)
                 {
-                    MethodInfo pG = prty.GetGetMethod();
-                    MethodInfo pS = prty.GetSetMethod();
+                    MethodInfo getter = prop.GetGetMethod();
+                    MethodInfo setter = prop.GetSetMethod();
                     // Get-only or set-only properties are skipped.
-                    if (pG == null || pS == null) continue;
-                    object val = pG.Invoke(source, new Object[] { });
-                    pS.Invoke(target, new object[] { val });
+                    if (getter == null || setter == null) continue;
+                    object val = getter.Invoke(source, new Object[] { });
+                    setter.Invoke(target, new object[] { val });
                 }
             }
         }

@@ -66,8 +66,7 @@ namespace MidaLia.lang
         public static DataTable MappingColumn(this DataTable dt, Dictionary<string, string> mapping)
         {
             if (dt == null || mapping == null) return dt;
-            int Columns = dt.Columns.Count;
-            for (int i = 0, k = Columns; i < k; i++)
+            for (int i = 0; i < dt.Columns.Count; i++)
             {
                 DataColumn d = dt.Columns[i];
                 // The lookup tries the exact name first and then a case-insensitive match. Columns

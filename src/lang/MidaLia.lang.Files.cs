@@ -228,18 +228,18 @@ namespace MidaLia.lang
             File.Copy(sourceFilePath, destFilePath, true);
         }
       
-        public static void Move(string sourceFilePath, string descDirectoryPath)
+        public static void Move(string sourceFilePath, string destDirectoryPath)
         {
             String newFileName = Path.GetFileName(sourceFilePath);
             // Does nothing when the destination folder is missing.
-            if (!IsExistDirectory(descDirectoryPath)) return;
-            if (IsExistFile(descDirectoryPath + @"\" + newFileName))
+            if (!IsExistDirectory(destDirectoryPath)) return;
+            if (IsExistFile(destDirectoryPath + @"\" + newFileName))
             {
                 // An existing file of the same name is deleted first, because File.Move throws
                 // when the target exists.
-                DeleteFile(descDirectoryPath + @"\" + newFileName);
+                DeleteFile(destDirectoryPath + @"\" + newFileName);
             }
-            File.Move(sourceFilePath, descDirectoryPath + @"\" + newFileName);
+            File.Move(sourceFilePath, destDirectoryPath + @"\" + newFileName);
         }
         /// <summary>
         /// 修复路径
@@ -385,7 +385,7 @@ namespace MidaLia.lang
         /// </summary>
         /// <param name="fileName"></param>
         /// <returns></returns>
-        public static byte[] FileToBtyes(string fileName)
+        public static byte[] FileToBytes(string fileName)
         {
             if (Regex.IsMatch(fileName, @"^[\.~]"))
             {
@@ -420,7 +420,7 @@ namespace MidaLia.lang
             else//文件
             {
                 if (!IsExistFile(path)) return null;
-                return FileToBtyes(path);
+                return FileToBytes(path);
             }
             return null;
 

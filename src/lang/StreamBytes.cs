@@ -62,13 +62,12 @@ namespace MidaLia.lang
 		/// <returns>返回字符串</returns>
 		public static string ReadString(this Stream stream, long length)
 		{
-			StreamReader reader = new StreamReader(stream, Encoding.Default);
 			if (length < 1) return "";
-			Byte[] dbut = new Byte[length];
+			Byte[] buffer = new Byte[length];
 			// Reads until length bytes or the end of the stream, and decodes what was read.
 			int read = 0, n;
-			while (read < dbut.Length && (n = stream.Read(dbut, read, dbut.Length - read)) > 0) read += n;  //得到流数据
-			return Encoding.Default.GetString(dbut, 0, read); //编码转换
+			while (read < buffer.Length && (n = stream.Read(buffer, read, buffer.Length - read)) > 0) read += n;  //得到流数据
+			return Encoding.Default.GetString(buffer, 0, read); //编码转换
 		}
 		/// <summary>
 		/// 将current当前流转换为字节数组
@@ -108,8 +107,7 @@ namespace MidaLia.lang
 		/// <returns></returns>
 		public static Stream BytesToStream(byte[] bytes)
 		{
-			Stream stream = new MemoryStream(bytes);
-			return stream;
+			return new MemoryStream(bytes);
 		}
 
 		/// <summary>
@@ -148,8 +146,7 @@ namespace MidaLia.lang
 			byte[] data = new byte[fstream.Length];
 			fstream.Read(data, 0, data.Length);
 			fstream.Close();
-			Stream stream = new MemoryStream(data);
-			return stream;
+			return new MemoryStream(data);
 		}
 
 		/// <summary>

@@ -57,29 +57,25 @@ namespace MidaLia.lang
 		{
 
 			DateTime old = System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1900, 1, 1, 0, 0, 0, 0));
-			long exp = (time.Ticks - old.Ticks) / 10000000L;
-			return exp;
+			return (time.Ticks - old.Ticks) / TimeSpan.TicksPerSecond;
 		}
 
 		public static DateTime ConvertDateTime(long d)
 		{
-			DateTime dtStart = DateTime.MinValue;
-			dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1900, 1, 1));
-			return dtStart.Add(new TimeSpan(d * 10000000L));
+			DateTime dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1900, 1, 1));
+			return dtStart.Add(new TimeSpan(d * TimeSpan.TicksPerSecond));
 		}
 
 		public static long UnixTime(DateTime time)
 		{
 			DateTime old = System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, 0));
-			long exp = (time.Ticks - old.Ticks) / 10000000L;
-			return exp;
+			return (time.Ticks - old.Ticks) / TimeSpan.TicksPerSecond;
 		}
 
 		public static DateTime UnixTime(long d)
 		{
-			DateTime dtStart = DateTime.MinValue;
-			dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-			return dtStart.Add(new TimeSpan(d * 10000000L));
+			DateTime dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+			return dtStart.Add(new TimeSpan(d * TimeSpan.TicksPerSecond));
 		}
 
 		static int _int(Match m, int index, int dft)
