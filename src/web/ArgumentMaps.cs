@@ -115,7 +115,7 @@ namespace MidaLia.web
                         string jsonData = record.GetString(paraName);
                         // Dictionary-compatible parameters receive the named value parsed as a
                         // JSON object.
-                        paramValArray[i] = MidaLia.json.Json.fromJson<Record>(jsonData);
+                        paramValArray[i] = Json.fromJson<Record>(jsonData);
                     }
                     isComplete = true;
                 }
@@ -124,10 +124,10 @@ namespace MidaLia.web
                     if (record != null)
                     {
                         string jsonData = record.GetString(paraName);
-                       Record toJson = MidaLia.json.Json.fromJson<Record>(jsonData);
+                        Record jsonRecord = Json.fromJson<Record>(jsonData);
                         // Any other class is built from a JSON string stored under the parameter's
                         // name, not from separate top-level keys.
-                        paramValArray[i] = Core.ToClass<object>(toJson, type);
+                        paramValArray[i] = Core.ToClass<object>(jsonRecord, type);
                     }
                     isComplete = true;
                 }

@@ -103,22 +103,12 @@ namespace MidaLia.web
 
         public static T GetValue<T>(string key)
         {
-            object defalutValue = null;
-            string isKey = _configs.Keys.FirstOrDefault(x => x.ToLower().Equals(key.ToLower()));
+            string storedKey = _configs.Keys.FirstOrDefault(x => x.ToLower().Equals(key.ToLower()));
             // An unknown key returns default(T), which is 0 for int and null for classes, with no
             // exception.
-            if (string.IsNullOrWhiteSpace(isKey))
-            {
-                if (typeof(T).IsValueType)
-                {
-                    defalutValue = default(T);
-
-                   return  (T)defalutValue;
-                }
-                else
-                    return (T)defalutValue;
-            }
-            key = isKey;
+            if (string.IsNullOrWhiteSpace(storedKey))
+                return default;
+            key = storedKey;
 
             if (typeof(T) == typeof(string))
             {
@@ -188,11 +178,11 @@ namespace MidaLia.web
             };
             lock (_configs)
             {
-                string isKey = _configs.Keys.FirstOrDefault(x => x.ToLower() == prop.ToLower());
-                if (string.IsNullOrWhiteSpace(isKey))
+                string storedKey = _configs.Keys.FirstOrDefault(x => x.ToLower() == prop.ToLower());
+                if (string.IsNullOrWhiteSpace(storedKey))
                     _configs.TryAdd(prop, item);
                 else
-                    _configs[isKey] = item;
+                    _configs[storedKey] = item;
             }
             return Instance;
         }

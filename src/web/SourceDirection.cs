@@ -22,7 +22,7 @@ namespace MidaLia.web
         /// </summary>
         ConfigFile=1,
         /// <summary>
-        /// 从应用程序（全局APPlicaiton）取得
+        /// 从应用程序（全局Application）取得
         /// </summary>
         Application =2,
         //其它
