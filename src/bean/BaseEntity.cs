@@ -324,16 +324,16 @@ namespace MidaLia.bean
             PropertyInfo[] props = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (PropertyInfo item in props)
             {
-                string feildName = item.Name;
+                string fieldName = item.Name;
                 Column column = (Column)Attribute.GetCustomAttribute(item, typeof(Column));
                 if (column != null)
                 {
-                    if (Strings.HasValue(column.Name)) feildName = column.Name;
+                    if (Strings.HasValue(column.Name)) fieldName = column.Name;
                     // Ext and ReadOnly columns are left out of the select list, matching GenBean,
                     // which leaves them out of writes.
                     if (column.IsExt || column.ReadOnly) continue;
                 }
-                fields.Add(feildName);
+                fields.Add(fieldName);
             }
             return fields;
         }

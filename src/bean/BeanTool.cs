@@ -125,8 +125,7 @@ namespace MidaLia.bean
                             {
                                 if (datatype.Equals("date"))
                                 {
-                                    object o = DateTime.Now;
-                                    record.Put(fieldName, o);
+                                    record.Put(fieldName, DateTime.Now);
                                 }
                                 else
                                 {
@@ -144,8 +143,7 @@ namespace MidaLia.bean
                                     // return.
                                     if (lvalue > 0L)
                                     {
-                                        object cvalue = Times.ConvertDateTime(lvalue);
-                                        record.Put(fieldName, cvalue);
+                                        record.Put(fieldName, Times.ConvertDateTime(lvalue));
                                     }
                                     else
                                     {
@@ -183,8 +181,7 @@ namespace MidaLia.bean
                                     long lvalue = Times.Convert(rv);
                                     if (lvalue > 0L)
                                     {
-                                        object cvalue = Times.ConvertDateTime(lvalue);
-                                        record.Put(fieldName, cvalue);
+                                        record.Put(fieldName, Times.ConvertDateTime(lvalue));
                                     }
                                     else
                                     {
@@ -260,20 +257,20 @@ namespace MidaLia.bean
                 Match match = Regex.Match(dvalue, @"^(@@(\w*)(@@)?.(\w*)(@@)?)|(\${(\w*).(\w*)})$");
                 if (match.Success)
                 {
-                    string fir = "";
-                    if (match.Groups[2].Success) fir = match.Groups[2].Value;
-                    if (match.Groups[7].Success) fir = match.Groups[7].Value;
-                    string sec = "";
-                    if (match.Groups[4].Success) sec = match.Groups[4].Value;
-                    if (match.Groups[8].Success) sec = match.Groups[8].Value;
-                    if (!String.IsNullOrEmpty(fir) && !String.IsNullOrEmpty(sec))
+                    string group = "";
+                    if (match.Groups[2].Success) group = match.Groups[2].Value;
+                    if (match.Groups[7].Success) group = match.Groups[7].Value;
+                    string field = "";
+                    if (match.Groups[4].Success) field = match.Groups[4].Value;
+                    if (match.Groups[8].Success) field = match.Groups[8].Value;
+                    if (!String.IsNullOrEmpty(group) && !String.IsNullOrEmpty(field))
                     {
                         // The first part must name a Record in source that holds the second part;
                         // one unresolved reference aborts the whole match with a failure receipt
                         // and a partly filled bean.
-                        if (source.ContainsKey(fir) && source[fir] != null && source[fir].GetType().Equals(typeof(Record)) && ((Record)source[fir]).ContainsKey(sec))
+                        if (source.ContainsKey(group) && source[group] != null && source[group].GetType().Equals(typeof(Record)) && ((Record)source[group]).ContainsKey(field))
                         {
-                            bean.Put(key, ((Record)source[fir])[sec]);
+                            bean.Put(key, ((Record)source[group])[field]);
                         }
                         else return new Receipt(false, "数据变量不能阅读");
                     }
