@@ -16,17 +16,17 @@ namespace MidaLia.action{
     {
         public TableAction(string tableName)
         {
-            FiledInfoList = new List<FieldInfo>();
+            FieldInfoList = new List<FieldInfo>();
             TableName = tableName;
         }
         public TableAction(List<FieldInfo> fis)
         {
-            FiledInfoList = fis;
+            FieldInfoList = fis;
         }
 
         /// <summary>
         /// Reads the Table attribute for the name and one FieldInfo per instance property; if the
-        /// name is blank, FiledInfoList stays null.
+        /// name is blank, FieldInfoList stays null.
         /// </summary>
         public TableAction(Type type)
         {
@@ -34,7 +34,7 @@ namespace MidaLia.action{
                 (Table)Attribute.GetCustomAttribute(type, typeof(Table));
             TableName = table?.TableName;
             if (Strings.IsBlank(TableName)) return;
-            FiledInfoList = new List<FieldInfo>();
+            FieldInfoList = new List<FieldInfo>();
             System.Reflection.PropertyInfo[] items =
                 type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic |
                                    System.Reflection.BindingFlags.Instance);
@@ -66,7 +66,7 @@ namespace MidaLia.action{
                     fi.Pk = att.Pk;
                     fi.Descr = att.Descr;
                 }
-                FiledInfoList.Add(fi);
+                FieldInfoList.Add(fi);
             }
         }
 
@@ -76,7 +76,7 @@ namespace MidaLia.action{
             // A null or empty helper leaves the list unchanged and still returns this for
             // chaining.
             if (daoHelp == null || daoHelp.IsNull()) return this;
-            List<System.Collections.Generic.Dictionary<string, object>> list = daoHelp.GetFullColumns();
+            List<Dictionary<string, object>> list = daoHelp.GetFullColumns();
             if (list == null || list.Count < 1) return this;
             list.ForEach(x => PushField(x));
             return this;
@@ -126,17 +126,17 @@ namespace MidaLia.action{
         }
         public TableAction PushField(FieldInfo fi)
         {
-            if (FiledInfoList == null) FiledInfoList = new List<FieldInfo>();
-            FiledInfoList.Add(fi);
+            if (FieldInfoList == null) FieldInfoList = new List<FieldInfo>();
+            FieldInfoList.Add(fi);
             return this;
         }
-        public List<FieldInfo> FiledInfoList { get; set; }
+        public List<FieldInfo> FieldInfoList { get; set; }
         public string TableName { get; set; }
         public DbDialectType Dialect { get; set; }
         public string GetColumnStr()
         {
             string str = "";
-            foreach (FieldInfo fi in FiledInfoList)
+            foreach (FieldInfo fi in FieldInfoList)
             {
                 str += fi.Name + ",";
             }
@@ -148,17 +148,17 @@ namespace MidaLia.action{
         {
             Dialect = dao.Dialect;
             if (string.IsNullOrEmpty(TableName)) return new Receipt(false, "未携带数据库表名");
-            if (FiledInfoList == null || FiledInfoList.Count < 1) return new Receipt(false, "字段集合不能为空");
+            if (FieldInfoList == null || FieldInfoList.Count < 1) return new Receipt(false, "字段集合不能为空");
             // An existing table is reported as a failure rather than altered.
             if (dao.Exists(TableName)) return new Receipt(false, "数据库表已经存在");
 
             DbDialectType type = dao.Dialect;
             string str = "create table " + TableName + "(";
             List<string> incrs = new List<string>();
-            foreach (FieldInfo fi in FiledInfoList)
+            foreach (FieldInfo fi in FieldInfoList)
             {
                 // Only ActionCode 0 fields go into the create statement.
-                if (fi.ActionCode != 0) continue;// code!=0为非创建指令
+                if (fi.ActionCode != (int)SqlTableAction.Create) continue;// code!=0为非创建指令
 
                 if (string.IsNullOrEmpty(fi.Name)) return new Receipt("字段名不能空");
                 // Element 0 is the column definition; any further elements are extra statements
@@ -204,16 +204,16 @@ namespace MidaLia.action{
         public Receipt AddColumns(IDao dao)
         {
             if (string.IsNullOrEmpty(TableName)) return new Receipt("数据库表名不存在");
-            if (FiledInfoList == null || FiledInfoList.Count < 1) return new Receipt(false, "字段集合不能为空");
+            if (FieldInfoList == null || FieldInfoList.Count < 1) return new Receipt(false, "字段集合不能为空");
             Dialect = dao.Dialect;
             string str = "alter table " + TableName + " add ";
             List<string> incrs = new List<string>();
-            foreach (FieldInfo fi in FiledInfoList)
+            foreach (FieldInfo fi in FieldInfoList)
             {
                 // Unlike CreateTable, an unnamed field fails here even when its ActionCode is not
                 // 2.
                 if (string.IsNullOrEmpty(fi.Name)) return new Receipt("字段名不能空");
-                if (fi.ActionCode != 2) continue;//2为添加指令
+                if (fi.ActionCode != (int)SqlTableAction.Add) continue;//2为添加指令
                 List<string> ls = FieldAdaptor.FieldTypeText(fi, Dialect);
                 if (string.IsNullOrEmpty(ls[0]))
                 {
@@ -253,9 +253,9 @@ namespace MidaLia.action{
         {
 
             Dialect = dao.Dialect;
-            foreach (FieldInfo fi in FiledInfoList)
+            foreach (FieldInfo fi in FieldInfoList)
             {
-                if (fi.ActionCode == 4 && (!string.IsNullOrEmpty(fi.OldName)))
+                if (fi.ActionCode == (int)SqlTableAction.Rename && (!string.IsNullOrEmpty(fi.OldName)))
                 {
                     // Only fields with ActionCode 4 and a non-empty OldName are renamed, one
                     // statement each, stopping at the first failure.
@@ -270,7 +270,7 @@ namespace MidaLia.action{
         public string OutJson()
         {
             List<Record> ls = new List<Record>();
-            foreach (FieldInfo fi in FiledInfoList)
+            foreach (FieldInfo fi in FieldInfoList)
             {
                 Record rc = new Record();
                 if (string.IsNullOrEmpty(fi.Name)) continue;
@@ -287,7 +287,7 @@ namespace MidaLia.action{
                 if (!string.IsNullOrEmpty(fi.Dvalue)) rc.Put("defaultValue", fi.Dvalue);
                 // Gen -1 is written as "autonum"; other values of 0 or more use the lowercased
                 // GenType name, e.g. 1 gives "uuid".
-                if (fi.Gen == -1)
+                if (fi.Gen == (int)GenType.AutoNum)
                 {
                     rc.Put("gen", "autonum");
                 }else if (fi.Gen > -1)
@@ -305,9 +305,9 @@ namespace MidaLia.action{
         public bool RepairFieldInfo(string fieldName, Action<FieldInfo> handle)
         {
             bool ok = false;
-            if (string.IsNullOrEmpty(fieldName) || FiledInfoList == null || FiledInfoList.Count < 1) return ok;
+            if (string.IsNullOrEmpty(fieldName) || FieldInfoList == null || FieldInfoList.Count < 1) return ok;
             FieldInfo fi =
-            FiledInfoList.FirstOrDefault(x => x.Name.ToLower() == fieldName.ToLower());
+            FieldInfoList.FirstOrDefault(x => x.Name.ToLower() == fieldName.ToLower());
             if (fi == null) return ok;
             if (handle == null) return ok;
             try
