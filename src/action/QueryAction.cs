@@ -457,15 +457,15 @@ namespace MidaLia.action
         /// <desc>一次性解决N对N关联查询</desc>
         /// <param name="keepDaoPool">数据库连接管理</param>
         /// <param name="record">查询结果数据</param>
-        /// <param name="actionlList">子查询定义</param>
+        /// <param name="actionList">子查询定义</param>
         /// <param name="parentDaoHelp">父SQL条件</param>
         /// <returns></returns>
-        public static Record SubActionQuery(KeepDaoPool keepDaoPool, Record record, List<Record> actionlList, DaoHelp parentDaoHelp, Record daoHelps)
+        public static Record SubActionQuery(KeepDaoPool keepDaoPool, Record record, List<Record> actionList, DaoHelp parentDaoHelp, Record daoHelps)
         {
-            if(actionlList == null) return daoHelps;
+            if(actionList == null) return daoHelps;
             if (daoHelps == null) daoHelps = new Record();
             if (record == null) record = new Record();
-            foreach (Record dc in actionlList)
+            foreach (Record dc in actionList)
             {
                 DaoHelp subDaoHelp = null;
                 CURD curd = Core.ToClass<CURD>(dc);
@@ -487,18 +487,18 @@ namespace MidaLia.action
 
                 object val = curd.Execute(keepDaoPool, subDaoHelp);
                 string fieldname = dc.GetString("fieldname", true);
-                if (curd.Option == 0 || curd.Option == 10)
+                if (curd.Option == (int)SqlDataAction.Query || curd.Option == (int)SqlDataAction.GetBean)
                 {
                     if (Strings.IsBlank(fieldname)) record.Merge((Record)val);
                     else record.Put(fieldname, val);
                 }
-                else if (curd.Option == 11){
+                else if (curd.Option == (int)SqlDataAction.GetData){
                     if (Strings.HasValue(fieldname))
                     {
                         record.Put(fieldname, val);
                     }
                 }
-                else if (curd.Option == 111 || curd.Option == 123)
+                else if (curd.Option == (int)SqlDataAction.GetValue || curd.Option == (int)SqlDataAction.GetCount)
                 {
                     if (Strings.HasValue(fieldname))
                     {

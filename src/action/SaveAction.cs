@@ -59,7 +59,7 @@ namespace MidaLia.action
 
                 if (option == (int)SqlDataAction.Save)
                 {
-                    int rst = useDao.Count(daoHelper.GetTableName(), MidaLia.dao.Cnd.Where(condition, daoHelper));
+                    int rst = useDao.Count(daoHelper.GetTableName(), Cnd.Where(condition, daoHelper));
                     option = rst < 1 ? (int)SqlDataAction.Insert : (int)SqlDataAction.Update;
                 }
 
@@ -350,12 +350,12 @@ namespace MidaLia.action
             return SaveBean(keepDaoPool, daoHelper, checkedRecord, option, condition, rel);
         }
 
-        public static AjaxJSON SaveBean(KeepDaoPool keepDaoPool, DaoHelp daoHelp, MidaLia.data.Record entityRecord, SqlDataAction action, Cnd cnd)
+        public static AjaxJSON SaveBean(KeepDaoPool keepDaoPool, DaoHelp daoHelp, Record entityRecord, SqlDataAction action, Cnd cnd)
         {
             return SaveBean(keepDaoPool, daoHelp, entityRecord, (int)action, cnd.ToString(), null);
         }
 
-        public static AjaxJSON SaveBean(YFDao dao, DaoHelp daoHelp, MidaLia.data.Record entityRecord, SqlDataAction action, Cnd cnd)
+        public static AjaxJSON SaveBean(YFDao dao, DaoHelp daoHelp, Record entityRecord, SqlDataAction action, Cnd cnd)
         {
             if (daoHelp == null || daoHelp.IsNull()) return new AjaxJSON(404, "模版未找到");
             Record checkedRecord = new Record();
@@ -375,7 +375,7 @@ namespace MidaLia.action
             return rst;
         }
 
-        public static AjaxJSON SaveBean(DaoHelp daoHelp, MidaLia.data.Record entity, SqlDataAction action)
+        public static AjaxJSON SaveBean(DaoHelp daoHelp, Record entity, SqlDataAction action)
         {
             if (daoHelp == null || daoHelp.IsNull()) return new AjaxJSON(700, "配置条件不满足请求");
             KeepDaoPool keepDaoPool = new KeepDaoPool();
@@ -401,7 +401,7 @@ namespace MidaLia.action
             if (option == (int)SqlDataAction.Save)
             {
 
-                int rst = dao.Count(daoHelper.GetTableName(), MidaLia.dao.Cnd.Where(condition, daoHelper));
+                int rst = dao.Count(daoHelper.GetTableName(), Cnd.Where(condition, daoHelper));
                 if (rst < 1) option = (int)SqlDataAction.Insert;
                 else option = (int)SqlDataAction.Update;
             }
@@ -444,7 +444,7 @@ namespace MidaLia.action
         /// </summary>
         public static AjaxJSON SaveBean(YFDao dao, DaoHelp daoHelp, CURD curd)
         {
-            return SaveBean(dao, daoHelp, curd.Bean, (int)curd.Option, curd.Condition, curd.Rel);
+            return SaveBean(dao, daoHelp, curd.Bean, curd.Option, curd.Condition, curd.Rel);
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace MidaLia.action
             if (option == (int)SqlDataAction.Insert || option == (int)SqlDataAction.Update)
             {
                 string errorInfo = "";
-                checkedRecord = daoHelp.GenBean(bean, (int)option, out errorInfo);
+                checkedRecord = daoHelp.GenBean(bean, option, out errorInfo);
                 if (checkedRecord == null) return new AjaxJSON(500, errorInfo);
             }
             KeepDaoPool keepDaoPool = new KeepDaoPool(dao);
@@ -472,7 +472,7 @@ namespace MidaLia.action
         /// </summary>
         public static Receipt SaveBean(YFDao dao, CURD curd)
         {
-            AjaxJSON rst = SaveBean(dao, curd.TableName, curd.Bean, (int)curd.Option, curd.Condition, curd.Rel);
+            AjaxJSON rst = SaveBean(dao, curd.TableName, curd.Bean, curd.Option, curd.Condition, curd.Rel);
             if (rst.statusCode != 200)
             {
                 return new Receipt(rst.message);
@@ -546,43 +546,43 @@ namespace MidaLia.action
                             else
                                 return new Receipt(false) { Message = "暂时不支持handlebean的方式进行查询检查" };
                         }
-                        string useFeild = item.GetString("fieldname", true);
+                        string useField = item.GetString("fieldname", true);
                         if (Strings.HasValue(exeBean))
                             exeBean = exeBean.Mapping(rec);
 
                         //拥有主键，按主键进行操作
-                        if (!string.IsNullOrEmpty(useFeild))
+                        if (!string.IsNullOrEmpty(useField))
                         {
-                            exeCondition = "{" + useFeild + ":'" + rec.GetString(useFeild, true) + "'}";
+                            exeCondition = "{" + useField + ":'" + rec.GetString(useField, true) + "'}";
                         }
 
                         DaoHelp useDaoHelper = new DaoHelp(tableName);
                         //发起操作-检查是否存在bean 操作
-                        AjaxJSON ajaxJSON = SaveBean(keepDaoPool, useDaoHelper, GenBeanTool.GenBean(useDaoHelper, exeBean, (int)short.Parse(option)),
-                            (int)short.Parse(option), exeCondition, null);
+                        AjaxJSON ajaxJSON = SaveBean(keepDaoPool, useDaoHelper, GenBeanTool.GenBean(useDaoHelper, exeBean, short.Parse(option)),
+                            short.Parse(option), exeCondition, null);
                         if (ajaxJSON.statusCode != 200)
                             return new Receipt(false);
                         continue;
                     }
-                    YFDao checkDao_useCurrentDao;
+                    YFDao relationDao;
                     bool isCheckDaoActiveClose = false;
                     //替换值参数
                     sqlCode = sqlCode.Mapping(rec);
                     string rel_conn = item.GetString("conn", true);
                     if (Strings.IsBlank(rel_conn))
                     {
-                        checkDao_useCurrentDao = useDao;
+                        relationDao = useDao;
                     }
                     else
                     {
-                        checkDao_useCurrentDao = new YFDao(rel_conn);
+                        relationDao = new YFDao(rel_conn);
                         isCheckDaoActiveClose = true;
                     }
                     if (!check)
                     {
-                        int exRst = checkDao_useCurrentDao.Exec(sqlCode);
+                        int exRst = relationDao.Exec(sqlCode);
                         if (isCheckDaoActiveClose)
-                            checkDao_useCurrentDao.Close();
+                            relationDao.Close();
                         if (exRst < 0) return new Receipt(false);
                         continue;
                     }
@@ -591,18 +591,18 @@ namespace MidaLia.action
                         Regex r = new Regex("select[\\s]*count[\\w\\W]");
                         if (r.IsMatch(sqlCode))
                         {
-                            Record countBean = checkDao_useCurrentDao.Fetch(sqlCode);
-                            if (countBean == null && Strings.HasValue(checkDao_useCurrentDao.ErrorString)) return new Receipt(false);
+                            Record countBean = relationDao.Fetch(sqlCode);
+                            if (countBean == null && Strings.HasValue(relationDao.ErrorString)) return new Receipt(false);
                             int countNum = countBean.GetInt(0);
                             if (isCheckDaoActiveClose)
-                                checkDao_useCurrentDao.Close();
+                                relationDao.Close();
                             if (countNum > 0) return new Receipt(false);
                         }
                         else
                         {
-                            List<Record> queryRs = checkDao_useCurrentDao.Query(sqlCode);
+                            List<Record> queryRs = relationDao.Query(sqlCode);
                             if (isCheckDaoActiveClose)
-                                checkDao_useCurrentDao.Close();
+                                relationDao.Close();
                             if (queryRs.Count > 0) return new Receipt(false);
                         }
                     }
@@ -629,7 +629,7 @@ namespace MidaLia.action
                 if (beansRecord.ContainsKey("tableName"))
                 {
                     AjaxJSON rst = SaveBean(keepDaoPool, beansRecord.GetString("tableName"), Json.toJson(beansRecord.Get("bean")),
-                        (int)short.Parse(beansRecord.GetString("option")), Json.toJson(beansRecord.Get("condition")), beansRecord.GetString("rel"));
+                        short.Parse(beansRecord.GetString("option")), Json.toJson(beansRecord.Get("condition")), beansRecord.GetString("rel"));
                     keepDaoPool.AllClose();
                     return rst;
                 }
@@ -674,7 +674,7 @@ namespace MidaLia.action
                             switch (option)
                             {
 
-                                case 0:
+                                case (short)SqlDataAction.Query:
                                     //请求读取字段模版
                                     rstAjaxJSON = QueryAction.GetBean(rsttableName, columns, condition, param, rel);
                                     break;
@@ -727,10 +727,10 @@ namespace MidaLia.action
 
                                     if (rstAjaxJSON == null && Core.Get(useBean, "condition") is Dictionary<string, object>)
                                     {
-                                        Record condationBean;
-                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out condationBean);
+                                        Record conditionBean;
+                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out conditionBean);
                                         if (!t.Result) rstAjaxJSON = new AjaxJSON(400, t.Message);
-                                        else condition = Json.toJson(condationBean);
+                                        else condition = Json.toJson(conditionBean);
                                     }
                                     if (rstAjaxJSON == null)
                                         rstAjaxJSON = SaveBean(keepDaoPool, daoHelper, modJson, option, condition, rel);
@@ -739,35 +739,34 @@ namespace MidaLia.action
                                 case (short)SqlDataAction.Delete:
                                     if (Core.Get(useBean, "condition") is Dictionary<string, object>)
                                     {
-                                        Record condationBean;
-                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out condationBean);
+                                        Record conditionBean;
+                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out conditionBean);
                                         if (!t.Result) rstAjaxJSON = new AjaxJSON(400, t.Message);
-                                        else condition = Json.toJson(condationBean);
+                                        else condition = Json.toJson(conditionBean);
                                     }
                                     if (rstAjaxJSON == null)
                                         rstAjaxJSON = SaveBean(keepDaoPool, daoHelper, new Record(), option, condition, rel);
                                     break;
 
-                                case 11:
+                                case (short)SqlDataAction.GetData:
                                     if (Core.Get(useBean, "condition") is Dictionary<string, object>)
                                     {
-                                        Record condationBean;
-                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out condationBean);
+                                        Record conditionBean;
+                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out conditionBean);
                                         if (!t.Result) rstAjaxJSON = new AjaxJSON(400, t.Message);
-                                        else condition = Json.toJson(condationBean);
+                                        else condition = Json.toJson(conditionBean);
                                     }
                                     if (rstAjaxJSON == null)
                                         rstAjaxJSON = QueryAction.GetData(rsttableName, condition, columns, param, rel);
                                     break;
-                                case 22:
-                                    int psize = 0;
-                                    psize = Core.Get(useBean, "psize") != null ? short.Parse(Core.GetString(useBean, "psize")) : 0;
+                                case (short)SqlDataAction.QueryData:
+                                    int psize = Core.Get(useBean, "psize") != null ? short.Parse(Core.GetString(useBean, "psize")) : 0;
                                     if (Core.Get(useBean, "condition") is Dictionary<string, object>)
                                     {
-                                        Record condationBean;
-                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out condationBean);
+                                        Record conditionBean;
+                                        Receipt t = GenBeanTool.DataMatch(rstHash, (Dictionary<string, object>)useBean["condition"], out conditionBean);
                                         if (!t.Result) rstAjaxJSON = new AjaxJSON(400, t.Message);
-                                        else condition = Json.toJson(condationBean);
+                                        else condition = Json.toJson(conditionBean);
                                     }
                                     rstAjaxJSON = QueryAction.QueryData(rsttableName, condition, psize, param);
                                     break;
@@ -841,7 +840,7 @@ namespace MidaLia.action
                             if (daoHelperMap.ContainsKey(tableName))
                             {
                                 daoHelperMap[tableName].ClearSqlText();
-                                rstJSON = SaveBean(keepDaoPool, daoHelperMap[tableName], GenBeanTool.GenBean(daoHelperMap[tableName], Json.toJson(curRecord.Get("bean")), curRecord.GetInt("option", true)), (int)short.Parse(curRecord.GetString("option", true)),
+                                rstJSON = SaveBean(keepDaoPool, daoHelperMap[tableName], GenBeanTool.GenBean(daoHelperMap[tableName], Json.toJson(curRecord.Get("bean")), curRecord.GetInt("option", true)), short.Parse(curRecord.GetString("option", true)),
                                     Json.toJson(curRecord.Get("condition", true)), curRecord.GetString("rel"));
                             }
                             else
@@ -886,7 +885,7 @@ namespace MidaLia.action
             keepDaoPool.Take();
             foreach (CURD v in curds)
             {
-                AjaxJSON rst = SaveBean(keepDaoPool, v.TableName, v.Bean, (int)v.Option, v.Condition, v.Rel);
+                AjaxJSON rst = SaveBean(keepDaoPool, v.TableName, v.Bean, v.Option, v.Condition, v.Rel);
                 if (!rst.Success)
                 {
                     keepDaoPool.AllClose();
