@@ -17,7 +17,6 @@ using MidaLia.net;
 using MidaLia.store;
 using MidaLia.tools;
 using MidaLia.web;
-using IO = System.IO;
 using System.Text.RegularExpressions;
 
 namespace MidaLia.action
@@ -87,7 +86,7 @@ namespace MidaLia.action
                             //生成新的模板对象
                             NewTempFile();
                             //地址是工作目录,进行存储
-                            toTempFileReceipt = action.FilesAction.ToTempFile(res.filepath, tempFile);
+                            toTempFileReceipt = ToTempFile(res.filepath, tempFile);
                             tempFile = (DBTempFiles)toTempFileReceipt.Data;
                             if (toTempFileReceipt.IsSuccess())
                                 resUrl = Configs.GetString("tempUpFileDir") + "/" + tempFile.savename;
@@ -95,7 +94,7 @@ namespace MidaLia.action
                         case "db":
                             //生成新的模板对象
                             NewTempFile();
-                            toTempFileReceipt = action.FilesAction.ToTempFile(res.filedata, tempFile);
+                            toTempFileReceipt = ToTempFile(res.filedata, tempFile);
                             tempFile = (DBTempFiles)toTempFileReceipt.Data;
                             if (toTempFileReceipt.IsSuccess())
                                 resUrl = Configs.GetString("tempUpFileDir") + "/" + res.filename;
@@ -108,13 +107,13 @@ namespace MidaLia.action
                             Record ftpObj = Json.fromJson<Record>(resConfig.param);
                             if (ftpObj == null) return;
                             string host = ftpObj.GetString("server,url", true);
-                            string usename = ftpObj.GetString("usename", true);
+                            string userName = ftpObj.GetString("usename", true);
                             string pwd = ftpObj.GetString("password", true);
-                            WebFtp ftp = new WebFtp(host, ftpObj.GetString("dir,path,uri", true), usename, pwd);
+                            WebFtp ftp = new WebFtp(host, ftpObj.GetString("dir,path,uri", true), userName, pwd);
                             //生成新的模板对象
                             NewTempFile();
                             //先获取ftp文件的数据
-                            toTempFileReceipt = action.FilesAction.ToTempFile(ftp.Download(res.filename), tempFile);
+                            toTempFileReceipt = ToTempFile(ftp.Download(res.filename), tempFile);
                             tempFile = (DBTempFiles)toTempFileReceipt.Data;
                             if (toTempFileReceipt.IsSuccess()) resUrl = Configs.GetString("tempUpFileDir") + "/" + res.filename;
                             break;
@@ -310,7 +309,7 @@ namespace MidaLia.action
                     case "cloud":
                         //把文件数据上传到云
                         StoreQiNiu qn = new StoreQiNiu();
-                        IO.Stream sm = new IO.MemoryStream(tempFileData);
+                        Stream sm = new MemoryStream(tempFileData);
                         if (!qn.Upload(sm, resfile.filename))
                         {
                             saveDB();
@@ -333,15 +332,15 @@ namespace MidaLia.action
                         {
                             Record extObj = Json.fromJson<Record>(resConfig.param);
                             string host = extObj.GetString("server,url", true);
-                            string usename = extObj.GetString("usename", true);
+                            string userName = extObj.GetString("usename", true);
                             string pwd = extObj.GetString("password", true);
                             //1.ftp参数不完整,则文件直接存到数据中
-                            if (Strings.IsBlank(host) || Strings.IsBlank(usename) || Strings.IsBlank(pwd))
+                            if (Strings.IsBlank(host) || Strings.IsBlank(userName) || Strings.IsBlank(pwd))
                             {
                                 saveDB();
                                 break;
                             }
-                            WebFtp ftp = new WebFtp(host, extObj.GetString("dir,path,uri", true), usename, pwd);
+                            WebFtp ftp = new WebFtp(host, extObj.GetString("dir,path,uri", true), userName, pwd);
                             if (!ftp.Upload(tempFileData, resfile.filename)) saveDB();
                         }
                         break;
@@ -515,11 +514,11 @@ namespace MidaLia.action
                             if (rd.GetString("storemedia").Equals("server"))
                                 filepath = Files.RepairPath(Configs.GetString("ServicePath")) + "\\" + filepath;
                             //非法路径则不扫描
-                            if (IO.Directory.Exists(filepath))
+                            if (Directory.Exists(filepath))
                             {
                                 //1.1.1 扫描目录下所有的文件
                                 //1.1.2.把存在本地但在数据库中不存在的文件数据加入到资源库中
-                                string[] files = IO.Directory.GetFiles(filepath);
+                                string[] files = Directory.GetFiles(filepath);
                                 foreach (var file in files)
                                 {
                                     FileInfo fi = new FileInfo(file);
@@ -540,11 +539,11 @@ namespace MidaLia.action
                                         resfile.filesize = string.Format("{0}", fi.Length);
                                         resfile.md5 = md5;
                                         resfile.filedata = Files.GetFileBytes(file);
-                                        int state = dao.Insert(resfile);
+                                        dao.Insert(resfile);
                                     }
                                 }
                                 //1.2 本地下所有的文件目录
-                                string[] dirs = IO.Directory.GetDirectories(filepath);
+                                string[] dirs = Directory.GetDirectories(filepath);
                                 foreach (var dir in dirs)
                                 {
                                     DirectoryInfo fi = new DirectoryInfo(dir);
@@ -616,7 +615,7 @@ namespace MidaLia.action
                                     info.Put("fileData", resfile.filedata);
                                 }
                                 // The swap finishes before this loop changes and saves the same record.
-                                Task.WaitAny(action.FilesAction.ToResFile(info, resConfig, resfile));
+                                Task.WaitAny(ToResFile(info, resConfig, resfile));
                             }
                             //如果是二进制数据需保存或转换为base64,如果物理地址未存在文件数据,则强制更新一次文件
                             if (rd.GetInt("isbtye") == 1)
@@ -632,7 +631,7 @@ namespace MidaLia.action
                                 }
                             }
                             resfile.version = rd.GetString("version");
-                            int state = dao.Save(resfile);
+                            dao.Save(resfile);
                         });
                     }
                 }
@@ -694,7 +693,7 @@ namespace MidaLia.action
                         info.Put("fileData", resfile.filedata);
                     }
                     // The swap finishes before this loop changes and saves the same record.
-                    Task.WaitAny(action.FilesAction.ToResFile(info, resConfig, resfile));
+                    Task.WaitAny(ToResFile(info, resConfig, resfile));
                 }
                 //如果是二进制数据需保存或转换为base64,如果物理地址未存在文件数据,则强制更新一次文件
                 if (resConfig.isbtye == 1)
@@ -803,9 +802,9 @@ namespace MidaLia.action
                         Record ftpObj = Json.fromJson<Record>(resconfig.param);
                         if (ftpObj == null) break;
                         string host = ftpObj.GetString("server,url", true);
-                        string usename = ftpObj.GetString("usename", true);
+                        string userName = ftpObj.GetString("usename", true);
                         string pwd = ftpObj.GetString("password", true);
-                        WebFtp ftp = new WebFtp(host, ftpObj.GetString("dir,path,uri", true), usename, pwd);
+                        WebFtp ftp = new WebFtp(host, ftpObj.GetString("dir,path,uri", true), userName, pwd);
                         ftp.Delete(file.filename);
                         break;
                 }
@@ -870,9 +869,9 @@ namespace MidaLia.action
                 DataRow[] rows = dtSheetName.Select();
                 if (Strings.HasValue(sheetName)) rows = dtSheetName.Select("table_name like '%" + sheetName + "%'");
                 if (rows.Length < 1) return result.Error("工作薄不存在");
-                string strConn = "select * from [" + rows[0][2].ToString().Trim() + "]";
+                string selectSql = "select * from [" + rows[0][2].ToString().Trim() + "]";
                 //2.读取数据
-                DbCommand cmd = new OleDbCommand(strConn, conn);
+                DbCommand cmd = new OleDbCommand(selectSql, conn);
                 using (DbDataReader reader = cmd.ExecuteReader())
                 {
                     List<Record> records = new List<Record>();
@@ -899,7 +898,7 @@ namespace MidaLia.action
                                 else columnList.Add(column);
                             }
                         }
-                        Record thisr = new Record();
+                        Record row = new Record();
                         for (int i = 0, len = columnList.Count; i < len; ++i)
                         {
                             if (!reader.IsDBNull(i))
@@ -913,26 +912,26 @@ namespace MidaLia.action
                                     switch (_type)
                                     {
                                         case "system.string":
-                                            thisr.Put(cell_fieldname, cell.ToString());
+                                            row.Put(cell_fieldname, cell.ToString());
                                             break;
                                         case "system.datetime":
-                                            thisr.Put(cell_fieldname, ((DateTime)cell).ToString("yyyy-MM-dd HH:mm:ss"));
+                                            row.Put(cell_fieldname, ((DateTime)cell).ToString("yyyy-MM-dd HH:mm:ss"));
                                             break;
                                         case "system.decimal":
                                         case "system.int32":
                                         case "system.double":
-                                            thisr.Put(cell_fieldname, cell);
+                                            row.Put(cell_fieldname, cell);
                                             break;
                                         case "system.dbnull":
                                             break;
                                         default:
-                                            thisr.Put(cell_fieldname, cell);
+                                            row.Put(cell_fieldname, cell);
                                             break;
                                     }
                                 }
                             }
                         }
-                        records.Add(thisr);
+                        records.Add(row);
                     }
                     Record r = new Record();
                     r.Put("columns", columns);
