@@ -50,7 +50,7 @@ namespace MidaLia.bean
 
         public BeanTool(DaoHelp daoHelp)
         {
-            raw_columns = daoHelp.ParseColumsList();
+            raw_columns = daoHelp.ParseColumnsList();
             tableName = daoHelp.TableName;
         }
 

@@ -28,7 +28,7 @@ namespace MidaLia.bean
 
         public GenBeanTool(DaoHelp daoHelp)
         {
-            raw_columns = daoHelp.ParseColumsList();
+            raw_columns = daoHelp.ParseColumnsList();
             tableName = daoHelp.TableName;
         }
 

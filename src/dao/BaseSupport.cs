@@ -233,9 +233,9 @@ namespace MidaLia.dao
                 {
                     // Property lookup ignores case, since column names are lowered. If two
                     // properties differ only in case, the first one found wins.
-                    PropertyInfo[] propertys = typeof(T).GetProperties();
+                    PropertyInfo[] properties = typeof(T).GetProperties();
                     Dictionary<string, PropertyInfo> propMaps = new Dictionary<string, PropertyInfo>();
-                    foreach (PropertyInfo p in propertys)
+                    foreach (PropertyInfo p in properties)
                     {
                         if (!propMaps.ContainsKey(p.Name.ToLower()))
                             propMaps.Add(p.Name.ToLower(), p);

@@ -386,7 +386,7 @@ namespace MidaLia.dao
         {
             if (daoHelp == null || daoHelp.IsNull())
                 return Where(conditionText);
-            var cnd = new Cnd(daoHelp.ParseColumsList());
+            var cnd = new Cnd(daoHelp.ParseColumnsList());
             cnd.DialectType = daoHelp.DbDialect;
             cnd.Put(conditionText);
             return cnd;

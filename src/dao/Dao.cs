@@ -172,7 +172,7 @@ namespace MidaLia.dao
             {
                 if (Strings.IsBlank(dbInfo.Type) || dbInfo.Type == "default")
                 {
-                    DriverInfo driverinfo = ProviderFactory.GetDirver(dbInfo.DbDialectType);
+                    DriverInfo driverinfo = ProviderFactory.GetDriver(dbInfo.DbDialectType);
                     if (driverinfo == null)
                         return;
                     dbInfo.Type = driverinfo.Type;

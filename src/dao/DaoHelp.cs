@@ -183,7 +183,7 @@ namespace MidaLia.dao
                         TableName = Core.GetString<object>(Raw, "data");
                 }
 
-                list_column = ParseColumsList();
+                list_column = ParseColumnsList();
                 fullcolumn = FilterColumns(null);
             }
             return Raw;
@@ -198,7 +198,7 @@ namespace MidaLia.dao
             Core.Put(Raw, "tableName" , TableName);
             Core.Put(Raw, "columns" , magic.formfields);
             this.list_column = Json.fromJson<List<Dictionary<string, object>>>(magic.formfields);
-            this.ParseColumsList();
+            this.ParseColumnsList();
             fullcolumn = FilterColumns(null);
             return this.Raw;
         }
@@ -273,7 +273,7 @@ namespace MidaLia.dao
             Raw = Core.ToDic<DBDataTable>(dt);
             this.Condition.Clear();
             this.Condition.DialectType = this.DbDialect;
-            Condition.InitFieldMapping(this.ParseColumsList());
+            Condition.InitFieldMapping(this.ParseColumnsList());
 
             string type = dt.type;
             if (String.IsNullOrEmpty(type) || type.Equals("table"))
@@ -462,7 +462,7 @@ namespace MidaLia.dao
         /// 解析字段列表
         /// </summary>
         /// <returns></returns>
-        public List<Dictionary<string, object>> ParseColumsList()
+        public List<Dictionary<string, object>> ParseColumnsList()
         {
             if (Raw != null)
             {
@@ -502,7 +502,7 @@ namespace MidaLia.dao
         {
             List<string> lis = new List<string>();
             if (columns == null) return lis;
-            foreach (var field in ParseColumsList())
+            foreach (var field in ParseColumnsList())
             {
                 string uniquekey = Core.HaveKey(field, "unique");
                 if (Strings.IsBlank(uniquekey)) continue;
@@ -521,7 +521,7 @@ namespace MidaLia.dao
         {
             List<string> lis = new List<string>();
             if (columns == null) return lis;
-            foreach (var field in ParseColumsList())
+            foreach (var field in ParseColumnsList())
             {
                 string uniquekey = Core.HaveKey(field, "unique");
                 if (Strings.IsBlank(uniquekey)) continue;
@@ -554,7 +554,7 @@ namespace MidaLia.dao
         public string FindField(string matchStr)
         {
             if (Strings.IsBlank(matchStr)) return null;
-            var lis = ParseColumsList();
+            var lis = ParseColumnsList();
             string tfield = lis.Select(item => Core.GetString<object>(item, "fieldname")).FirstOrDefault(fieldName => !Strings.IsBlank(fieldName) && matchStr.IndexOf(fieldName, StringComparison.Ordinal) > -1);
             return tfield;
         }
@@ -610,14 +610,14 @@ namespace MidaLia.dao
         public void SqlText(string conditionText)
         {
             if (String.IsNullOrEmpty(conditionText)) return;
-            if (this.Condition == null) this.Condition = new Cnd(this.ParseColumsList(), DbDialect);
+            if (this.Condition == null) this.Condition = new Cnd(this.ParseColumnsList(), DbDialect);
             this.Condition.Put(conditionText);
         }
 
         public void SqlText(Dictionary<string, object> sqldic)
         {
             if (sqldic == null) return;
-            if (this.Condition == null) this.Condition = new Cnd(this.ParseColumsList(), DbDialect);
+            if (this.Condition == null) this.Condition = new Cnd(this.ParseColumnsList(), DbDialect);
             this.Condition.Put(sqldic);
         }
         public void SqlText(Cnd cnd)
@@ -689,7 +689,7 @@ namespace MidaLia.dao
             StringBuilder sb = new StringBuilder();
             if (expressList.Count > 0)
             {
-                Cnd preParse = new Cnd(ParseColumsList(), DbDialect);
+                Cnd preParse = new Cnd(ParseColumnsList(), DbDialect);
                 foreach (string express in expressList)
                 {
                     preParse.Clear();

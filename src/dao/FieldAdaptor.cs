@@ -41,7 +41,7 @@ namespace MidaLia.dao
         /// <summary>
         /// 获得字段类型
         /// </summary>
-        public static readonly Dictionary<DbDialectType, string> FiledDic = new Dictionary<DbDialectType, string>()
+        public static readonly Dictionary<DbDialectType, string> FieldDic = new Dictionary<DbDialectType, string>()
         {
             {DbDialectType.ORACLE,"varchar2($100L)|varchar2($100L)|int|date|number($1L,$0H)|clob|blob|char(1)" },
             {DbDialectType.SQLITE,"text|varchar($100L)|integer|date|real|text|blob|integer" },
@@ -67,9 +67,9 @@ namespace MidaLia.dao
         /// <returns></returns>
         public static string GetType(int index, DbDialectType dbDialectType)
         {
-            if (FiledDic.ContainsKey(dbDialectType))
+            if (FieldDic.ContainsKey(dbDialectType))
             {
-                var Fstr = FiledDic[dbDialectType];
+                var Fstr = FieldDic[dbDialectType];
                 var FArray = Fstr.Split('|');
                 // An index outside the list, or a dialect not listed, gives an empty string;
                 // negative indexes throw.
@@ -86,7 +86,7 @@ namespace MidaLia.dao
         /// </summary>
         /// <param name="dbDialectType"></param>
         /// <returns></returns>
-        public static string DateDefaultVaule(DbDialectType dbDialectType)
+        public static string DateDefaultValue(DbDialectType dbDialectType)
         {
             switch (dbDialectType)
             {

@@ -101,13 +101,13 @@ namespace MidaLia.dao
             return this;
         }
 
-        public OrderBy Push(string fieldName, string parttenStr ,string alias)
+        public OrderBy Push(string fieldName, string pattern ,string alias)
         {
             if (Strings.IsBlank( fieldName)) return this;
 
-            if (Strings.IsBlank(parttenStr)) parttenStr = "asc"; //默认为asc
+            if (Strings.IsBlank(pattern)) pattern = "asc"; //默认为asc
 
-            var m = Regex.Match(parttenStr, @"^\s*([a-zA-Z]*)(\d*)$", RegexOptions.IgnoreCase);
+            var m = Regex.Match(pattern, @"^\s*([a-zA-Z]*)(\d*)$", RegexOptions.IgnoreCase);
 
             var d = new OrderStruct
             {

@@ -33,7 +33,7 @@ namespace MidaLia.dao
     {
         static Dictionary<DbDialectType, string> providerInvariantNames = null;
 
-        static DriverInfo defalutDriver = new DriverInfo
+        static DriverInfo defaultDriver = new DriverInfo
         {
             Invariant = "System.Data.SqlClient",
             Name = "SqlClient.Data.Provider",
@@ -41,10 +41,10 @@ namespace MidaLia.dao
             Type = "System.Data.SqlClient.SqlClientFactory, System.Data, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089"
         };
 
-        static Dictionary<DbDialectType, DriverInfo> providerFactoies = new Dictionary<DbDialectType, DriverInfo>()
+        static Dictionary<DbDialectType, DriverInfo> providerFactories = new Dictionary<DbDialectType, DriverInfo>()
         {
-            {DbDialectType.Default,defalutDriver },
-            {DbDialectType.SQLSERVER,defalutDriver },
+            {DbDialectType.Default,defaultDriver },
+            {DbDialectType.SQLSERVER,defaultDriver },
             {DbDialectType.MYSQL,new DriverInfo{
                 Invariant = "MySql.Data.MySqlClient",
                 Name = "MySQL.Data.Provide",
@@ -78,24 +78,24 @@ namespace MidaLia.dao
         };
 
 
-        public static DbDialectType Assert(string ProviderName)
+        public static DbDialectType Assert(string providerName)
         {
-            return providerFactoies.FirstOrDefault(x => x.Value.Invariant.ToLower() == ProviderName.ToLower()).Key;
+            return providerFactories.FirstOrDefault(x => x.Value.Invariant.ToLower() == providerName.ToLower()).Key;
         }
 
 
         public static string GetProviderInvariantName(DbDialectType dialectType)
         {
-            if (providerFactoies.ContainsKey(dialectType))
-                return providerFactoies[dialectType].Invariant;
+            if (providerFactories.ContainsKey(dialectType))
+                return providerFactories[dialectType].Invariant;
 
             return null;
         }
 
-        public static DriverInfo GetDirver(DbDialectType dialectType)
+        public static DriverInfo GetDriver(DbDialectType dialectType)
         {
-            if (providerFactoies.ContainsKey(dialectType))
-                return providerFactoies[dialectType];
+            if (providerFactories.ContainsKey(dialectType))
+                return providerFactories[dialectType];
             return null;
         }
 

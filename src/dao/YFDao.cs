@@ -251,7 +251,7 @@ namespace MidaLia.dao
             {
                 if (Strings.IsBlank(dbInfo.Type) || dbInfo.Type == "default")
                 {
-                    var driver = ProviderFactory.GetDirver(dbInfo.DbDialectType);
+                    var driver = ProviderFactory.GetDriver(dbInfo.DbDialectType);
                     if (driver == null) return;
                     dbInfo.Type = driver.Type;
                 }
