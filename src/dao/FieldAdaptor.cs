@@ -172,7 +172,7 @@ namespace MidaLia.dao
                 }
             }
             if (string.IsNullOrEmpty(type))
-                type = GetType(0, dbtType);
+                type = GetType(DEFAULT, dbtType);
             var M = Regex.Match(type, @"\$(\d*)L");
             if (M.Success)
             {
@@ -201,7 +201,7 @@ namespace MidaLia.dao
             list[0] += " " + type;
             if (fi.Pk)
                 list[0] += " primary key";
-            if (fi.Gen == -1)
+            if (fi.Gen == (int)GenType.AutoNum)
             {
                 switch (dbtType)
                 {

@@ -5,10 +5,14 @@ namespace MidaLia.dao
     public static class SqlBasicDic
     {
         /// <summary>
-        /// The list contains -1 twice, so checks with Contains work, but counting the entries would
-        /// overcount.
+        /// The list contains Delete twice, so checks with Contains work, but counting the entries
+        /// would overcount.
         /// </summary>
-        public static readonly List<int> NoQueryActions = new List<int>() { 101, -1, 1, 2, -1, -111 };
+        public static readonly List<int> NoQueryActions = new List<int>()
+        {
+            (int)SqlDataAction.Create, (int)SqlDataAction.Delete, (int)SqlDataAction.Insert,
+            (int)SqlDataAction.Update, (int)SqlDataAction.Delete, (int)SqlDataAction.Truncate
+        };
 
         /// <summary>
         /// The generated key value (GenType.ID), the one {sql:} form that Insert and Update run as SQL.
