@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using MidaLia.action;
 using MidaLia.bean;
 using MidaLia.data;
@@ -118,17 +119,13 @@ namespace MidaLia.dao
         public void InitFromDefault()
         {
             MarkCode = "defaultDatabase";
-             bool tag = false;
-            if (!tag) {
-                if (Configs.Exist("defaultDatabase"))
-                {
-                    DbInfo dbInfo = Configs.GetValue<DbInfo>("defaultDatabase");
-                    if (dbInfo == null)
-                        return;
-                    InitFromDbinfo(dbInfo);
-                }
+            if (Configs.Exist("defaultDatabase"))
+            {
+                DbInfo dbInfo = Configs.GetValue<DbInfo>("defaultDatabase");
+                if (dbInfo == null)
+                    return;
+                InitFromDbinfo(dbInfo);
             }
-             
         }
        
         public void InitFromDbinfo(DbInfo dbInfo)
@@ -186,16 +183,16 @@ namespace MidaLia.dao
                 else
                 {
                     // 已指定驱动
-                    if (System.Text.RegularExpressions.Regex.IsMatch(dbInfo.Driver, @"^[\.~]"))
+                    if (Regex.IsMatch(dbInfo.Driver, @"^[\.~]"))
                     {
-                        dbInfo.Driver = System.Text.RegularExpressions.Regex.Replace(dbInfo.Driver, @"^[\.~]", AppDomain.CurrentDomain.BaseDirectory);
+                        dbInfo.Driver = Regex.Replace(dbInfo.Driver, @"^[\.~]", AppDomain.CurrentDomain.BaseDirectory);
                     }
                     dbInfo.Driver = Path.GetFullPath(dbInfo.Driver);
                     byte[] bts = Files.FileToBytes(dbInfo.Driver);
                     if (bts == null)
                         return;
-                    Assembly ass = Assembly.Load(bts);
-                    factoryType = ass.GetType(dbInfo.Type);
+                    Assembly assembly = Assembly.Load(bts);
+                    factoryType = assembly.GetType(dbInfo.Type);
                 }
 
                 if (factoryType == null)
@@ -259,8 +256,7 @@ namespace MidaLia.dao
             string sqltext = "select * from " + tableName + (cnd == null ? "" : cnd.GetWhere());
             sqltext = this.PagingSqlText(sqltext, pager);
 
-            List<T> ts = Query<T>(sqltext);
-            return ts;
+            return Query<T>(sqltext);
         }
 
         public List<T> Query<T>(Cnd cnd) where T : BaseEntity, new()
@@ -268,8 +264,7 @@ namespace MidaLia.dao
             string tableName = BeanHelper.TableName(typeof(T));
             string sqltext = "select * from " + tableName + (cnd == null ? "" : cnd.GetWhere());
 
-            List<T> ts = Query<T>(sqltext);
-            return ts;
+            return Query<T>(sqltext);
         }
         /// <summary>
         /// 将sql语句查询出来的记录集转换为实体类型对象集合。
@@ -281,7 +276,7 @@ namespace MidaLia.dao
         public List<T> Query<T>(string sqltext, Cnd cnd) where T : BaseEntity, new()
         {
             // A whole statement is queried as a sub-query, so the condition applies to its rows.
-            if (sqltext != null && System.Text.RegularExpressions.Regex.IsMatch(sqltext, @"^\s*select\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) sqltext = "(" + sqltext + ") t";
+            if (sqltext != null && Regex.IsMatch(sqltext, @"^\s*select\b", RegexOptions.IgnoreCase)) sqltext = "(" + sqltext + ") t";
             return Query<T>(sqltext, cnd, null);
         }
         public List<Record> Select(string tableName, Cnd cnd)
@@ -309,8 +304,7 @@ namespace MidaLia.dao
                 return null;
             String sqltext = "select * from " + tableName + (cnd == null ? "" : cnd.GetWhere());
             sqltext = this.PagingSqlText(sqltext, pager);
-            List<Record> records = Query(sqltext);
-            return records;
+            return Query(sqltext);
         }
         public List<Record> QueryByPage(string sqltext, Pager pager)
         {
@@ -352,44 +346,40 @@ namespace MidaLia.dao
 
         public T Fetch<T>(Cnd cnd) where T : BaseEntity, new()
         {
-            Object t = null;
-            MidaLia.bean.Table table = (MidaLia.bean.Table)Attribute.GetCustomAttribute(typeof(T),
-                    typeof(MidaLia.bean.Table));
+            Table table = (Table)Attribute.GetCustomAttribute(typeof(T),
+                    typeof(Table));
             if (table == null || string.IsNullOrEmpty(table.TableName))
-                return (T)t;
-            string key = string.IsNullOrEmpty(table.Pk) ? "id" : table.Pk;
+                return null;
             Record rs = Fetch("select * from " + table.TableName + cnd.GetWhere());
             if (rs == null)
-                return (T)t;
+                return null;
             return Core.ToClass<T>(rs);
         }
 
        
         public T Fetch<T>(string id) where T : BaseEntity, new()
         {
-            Object t = null;
-            MidaLia.bean.Table table = (MidaLia.bean.Table)Attribute.GetCustomAttribute(typeof(T),
-                    typeof(MidaLia.bean.Table));
+            Table table = (Table)Attribute.GetCustomAttribute(typeof(T),
+                    typeof(Table));
             if (table == null || string.IsNullOrEmpty(table.TableName))
-                return (T)t;
+                return null;
             string key = string.IsNullOrEmpty(table.Pk) ? "id" : table.Pk;
             Record rs = Fetch("select * from " + table.TableName + " where " + key + "='" + (id ?? "").Replace("'", "''") + "'");
             if (rs == null)
-                return (T)t;
+                return null;
             return Core.ToClass<T>(rs);
         }
         public T Fetch<T>(string value, string propName) where T : BaseEntity, new()
         {
-            Object t = null;
             if (string.IsNullOrEmpty(propName))
                 propName = "id";
-            MidaLia.bean.Table table = (MidaLia.bean.Table)Attribute.GetCustomAttribute(typeof(T),
-                    typeof(MidaLia.bean.Table));
+            Table table = (Table)Attribute.GetCustomAttribute(typeof(T),
+                    typeof(Table));
             if (table == null || string.IsNullOrEmpty(table.TableName))
-                return (T)t;
+                return null;
             Record rs = Fetch("select * from " + table.TableName + " where " + propName + "='" + (value ?? "").Replace("'", "''") + "'");
             if (rs == null)
-                return (T)t;
+                return null;
             return Core.ToClass<T>(rs);
         }
 
@@ -399,7 +389,7 @@ namespace MidaLia.dao
         }
         public int Count(string tableName, string where)
         {
-            if (!string.IsNullOrEmpty(where) && !System.Text.RegularExpressions.Regex.IsMatch(where, @"^\s*where", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            if (!string.IsNullOrEmpty(where) && !Regex.IsMatch(where, @"^\s*where", RegexOptions.IgnoreCase))
             {
                 where = " where " + where;
             }
@@ -407,7 +397,7 @@ namespace MidaLia.dao
         }
         public int Delete(string tableName, string wherestr)
         {
-            wherestr = System.Text.RegularExpressions.Regex.Replace(wherestr, @"^\s*where\s*", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            wherestr = Regex.Replace(wherestr, @"^\s*where\s*", "", RegexOptions.IgnoreCase);
             String sqltext = "delete from " + tableName + " where " + wherestr;
             return Exec(sqltext);
         }
@@ -444,8 +434,8 @@ namespace MidaLia.dao
         /// <returns></returns>
         public int Update<T>(T bean) where T : BaseEntity, new()
         {
-            Table table = (MidaLia.bean.Table)Attribute.GetCustomAttribute(bean.GetType(),
-                    typeof(MidaLia.bean.Table));
+            Table table = (Table)Attribute.GetCustomAttribute(bean.GetType(),
+                    typeof(Table));
             if (string.IsNullOrEmpty(table?.TableName))
                 return 0;
             if (Strings.IsBlank(table.Pk))
@@ -459,9 +449,9 @@ namespace MidaLia.dao
         {
             if (record == null || record.Count < 1)
                 return 0;
-            wherestr = System.Text.RegularExpressions.Regex.Replace(wherestr, @"^\s*where\s*", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            wherestr = Regex.Replace(wherestr, @"^\s*where\s*", "", RegexOptions.IgnoreCase);
             String sqltext = "update " + tableName + " set ";
-            System.Data.Common.DbParameter[] dbParameters = new DbParameter[record.Count];
+            DbParameter[] dbParameters = new DbParameter[record.Count];
             int i = 0;
             foreach (string key in record.Keys)
             {
@@ -472,7 +462,7 @@ namespace MidaLia.dao
                 else
                 {
                     // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
+                    if (value is string && Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);
@@ -508,7 +498,7 @@ namespace MidaLia.dao
                 return 0;
             String sqltext = "insert into " + tableName + " (";
             String valuesqltext = " values (";
-            System.Data.Common.DbParameter[] dbParameters = new DbParameter[record.Count];
+            DbParameter[] dbParameters = new DbParameter[record.Count];
             int i = 0;
             foreach (string key in record.Keys)
             {
@@ -520,7 +510,7 @@ namespace MidaLia.dao
                 else
                 {
                     // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
-                    if (value is string && System.Text.RegularExpressions.Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
+                    if (value is string && Regex.Match((string)value, SqlBasicDic.GenKeySql).Success)
                     {
 
                         Record temp = Json.fromJson<Record>((string)value);
@@ -557,8 +547,8 @@ namespace MidaLia.dao
 
         public int Save<T>(T bean) where T : BaseEntity, new()
         {
-            Table table = (MidaLia.bean.Table)Attribute.GetCustomAttribute(bean.GetType(),
-                    typeof(MidaLia.bean.Table));
+            Table table = (Table)Attribute.GetCustomAttribute(bean.GetType(),
+                    typeof(Table));
             if (table == null || string.IsNullOrEmpty(table.TableName))
                 return 0;
             return Save(table.TableName, Record.ParseBean(bean), Strings.IsBlank(table.Pk) ? "id" : table.Pk, table.GenType);

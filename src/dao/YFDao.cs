@@ -267,10 +267,10 @@ namespace MidaLia.dao
                         dbInfo.Driver = Regex.Replace(dbInfo.Driver, "^[\\.~]", AppDomain.CurrentDomain.BaseDirectory);
                     }
                     dbInfo.Driver = Path.GetFullPath(dbInfo.Driver);
-                    var dt = Files.FileToBytes(dbInfo.Driver);
-                    if (dt == null) return;
-                    var dll = Assembly.Load(dt);
-                    type = dll.GetType(dbInfo.Type);
+                    var bytes = Files.FileToBytes(dbInfo.Driver);
+                    if (bytes == null) return;
+                    var assembly = Assembly.Load(bytes);
+                    type = assembly.GetType(dbInfo.Type);
                 }
                 if (type == null) return;
                 fac = (DbProviderFactory)Activator.CreateInstance(type, true);
@@ -279,8 +279,7 @@ namespace MidaLia.dao
             dbInfo.ProviderFactory = fac;
             string connection = dbInfo.GetConnectionString();
             if (Strings.IsBlank(connection)) return;
-            var db = new GenericDatabase(connection, fac);
-            DB = db;
+            DB = new GenericDatabase(connection, fac);
             Dialect = dbInfo.DbDialectType;
             if (Strings.HasValue(dbInfo.Name))
             {
@@ -296,8 +295,7 @@ namespace MidaLia.dao
         /// <returns></returns>
         public static YFDao Create(DbInfo dbInfo)
         {
-            var dao = new YFDao(dbInfo);
-            return dao;
+            return new YFDao(dbInfo);
         }
 
         /// <summary>
@@ -324,8 +322,7 @@ namespace MidaLia.dao
         /// <returns></returns>
         public static YFDao Create(string name, DbDialectType dpType, string connStr)
         {
-            var dao = new YFDao(name, dpType, connStr);
-            return dao;
+            return new YFDao(name, dpType, connStr);
         }
 
         public List<T> Query<T>(Cnd cnd) where T : BaseEntity, new()
@@ -365,8 +362,7 @@ namespace MidaLia.dao
             if (string.IsNullOrEmpty(tableName)) return null;
             var sql = "select * from " + tableName + (cnd == null ? "" : cnd.GetWhere());
             sql = PagingSqlText(sql, pager);
-            var records = Query(sql);
-            return records;
+            return Query(sql);
         }
 
         public List<Record> QueryByPage(string sqltext, Pager pager)
@@ -417,33 +413,30 @@ namespace MidaLia.dao
 
         public T Fetch<T>(Cnd cnd) where T : BaseEntity, new()
         {
-            T model = default(T);
             var attr = (Table)Attribute.GetCustomAttribute(typeof(T), typeof(Table));
-            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return model;
+            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return null;
             var record = Fetch("select * from " + attr.TableName + cnd.GetWhere());
-            if (record == null) return model;
+            if (record == null) return null;
             return Core.ToClass<T>(record);
         }
 
         public T Fetch<T>(string id) where T : BaseEntity, new()
         {
-            T model = default(T);
             var attr = (Table)Attribute.GetCustomAttribute(typeof(T), typeof(Table));
-            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return model;
+            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return null;
             string keyName = string.IsNullOrEmpty(attr.Pk) ? "id" : attr.Pk;
             var record = Fetch("select * from " + attr.TableName + " where " + keyName + "='" + id?.Replace("'", "''") + "'");
-            if (record == null) return model;
+            if (record == null) return null;
             return Core.ToClass<T>(record);
         }
 
         public T Fetch<T>(string value, string propName) where T : BaseEntity, new()
         {
-            T bean = default(T);
             if (string.IsNullOrEmpty(propName)) propName = "id";
             var attr = (Table)Attribute.GetCustomAttribute(typeof(T), typeof(Table));
-            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return bean;
+            if (attr == null || string.IsNullOrEmpty(attr.TableName)) return null;
             var record = Fetch("select * from " + attr.TableName + " where " + propName + "='" + value?.Replace("'", "''") + "'");
-            if (record == null) return bean;
+            if (record == null) return null;
             return Core.ToClass<T>(record);
         }
 
@@ -529,13 +522,13 @@ namespace MidaLia.dao
                 // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
                 else if (obj is string && Regex.IsMatch((string)obj, SqlBasicDic.GenKeySql))
                 {
-                    var solare = Json.fromJson<Record>((string)obj);
-                    if (solare != null && solare.Count == 1)
+                    var keySql = Json.fromJson<Record>((string)obj);
+                    if (keySql != null && keySql.Count == 1)
                     {
-                        string key2 = Core.HaveKey(solare, "sql");
-                        if (Strings.HasValue(key2))
+                        string sqlKey = Core.HaveKey(keySql, "sql");
+                        if (Strings.HasValue(sqlKey))
                         {
-                            obj = GetValue<object>(solare.GetString(key2));
+                            obj = GetValue<object>(keySql.GetString(sqlKey));
                         }
                     }
                 }
@@ -561,13 +554,13 @@ namespace MidaLia.dao
                 // Only the generated key form (GenType.ID) is run as SQL; any other value is data.
                 else if (value is string && Regex.IsMatch((string)value, SqlBasicDic.GenKeySql))
                 {
-                    var sr = Json.fromJson<Record>((string)value);
-                    if (sr != null && sr.Count == 1)
+                    var keySql = Json.fromJson<Record>((string)value);
+                    if (keySql != null && keySql.Count == 1)
                     {
-                        string key2 = Core.HaveKey(sr, "sql");
-                        if (Strings.HasValue(key2))
+                        string sqlKey = Core.HaveKey(keySql, "sql");
+                        if (Strings.HasValue(sqlKey))
                         {
-                            value = GetValue<object>(sr.GetString(key2));
+                            value = GetValue<object>(keySql.GetString(sqlKey));
                         }
                     }
                 }
