@@ -243,7 +243,7 @@ namespace MidaLia.dao
 
                     while (reader.Read())
                     {
-                        T obj = (T)Activator.CreateInstance(typeof(T));
+                        T obj = new T();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             if (reader.IsDBNull(i)) continue;
@@ -407,8 +407,6 @@ namespace MidaLia.dao
                 outParam.AddRange(parameters.Where(parameter => parameter.Direction == ParameterDirection.Output || parameter.Direction == ParameterDirection.ReturnValue));
             }
 
-            int num = -1;
-
             try
             {
                 // Stored procedures run only on the long-lived connection. Without one, the method
@@ -417,7 +415,7 @@ namespace MidaLia.dao
                 {
                     DbCommand command = CreateCommand(proName, parameters);
                     command.CommandType = CommandType.StoredProcedure;
-                    num = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     // The result is false on failure (an exception), true when there are no output
                     // parameters, and otherwise the list of output parameters whose values have
                     // been filled in. A count of -1 is what providers report for procedures that
@@ -428,7 +426,6 @@ namespace MidaLia.dao
             } catch (Exception ex)
             {
                 this.ErrorString = ex.Message;
-                num = -1;
             }
 
             return false;

@@ -348,7 +348,7 @@ namespace MidaLia.dao
                 }
                 while (reader.Read())
                 {
-                    var obj = (T)Activator.CreateInstance(typeof(T));
+                    var obj = new T();
                     for (var i = 0; i < reader.FieldCount; i++)
                     {
                         if (reader.IsDBNull(i)) continue;
@@ -488,7 +488,6 @@ namespace MidaLia.dao
                 // are read back from the same objects after execution.
                 listout.AddRange(parameters.Where((parameter) => parameter.Direction == ParameterDirection.Output || parameter.Direction == ParameterDirection.ReturnValue));
             }
-            var result = -1;
             try
             {
                 // The return type is object: false means failure, true means success with no
@@ -503,7 +502,7 @@ namespace MidaLia.dao
                     }
                     // Inside an open transaction the procedure runs in it. Providers report -1 for
                     // procedures that suppress row counts, so only an exception means failure.
-                    result = isTran ? db.ExecuteNonQuery(cmd, tran) : db.ExecuteNonQuery(cmd);
+                    if (isTran) db.ExecuteNonQuery(cmd, tran); else db.ExecuteNonQuery(cmd);
                     if (listout.Count == 0)
                         return true;
                     if (listout.Count == 1)
@@ -514,7 +513,7 @@ namespace MidaLia.dao
                 {
                     var cmd = this.CreateCommand(proName, parameters);
                     cmd.CommandType = CommandType.StoredProcedure;
-                    result = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     if (listout.Count == 0) return true;
                     // Unlike the Database path, a single output parameter is returned here inside
                     // the list, not as its bare value.
@@ -524,7 +523,6 @@ namespace MidaLia.dao
             catch (Exception e)
             {
                 ErrorString = e.Message;
-                result = -1;
             }
             return false;
         }
@@ -720,49 +718,49 @@ namespace MidaLia.dao
         public string PagingSqlText(string sqltext, Pager pager, bool filterRN, DbDialectType type)
         {
             if (pager == null) return sqltext;
-            var sqlstr = "";
-            var sqlstr2 = "";
+            var head = "";
+            var foot = "";
             switch (type)
             {
                 case DbDialectType.ORACLE:
-                    var beforesign = "*";
+                    var fieldName = "*";
                     if (filterRN)
                     {
                         // With filterRN the outer select lists the inner columns without their
                         // table prefix, so the RN column is left out of the result.
-                        beforesign = sqltext.ToUpper().Replace("SELECT ", "");
-                        var f = beforesign.IndexOf("FROM");
+                        fieldName = sqltext.ToUpper().Replace("SELECT ", "");
+                        var f = fieldName.IndexOf("FROM");
                         // There must be a FROM after the select list. The upper-cased text is what
                         // goes into the outer select list.
-                        beforesign = beforesign.Substring(0, f).Trim();
+                        fieldName = fieldName.Substring(0, f).Trim();
 
                         // Lists containing * or parentheses, such as expressions or subqueries,
                         // are left as is.
-                        if (beforesign.IndexOf("*") < 0 && beforesign.IndexOf("(") < 0)
+                        if (fieldName.IndexOf("*") < 0 && fieldName.IndexOf("(") < 0)
                         {
-                            var asp = beforesign.Split(',');
-                            beforesign = "";
-                            foreach (var field in asp)
+                            var fields = fieldName.Split(',');
+                            fieldName = "";
+                            foreach (var field in fields)
                             {
                                 // An alias ("T.NAME AS NM" or "T.NAME NM") names the sub-query's column.
                                 var s = Regex.Split(field.Trim(), @"\s+").Last();
                                 var index = s.LastIndexOf(".");
                                 if (index > -1)
-                                    beforesign = beforesign + s.Substring(index + 1) + ",";
+                                    fieldName = fieldName + s.Substring(index + 1) + ",";
                                 else
-                                    beforesign = beforesign + s + ",";
+                                    fieldName = fieldName + s + ",";
                             }
-                            if (beforesign.EndsWith(","))
-                                beforesign = beforesign.Substring(0, beforesign.Length - 1);
+                            if (fieldName.EndsWith(","))
+                                fieldName = fieldName.Substring(0, fieldName.Length - 1);
                         }
                     }
-                    sqlstr = "SELECT " + beforesign + " FROM (SELECT T.*, ROWNUM RN FROM (";
+                    head = "SELECT " + fieldName + " FROM (SELECT T.*, ROWNUM RN FROM (";
                     // Example: offset 20 and page size 10 give ROWNUM <= 30 and RN > 20, which is
                     // rows 21 to 30.
-                    sqlstr2 = String.Format(") T WHERE ROWNUM <= {0}) WHERE RN > {1}",
+                    foot = String.Format(") T WHERE ROWNUM <= {0}) WHERE RN > {1}",
                                              pager.GetOffset() + pager.GetPageSize(),
                                              pager.GetOffset());
-                    sqltext = sqlstr + sqltext + sqlstr2;
+                    sqltext = head + sqltext + foot;
                     break;
                 case DbDialectType.MYSQL:
 
