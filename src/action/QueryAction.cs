@@ -314,7 +314,7 @@ namespace MidaLia.action
 			result.records = list;
             result.condition = cnd;
             result.fullcolumns = daoHelper.GetAllQueryColumns();
-            result.columns = daoHelper.Getlc();
+            result.columns = daoHelper.GetListColumns();
             result.queryform = daoHelper.GetQueryForm();
             dao.Close();
             return result;

@@ -239,8 +239,7 @@ namespace MidaLia.dao
         {
 			if (dao == null) dao = DaoSeesion.GetDao();
             Record dr = dao.Fetch("select * from sys_data where upper(name)=upper('" + EscapeSqlValue(tableName) + "')");
-            DBDataTable table = dr != null ? Core.ToClass<DBDataTable>((Dictionary<string, object>)dr) : null;
-            return table;
+            return dr != null ? Core.ToClass<DBDataTable>((Dictionary<string, object>)dr) : null;
         }
 
         public int FromDataTable(IDao dao, string tableName, string param)
@@ -384,7 +383,7 @@ namespace MidaLia.dao
             }
             string[] arr_col = columnString.Split(',');
 
-            if ((",".ToString() + columnString).IndexOf("!", StringComparison.Ordinal) > 0)
+            if (("," + columnString).IndexOf("!", StringComparison.Ordinal) > 0)
             {
                 string filter_str = "";
                 string reverse_str = "";
@@ -555,8 +554,7 @@ namespace MidaLia.dao
         {
             if (Strings.IsBlank(matchStr)) return null;
             var lis = ParseColumnsList();
-            string tfield = lis.Select(item => Core.GetString<object>(item, "fieldname")).FirstOrDefault(fieldName => !Strings.IsBlank(fieldName) && matchStr.IndexOf(fieldName, StringComparison.Ordinal) > -1);
-            return tfield;
+            return lis.Select(item => Core.GetString<object>(item, "fieldname")).FirstOrDefault(fieldName => !Strings.IsBlank(fieldName) && matchStr.IndexOf(fieldName, StringComparison.Ordinal) > -1);
         }
 
         public List<Record> GetRelationAction(String key)
@@ -635,8 +633,7 @@ namespace MidaLia.dao
             {
                 case DbDialectType.ORACLE:
                     string to_sql = ") T WHERE ROWNUM <= " + (pager.GetOffset() + pager.GetPageSize()) + ") WHERE RN > " + pager.GetOffset();
-                    var res = "SELECT * FROM (SELECT T.*, ROWNUM RN FROM (" + this.SqlText() + to_sql;
-                    return res;
+                    return "SELECT * FROM (SELECT T.*, ROWNUM RN FROM (" + this.SqlText() + to_sql;
                 case DbDialectType.SQLSERVER:
                     if (pager.GetOffset() <= 0)
                     {
@@ -663,7 +660,7 @@ namespace MidaLia.dao
             this.Condition.Clear();
         }
 
-        public List<Dictionary<string, object>> Getlc()
+        public List<Dictionary<string, object>> GetListColumns()
         {
             var lis = new List<Dictionary<string, object>>();
             foreach (var d in list_column)
@@ -671,9 +668,8 @@ namespace MidaLia.dao
                 var name = Core.GetString<object>(d, "as", true);
                 if (Strings.HasValue(name))
                 {
-                    var new_d = d;
-                    Core.Put(new_d, "fieldname", name);
-                    lis.Add(new_d);
+                    Core.Put(d, "fieldname", name);
+                    lis.Add(d);
                 }
                 else
                 {
@@ -740,7 +736,7 @@ namespace MidaLia.dao
 
         public string GetOrder()
         {
-            return Order == null ? "" : Order.ToString(); ;
+            return Order == null ? "" : Order.ToString();
         }
 
         public bool IsNull()
@@ -750,8 +746,7 @@ namespace MidaLia.dao
 
         public object GetQueryForm()
         {
-            var obj = Raw == null ? null : Core.Get(Raw, "queryform", true);
-            return obj;
+            return Raw == null ? null : Core.Get(Raw, "queryform", true);
         }
         /// <summary>
         ///  用来查询搜索表单的
@@ -771,8 +766,7 @@ namespace MidaLia.dao
         {
             if (dao == null)
                 dao = DaoSeesion.GetDao();
-            string theTableName = dao.GetValue<string>("select tablename from sys_data where upper(name)=upper('" + EscapeSqlValue(templateName) + "')");
-            return theTableName;
+            return dao.GetValue<string>("select tablename from sys_data where upper(name)=upper('" + EscapeSqlValue(templateName) + "')");
         }
 
         public string MatchParam(string source, string paramDataDic)
