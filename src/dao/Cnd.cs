@@ -86,7 +86,6 @@ namespace MidaLia.dao
         }
         public Cnd(List<Dictionary<string, object>> fullcolumn, DbDialectType dbtype)
         {
-            this.DialectType = DbDialectType.ORACLE;
             this.DialectType = dbtype;
             InitFieldMapping(fullcolumn);
         }

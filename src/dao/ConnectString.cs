@@ -11,7 +11,7 @@ namespace MidaLia.dao
             if (info == null)
                 return "";
             string connectstr = "Data Source=(DESCRIPTION=(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST={host})(PORT={port})))(CONNECT_DATA=(SERVER=DEDICATED)(SERVICE_NAME={database})));User Id={username};Password={password};";
-            connectstr = connectstr.Replace("{port}", info.Port <= 0 ? "1521" : info.Port.ToString() ?? "");
+            connectstr = connectstr.Replace("{port}", info.Port <= 0 ? "1521" : info.Port.ToString());
             connectstr = connectstr.Replace("{host}", info.Server);
             connectstr = connectstr.Replace("{username}", info.Username);
             connectstr = connectstr.Replace("{password}", info.Password);

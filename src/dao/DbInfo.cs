@@ -55,9 +55,6 @@ namespace MidaLia.dao
                 // Parsing ignores case; unknown names leave both the type and the stored name
                 // unchanged.
                 if (!Enum.TryParse(value, true, out type)) return;
-                // Enum.TryParse also accepts numeric text, and this round-trip keeps the value as
-                // a DbDialectType.
-                type = (DbDialectType)Enum.ToObject(typeof(DbDialectType), (int)type);
                 this.DbDialectType = type;
                 // The stored name is the canonical enum spelling, for example "oracle" becomes
                 // "ORACLE".

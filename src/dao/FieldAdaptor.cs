@@ -69,13 +69,12 @@ namespace MidaLia.dao
         {
             if (FieldDic.ContainsKey(dbDialectType))
             {
-                var Fstr = FieldDic[dbDialectType];
-                var FArray = Fstr.Split('|');
+                var types = FieldDic[dbDialectType].Split('|');
                 // An index outside the list, or a dialect not listed, gives an empty string;
                 // negative indexes throw.
-                if (FArray.Count() > index)
+                if (types.Count() > index)
                 {
-                    return FArray[index];
+                    return types[index];
                 }
             }
 
@@ -109,8 +108,7 @@ namespace MidaLia.dao
                 // Names are compared without case; no match gives DEFAULT.
                 if (s.ToLower().Equals(type.ToLower()))
                 {
-                    var ft = (FieldDataType)Enum.Parse(typeof(FieldDataType), s);
-                    return ft;
+                    return (FieldDataType)Enum.Parse(typeof(FieldDataType), s);
                 }
             }
             return FieldDataType.DEFAULT;

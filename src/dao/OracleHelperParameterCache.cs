@@ -59,9 +59,9 @@ namespace MidaLia.dao
 
                 OracleParameter[] clonedParameters = new OracleParameter[originalParameters.Length];
 
-                for (int I = 0, j = originalParameters.Length; I < j; I++)
+                for (int i = 0, j = originalParameters.Length; i < j; i++)
                 {
-                    clonedParameters[I] = (OracleParameter)((ICloneable)originalParameters[I]).Clone();
+                    clonedParameters[i] = (OracleParameter)((ICloneable)originalParameters[i]).Clone();
                 }
 
                 return clonedParameters;
@@ -137,9 +137,7 @@ namespace MidaLia.dao
         {
             String hashKey = connectionString + ":" + spName + (includeReturnValueParameter ? ":include ReturnValue Parameter" : "");
 
-            OracleParameter[] cachedParameters;
-
-            cachedParameters = (OracleParameter[])paramCache[hashKey];
+            OracleParameter[] cachedParameters = (OracleParameter[])paramCache[hashKey];
             if (cachedParameters == null)
             {
                 cachedParameters = (OracleParameter[])(paramCache[hashKey] = DiscoverSpParameterSet(connectionString, spName, includeReturnValueParameter));

@@ -136,8 +136,7 @@ namespace MidaLia.dao
 
             // 统计分割的逗号
             List<string> ds = new List<string>();
-            var readIndex = -1;
-            readIndex = orderText.IndexOf(",", 0, StringComparison.Ordinal);
+            var readIndex = orderText.IndexOf(",", 0, StringComparison.Ordinal);
             for (; readIndex > 0; readIndex = orderText.IndexOf(",", readIndex+ 1, StringComparison.Ordinal))
             {
                 //当如果有子查询是 统计“（” 和 ”）“的数量是不是相等 相等说明分割完成
@@ -156,13 +155,13 @@ namespace MidaLia.dao
             //在进行正则
             ds.ForEach(o =>
             {
-                var st1 = Regex.Match(o, @"^\s*([\s\S]*?)(asc|desc)?(\d*)$", RegexOptions.IgnoreCase);
+                var match = Regex.Match(o, @"^\s*([\s\S]*?)(asc|desc)?(\d*)$", RegexOptions.IgnoreCase);
 
-                if (st1.Success)
+                if (match.Success)
                 {
-                    var key = st1.Groups[1].Value.Trim();
-                    var od = st1.Groups[2].Value;
-                    var index = Strings.ToInt(st1.Groups[3].Value);
+                    var key = match.Groups[1].Value.Trim();
+                    var od = match.Groups[2].Value;
+                    var index = Strings.ToInt(match.Groups[3].Value);
                     var d = new OrderStruct
                     {
                         Key = key,

@@ -193,16 +193,9 @@ namespace MidaLia.dao
             var sql = "";
 
             //select leader.id,leader.org_number,leader.leader_name
-            var columns = Columns?.Aggregate("", (c, fieldinfo) =>
-                c += fieldinfo.OldName + (string.IsNullOrEmpty(fieldinfo.Name) ? "" : "as " + fieldinfo.Name) + ",");
-
-            var showColms = "";
             switch (Action)
             {
                 case SqlDataAction.Query:
-                    if( Columns == null || Columns.Count<1) showColms = " * ";
-                    else showColms = Strings.RightLess(Columns.Aggregate("", (c, fieldinfo) =>
-                           c += fieldinfo.OldName + (string.IsNullOrEmpty(fieldinfo.Name) || fieldinfo.Name.Equals(fieldinfo.OldName) ? "" : " as " + fieldinfo.Name) + ","), 1);
                     sql = "select " + (Columns == null || Columns.Count <1 ? "*" : Strings.RightLess(Columns.Aggregate("", (c, fieldinfo) =>
                                    c += fieldinfo.OldName + (string.IsNullOrEmpty(fieldinfo.Name) || fieldinfo.Name.Equals(fieldinfo.OldName) ? "" : " as " + fieldinfo.Name) + ","), 1)) + " from "
                                    + TableName + Condition.GetWhere() + Group.ToString() + Order.ToString();
@@ -215,8 +208,7 @@ namespace MidaLia.dao
         public string GetColumns()
         {
             if (this.Columns == null) return "*";
-            var tmp = Strings.RightLess(this.Columns.Aggregate("", (current, kv) => current + kv.OldName + " as " + kv.Name + ","), 1);
-            return tmp;
+            return Strings.RightLess(this.Columns.Aggregate("", (current, kv) => current + kv.OldName + " as " + kv.Name + ","), 1);
         }
     }
 
