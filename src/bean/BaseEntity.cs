@@ -70,11 +70,11 @@ namespace MidaLia.bean
             // commits, so zero matched rows still counts as success.
             dao.BeginTran();
             // The SQL column comes from pk.Name, because a Column attribute may rename the key column.
-            int rechange = dao.Update(tablename, record, new Cnd(pk.Name, pk.Value.ToString()));
-            if (rechange > -1) dao.CommitTran();
+            int changed = dao.Update(tablename, record, new Cnd(pk.Name, pk.Value.ToString()));
+            if (changed > -1) dao.CommitTran();
             else dao.Rollback();
             if (isLocalDao) dao.Close();
-            return rechange;
+            return changed;
         }
 
         public int Delete()
@@ -108,11 +108,11 @@ namespace MidaLia.bean
             if (dao == null) return -1;
             dao.BeginTran();
             // The key value is compared as its string form, e.g. an int key 42 becomes "42".
-            int rechange = dao.Delete(tablename, new Cnd(pk.Name, pk.Value.ToString()));
-            if (rechange > -1) dao.CommitTran();
+            int changed = dao.Delete(tablename, new Cnd(pk.Name, pk.Value.ToString()));
+            if (changed > -1) dao.CommitTran();
             else dao.Rollback();
             if (isLocalDao) dao.Close();
-            return rechange;
+            return changed;
         }
 
         /// <summary>
@@ -232,10 +232,10 @@ namespace MidaLia.bean
             if (dao == null) return -1;
             // Insert opens no transaction and does not check the count; a negative result is
             // returned as is.
-            Record reg = GenBean(SqlDataAction.Insert);
-            int rechange = dao.Insert(tablename, reg);
+            Record record = GenBean(SqlDataAction.Insert);
+            int changed = dao.Insert(tablename, record);
             if (isLocalDao) dao.Close();
-            return rechange;
+            return changed;
         }
 
         public List<T> Link<T>(params string[] fieldNames) where T : BaseEntity, new() 
@@ -343,7 +343,7 @@ namespace MidaLia.bean
         /// </summary>
         public Record GenBean(SqlDataAction action)
         {
-            Record reg = new Record();
+            Record record = new Record();
             PropertyInfo[] props = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (PropertyInfo item in props)
             {
@@ -388,9 +388,9 @@ namespace MidaLia.bean
                     // even when generated.
                     if (column.IsExt || column.ReadOnly) IsGen = false;
                 }
-                if (IsGen) reg.Put(fieldName, value);
+                if (IsGen) record.Put(fieldName, value);
             }
-            return reg;
+            return record;
         }
     }
 }
