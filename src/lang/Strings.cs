@@ -164,11 +164,11 @@ namespace MidaLia.lang
 		/// <summary>
 		/// 内容解密(key自动截取前8位)
 		/// </summary>
-		/// <param name="pToEncrypt"></param>
+		/// <param name="pToDecrypt"></param>
 		/// <returns></returns>
-		public static string Decrypt(string pToEncrypt)
+		public static string Decrypt(string pToDecrypt)
 		{
-			return Decrypt(pToEncrypt, "");
+			return Decrypt(pToDecrypt, "");
 		}
 
 		/// <summary>
